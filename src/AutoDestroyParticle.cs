@@ -1,0 +1,29 @@
+using UnityEngine;
+using System.Collections;
+using System.Linq;
+
+public class AutoDestroyParticle : MonoBehaviour
+{
+    IEnumerator Start()
+    {
+        // Children include the root as well, so root systems appear twice; this only repeats a
+        // check.
+        var particles = GetComponents<ParticleSystem>().Concat(GetComponentsInChildren<ParticleSystem>());
+        for(;;){
+            bool flag = false;
+            foreach (var p in particles) {
+                if (p.IsAlive()) {
+                    flag = true;
+                    break;
+                }
+            }
+            if (flag) {
+                yield return null;
+                continue;
+            }
+            // The object is destroyed only after every particle system has stopped being alive.
+            Destroy(gameObject);
+            yield break;
+        }
+    }
+}

@@ -1,0 +1,31 @@
+/// <summary>
+/// Adds attack, INT and range while it lasts, and its area strike deals a flat 20 to outposts.
+/// </summary>
+public sealed class BuffElixir : BuffAttackAll {
+	public BuffElixir() {
+	}
+	
+	protected override void OnInitialize() {
+		base.OnInitialize();
+		base.victim.status.extraATK += 15;
+		base.victim.status.extraINT += 15;
+		base.victim.status.extraRNG += 5;
+		base.victim.NotifyStatusUpdate();
+	}
+	
+	protected override void OnDestroy() {
+		if(!BattleManager.exists) {
+			return;
+		}
+		// These must equal the amounts added in OnInitialize.
+		base.victim.status.extraATK -= 15;
+		base.victim.status.extraINT -= 15;
+		base.victim.status.extraRNG -= 5;
+		base.victim.NotifyStatusUpdate();
+		base.OnDestroy();
+	}
+	
+	protected override void AttackOutpost(OutpostBehaviour target) {
+		target.Damage(base.victim,20,false);
+	}
+}

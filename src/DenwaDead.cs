@@ -1,0 +1,14 @@
+public sealed class DenwaDead : BuffEffect {
+	
+	public DenwaDead() {
+	}
+	
+	/// <summary>
+	/// The knock-out happens when this effect ends, and only on the caster's controlling client.
+	/// </summary>
+	protected override void OnDestroy() {
+		if(caster.isUnderControl) {
+			victim.Die(caster);
+		}
+	}
+}

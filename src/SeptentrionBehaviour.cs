@@ -1,0 +1,48 @@
+using System.Collections;
+using System.Linq;
+
+using UTG = UTGameManager;
+
+/// <summary>
+/// Trap that damages every living party within range when it expires, whatever team they are on.
+/// </summary>
+public class SeptentrionBehaviour : TrapObjectBehaviour
+{
+    const float areaSize = 9.0f;
+
+    public UnityEngine.GameObject	explosionFx;
+    public UnityEngine.AudioClip	popSE;
+
+    public bool isLast;
+
+    protected override void OnInitialize()
+    {
+        SoundManager.PlaySE(popSE);
+    }
+
+    protected override void OnUpdate()
+    {
+    }
+
+    protected override IEnumerator DieCoroutine()
+    {
+        batman.AddEvent(new EffectSequence(this, true, explosionFx));
+
+        UnityEngine.Vector3 pos = position;
+        PartyBehaviour[] targets = batman.AllParties().ToArray();
+        foreach (PartyBehaviour o in targets)
+        {
+            // areaSize is compared against a squared distance, so the radius is 3 units.
+            if (o.isAlive && (pos - o.position).sqrMagnitude <= areaSize)
+            {
+                bool critical = false;
+                // Damage is calculated with the victim as its own attacker.
+                int damage = o.CalcDamage(o, ref critical);
+
+                o.Damage(null, damage, critical);
+            }
+        }
+
+        yield break;
+    }
+}

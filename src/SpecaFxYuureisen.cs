@@ -1,0 +1,4 @@
+/// <summary>
+/// Specialisation pairing the Yuureisen buff with its debuff in the shared chain effect.
+/// </summary>
+public sealed class SpecaFxYuureisen : SpecaFxChain<BuffYuureisen, DebuffYuureisen> { }
