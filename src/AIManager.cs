@@ -123,7 +123,7 @@ public class AIManager : MonoBehaviour
 		this.battleData = batman.battleData;
 		// In AI mode the difficulty is taken unclamped; otherwise it is forced into
 		// 1..DifficultyMax.
-		if (battleData.gameMode == GameMode.AI)
+		if (battleData.gameMode == BattleData.GameMode.SingleChallenge)
 			this.difficulty = battleData.AIDifficulty; // AI対戦
 		else
 			this.difficulty = Mathf.Clamp(battleData.AIDifficulty, 1, DifficultyMax);

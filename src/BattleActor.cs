@@ -1,5 +1,4 @@
 using UnityEngine;
-using RPC = UnityEngine.RPCAttribute;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -395,7 +394,7 @@ public abstract class BattleActor : NetworkActor {
     /// バフ・デバフ
     /// 
 
-    public void AddBuff<T>(PartyBehaviour caster, int amount, float duration) where T : BuffEffect {
+    public void AddBuff<T>(PartyBehaviour caster, int amount = 0, float duration = -1) where T : BuffEffect {
         if (caster) {
             var packet = caster.actorID << 1 | caster.currentLeaderIndex;
             NetworkUtility.RPC(this, RPCMode.All, AddBuffRP, typeof(T).Name, packet, amount, duration);
@@ -489,7 +488,7 @@ public abstract class BattleActor : NetworkActor {
     }
 
     // ダメージ
-    public void Damage(BattleActor attacker, int amount, bool critical) {
+    public void Damage(BattleActor attacker, int amount, bool critical = false) {
         if (isDead)
             return;
 
@@ -577,7 +576,7 @@ public abstract class BattleActor : NetworkActor {
     }
 
     // 死亡
-    public void Die(BattleActor attacker) {
+    public void Die(BattleActor attacker = null) {
         if (isDead)
             return;
 

@@ -15,6 +15,16 @@ public sealed class BattleCharDash : ExclusiveBattleCharState
 
     private GameObject fx;
 
+    /// <summary>
+    /// リーダーのダッシュだけが有効 (敵に当たる).
+    /// </summary>
+    public void Initialize(Vector3 destination, float speed, bool isLeader)
+    {
+        this.destination = destination;
+        this.speed = speed;
+        this.effective = isLeader;
+    }
+
     public override void ExitState()
     {
         // Only an effective dash started these buff effects.

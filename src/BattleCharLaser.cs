@@ -17,6 +17,13 @@ public sealed class BattleCharLaser : BattleCharState
 
     private const int speedPenalty = 10;
 
+    public void Initialize(Quaternion rotation)
+    {
+        // 溜めている間は速度を下げる (ExitState で戻す)
+        party.status.extraSPD -= speedPenalty;
+        transform.rotation = rotation;
+    }
+
     public override void ExitState()
     {
         // Gives back the speed taken away for the charge.

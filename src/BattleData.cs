@@ -194,7 +194,7 @@ public sealed class BattleData
 			Debug.LogError("BattleData has not been loaded! index = " + memberIndex);
 			Debug.Break();
 		}
-		var battleChar = UTG.Utils.Instantiate<BattleChar>(prefabs[memberIndex]);
+		var battleChar = JALDADOR.Utils.Instantiate<BattleChar>(prefabs[memberIndex]);
 		battleChar.Initialize(memberIndex / TeamMemberSize, charDB[member[memberIndex]]);
 		return battleChar;
 	}

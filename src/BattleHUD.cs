@@ -178,8 +178,8 @@ public sealed class BattleHUD : MonoBehaviour {
 	public void SetTeamName(string team1Name, string team2Name) {
 		teamName[0].text = team1Name;
 		teamName[1].text = team2Name;
-		UTG.Utils.AdjustLabelWidth(teamName[0], defaultTeamNameWidth);
-		UTG.Utils.AdjustLabelWidth(teamName[1], defaultTeamNameWidth);
+		JALDADOR.Utils.AdjustLabelWidth(teamName[0], defaultTeamNameWidth);
+		JALDADOR.Utils.AdjustLabelWidth(teamName[1], defaultTeamNameWidth);
 	}
 
 	public void SetGaugeValue(int teamID, float value) {
@@ -332,13 +332,13 @@ public sealed class BattleHUD : MonoBehaviour {
 			// Names ending in a closing bracket move 4 units right.
 			specaGaugeLabel[0].transform.localPosition = (!string.IsNullOrEmpty(leftName) && leftName[leftName.Length-1] == '」') ?
 				Vector3.right*4 : Vector3.zero;
-			UTG.Utils.AdjustLabelWidth(specaGaugeLabel[0], defaultSpecaNameWidth);
+			JALDADOR.Utils.AdjustLabelWidth(specaGaugeLabel[0], defaultSpecaNameWidth);
 		}
 		if (rightName != null) {
 			specaGaugeLabel[1].text = rightName;
 			specaGaugeLabel[1].transform.localPosition = (!string.IsNullOrEmpty(rightName) && rightName[rightName.Length-1] == '」') ?
 				Vector3.right*4 : Vector3.zero;
-			UTG.Utils.AdjustLabelWidth(specaGaugeLabel[1], defaultSpecaNameWidth);
+			JALDADOR.Utils.AdjustLabelWidth(specaGaugeLabel[1], defaultSpecaNameWidth);
 		}
 		if (swapEffect) {
 			specaGaugeTween[0].ResetToBeginning();

@@ -49,7 +49,15 @@ public sealed class BattleManager : NetworkActor
 		return ret;
 	}
 
-	public static Color GetTeamColor(int teamID, float brightness)
+	/// <summary>
+	/// 旧データのフレーム数 (60fps) を秒に換算する.
+	/// </summary>
+	public static float CALC_TIME(int frames)
+	{
+		return frames / 60f;
+	}
+
+	public static Color GetTeamColor(int teamID, float brightness = 1f)
 	{
 		switch (teamID) {
 		case 0:
@@ -266,7 +274,7 @@ public sealed class BattleManager : NetworkActor
 				if (bdata.overrideBGM) SoundManager.OverrideDefaultBGM(bdata.overrideIntro, bdata.overrideBGM);
 
 				for (int i = 0; i < TeamSize; ++i) {
-					if (bdata.gameMode >= GameMode.Spectator && !bdata.IsOwnerTeam(i)) continue;
+					if (bdata.gameMode >= BattleData.GameMode.MultiTest && !bdata.IsOwnerTeam(i)) continue;
 					for (int j = 0; j < PartySize; ++j) {
 						var ichar = TeamSize * PartySize * i + TeamSize * j;
 						if (!bdata.charDB.isValid(bdata.member[ichar]) || !bdata.charDB.isValid(bdata.member[ichar + 1])) continue;
@@ -287,7 +295,7 @@ public sealed class BattleManager : NetworkActor
 				case BattleData.ControllerType.Player2:
 					var playerController = Utils.Instantiate<PlayerController>(battle.playerController);
 					playerController.Initialize(bdata.controllerTeamID);
-					if (bdata.gameMode < GameMode.Spectator) {
+					if (bdata.gameMode < BattleData.GameMode.MultiTest) {
 						var aiManager = Utils.Instantiate<AIManager>(battle.aiManager);
 						aiManager.Initialize(1 - bdata.controllerTeamID);
 					}
@@ -754,6 +762,14 @@ public sealed class BattleManager : NetworkActor
 	private int currentUberFxCount = 0;
 	private GameObject currentUberFx;
 
+	public void BeginUberFx()
+	{
+		++currentUberFxCount;
+		if (!currentUberFx) {
+			currentUberFx = Instantiate(uberFxPrefab);
+		}
+	}
+
 	public void EndUberFx()
 	{
 		--currentUberFxCount;
@@ -908,7 +924,7 @@ public sealed class BattleManager : NetworkActor
 			}
 		}
 
-		if (isPaused && battleData.gameMode < GameMode.Spectator) {
+		if (isPaused && battleData.gameMode < BattleData.GameMode.MultiTest) {
 			if (!BattleTime.isPaused) {
 				Time.timeScale = 0.0f;
 				BattleTime.isPaused = true;

@@ -517,6 +517,15 @@ public sealed class BuffGensokyoEngi : Buff {
 		nextUpdateTime = BattleTime.time + UpdateInterval;
 		BattleManager.instance.AddSpecaPower(caster.teamID, PowerGain);
 	}
+
+	/// <summary>
+	/// 他のキャラクターのスペカに吸い付き、そのコストの半分のスペカパワーを得る.
+	/// </summary>
+	public void Invoke(int specaCost) {
+		if (fxPrefab) Instantiate(fxPrefab, victim.position, Quaternion.identity);
+		if (caster.isUnderControl)
+			BattleManager.instance.AddSpecaPower(caster.teamID, specaCost * 0.5f);
+	}
 }
 
 public sealed class BuffNazrin : Buff {

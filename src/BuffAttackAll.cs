@@ -45,7 +45,7 @@ public abstract class BuffAttackAll : UberBuff {
 	/// stops early if the holder dies.
 	/// </summary>
 	public IEnumerator AttackCoroutine(bool isCritical) {
-		UTG.NetworkUtility.RPC(this,RPCMode.All,new Action(AttackAll));
+		JALDADOR.NetworkUtility.RPC(this,RPCMode.All,new Action(AttackAll));
 		float num = BattleTime.time+1.25f;
 		while(BattleTime.time < num || victimParty.isFreezing) {
 			if(!victim || !victim.isAlive) {

@@ -32,6 +32,12 @@ public sealed class BuffStarDust : UberBuff
 	GameObject[] specaFx;
 	GameObject fx;
 
+	public void StartFx()
+	{
+		fx = Instantiate(specaFx[1]);
+		victimParty.AddFx(fx, false);
+	}
+
 	public void StopFx()
 	{
 		victimParty.RemoveFx(fx);

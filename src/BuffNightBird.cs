@@ -15,7 +15,7 @@ public sealed class BuffNightBird : BuffDontAttack {
 		base.OnInitialize();
 		victim.status.damageAbsorb += 100;
 		// The first effect prefab of the caster's character is used.
-		fx = UTG.Utils.Instantiate<SpecaFxNightBird>(casterChar.specaFx[0]);
+		fx = JALDADOR.Utils.Instantiate<SpecaFxNightBird>(casterChar.specaFx[0]);
 		victimParty.AddFx(fx.gameObject,true);
 		SoundManager.PlaySE(fx.startSE);
 		victimParty.HideFellow(true);
@@ -56,7 +56,7 @@ public sealed class BuffNightBird : BuffDontAttack {
 		if(num > 0) {
 			nextAttackTime = BattleTime.time+AttackInterval;
 			victim.Heal(victim,20*num,false);
-			UTG.NetworkUtility.RPC(this,RPCMode.All,new Action(NightBirdAttack));
+			JALDADOR.NetworkUtility.RPC(this,RPCMode.All,new Action(NightBirdAttack));
 		}
 	}
 	

@@ -1,5 +1,5 @@
 using UnityEngine;
-using UTG;
+using JALDADOR;
 
 /// <summary>
 /// Spell card shield buff

@@ -1,6 +1,6 @@
 using System.Collections;
 using UnityEngine;
-using UTG;
+using JALDADOR;
 
 // サーバーへの接続を管理する
 /// <summary>

@@ -1,5 +1,5 @@
 using UnityEngine;
-using UTG;
+using JALDADOR;
 
 /// <summary>
 /// バトルにおけるプレイヤーまたは観戦の基底クラス。

@@ -24,6 +24,17 @@ public abstract class CreatureBehaviour : BattleActor
 	protected abstract void OnInitialize();
 	protected abstract void OnUpdate();
 	
+	public void Initialize(PartyBehaviour summoner, int charIndex, float time)
+	{
+		this.summoner = summoner;
+		this.summonerChar = summoner.GetCharByIndex(charIndex);
+		timeRemain_ = time;
+		Initialize(summoner.teamID, summoner.partyID, new Status(HP, ATK, INT, RNG, SPD));
+		if (summonFxPrefab)
+			Instantiate(summonFxPrefab, transform.position, transform.rotation);
+		OnInitialize();
+	}
+	
 	public override Vector3 position { get { return transform.position; } }
 	public override Quaternion rotation { get { return transform.rotation; } }
 	/// <summary>

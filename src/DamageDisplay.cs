@@ -1,7 +1,7 @@
 using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
-using UTG;
+using JALDADOR;
 
 /// <summary>ダメージ表示を制御するクラス</summary>
 [SelectionBase]

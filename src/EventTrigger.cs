@@ -113,7 +113,7 @@ public class EventTrigger
     public Target target;               // 主対象が敵チーム 一人の場合はCondition.xxxEnemyXに含める StageDataのenmyIDと対応
 
     // 総合コンストラクタ
-    public EventTrigger(int scenario, int chapter, int category, int index, PermanentCharID[] memberList, float timingMin, float timingMax, Condition[] conditions, Target target)
+    public EventTrigger(int scenario, int chapter, int category, int index, PermanentCharID[] memberList, float timingMin, float timingMax, Condition[] conditions, Target target = Target.None)
     {
         this.id = new EventID(scenario, chapter, category, index);
         // Converts each permanent ID to its CharDB ID once, so later matching compares CharID

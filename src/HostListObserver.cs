@@ -1,6 +1,7 @@
 using System.Collections;
 using Object = UnityEngine.Object;
 using UnityEngine;
+using JALDADOR;
 
 /// <summary>
 /// HostData list observer.

@@ -60,7 +60,7 @@ public class MatchingMenu : MonoBehaviour
     }
     // Values below VsCPU mean a human controls one team; otherwise both charm buttons are display
     // only.
-    if (battleData.controllerType < BattleData.ControllerType.VsCPU)
+    if (battleData.controllerType < BattleData.ControllerType.Spectator)
     {
       int ownerTeam = battleData.controllerTeamID;
       int otherTeam = 1 - ownerTeam;
@@ -219,7 +219,7 @@ public class MatchingMenu : MonoBehaviour
     {
       // Online, a 30 second limit runs; the loop also stops early when Exit hides the label.
       timer = 30;
-      if (battleData.controllerType < BattleData.ControllerType.VsCPU)
+      if (battleData.controllerType < BattleData.ControllerType.Spectator)
       {
         decideButton.SetActive(true);
       }
@@ -274,7 +274,7 @@ public class MatchingMenu : MonoBehaviour
   {
     if (NetworkManager.isOnline)
     {
-      if (battleData.controllerType < BattleData.ControllerType.VsCPU)
+      if (battleData.controllerType < BattleData.ControllerType.Spectator)
       {
         NetworkManager.SyncOnmyoDama();
       }
@@ -285,7 +285,7 @@ public class MatchingMenu : MonoBehaviour
       }
     }
     timerLabel.gameObject.SetActive(false);
-    if (battleData.controllerType < BattleData.ControllerType.VsCPU)
+    if (battleData.controllerType < BattleData.ControllerType.Spectator)
     {
       // Only the remote team's button is refreshed, because it now holds the charm received from
       // the other player.

@@ -67,7 +67,7 @@ public partial class MoriyaRingBehaviour : TrapObjectBehaviour
 		float nextUpdateTime = BattleTime.time + duration;
 		
 		if (sync)
-			UTG.NetworkUtility.RPC<Vector3, Vector3, float, float>(this, RPCMode.All, SetDestination, startPos, nextDest, nextUpdateTime, duration);
+			JALDADOR.NetworkUtility.RPC<Vector3, Vector3, float, float>(this, RPCMode.All, SetDestination, startPos, nextDest, nextUpdateTime, duration);
 		else
 			SetDestination(startPos, nextDest, nextUpdateTime, duration);
 	}
@@ -94,7 +94,7 @@ public partial class MoriyaRingBehaviour : TrapObjectBehaviour
 			
 			if (target) {
 				target.Damage(summoner, damage, false);
-				UTG.NetworkUtility.RPC<Vector3>(this, RPCMode.All, HitFx, target.position);
+				JALDADOR.NetworkUtility.RPC<Vector3>(this, RPCMode.All, HitFx, target.position);
 				
 				Die();
 				return;

@@ -55,7 +55,7 @@ public sealed class MusicTimer : MonoBehaviour {
 
 	void Initialize(int teamID)
 	{
-		UTG.Utils.Log("MusicTimer.Initialize(" + teamID + ")");
+		JALDADOR.Utils.Log("MusicTimer.Initialize(" + teamID + ")");
 
 		this.teamID = teamID;
 

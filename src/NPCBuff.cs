@@ -325,6 +325,12 @@ public sealed class BuffGensouFuubi : UberBuff
     private GameObject[] specaFx;
 
     private GameObject fx;
+
+    public void StartFx()
+    {
+        fx = Instantiate(specaFx[1]);
+        victimParty.AddFx(fx, false);
+    }
     
     /// <summary>
     /// This hands fx over to AutoDestroyParticle so the particle can fade out. It then clears the

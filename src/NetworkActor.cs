@@ -22,7 +22,7 @@ public class NetworkActor : MonoBehaviour {
 
     // Network play uses the Basic group; otherwise the view is disabled, which makes
     // isUnderControl true.
-    if (BattleManager.instance.battleData.gameMode >= BattleGameMode.Local) {
+    if (BattleManager.instance.battleData.gameMode >= BattleData.GameMode.MultiTest) {
       netview.group = (int)NetworkGroup.Basic;
     }
     else {

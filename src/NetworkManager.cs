@@ -300,7 +300,7 @@ public class NetworkManager : MonoBehaviour
 
         // write current team
         var deck = SaveData.lastSelectedParty;
-        if (deck.Validate(instance.battleData.charDB) != DeckData.ValidateResult.OK) {
+        if (deck.Validate(instance.battleData.charDB) != DeckError.NoError) {
             Debug.LogError("NetworkManager.SyncTeamMember was called but the selected party is invalid");
             return;
         }
@@ -550,7 +550,7 @@ public class NetworkManager : MonoBehaviour
         }
     }
 
-    public void ShowNotice(string msg, Action callbackWhenCanceled)
+    public void ShowNotice(string msg, Action callbackWhenCanceled = null)
     {
         noticeTimer = 1.0f;
         noticeMessage = msg;

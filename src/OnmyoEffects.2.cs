@@ -254,7 +254,7 @@ public static class OnmyoEffects
         var mode = battle.battleData.gameMode;
         // Modes ordered before VMODE always grant special power; from VMODE on, only the owner
         // team gets it.
-        if (mode < GameMode.VMODE || battle.battleData.IsOwnerTeam(teamID))
+        if (mode < BattleData.GameMode.MultiTest || battle.battleData.IsOwnerTeam(teamID))
         {
             battle.AddSpecaPower(teamID, pow);
         }

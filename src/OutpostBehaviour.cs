@@ -1,5 +1,4 @@
 using UnityEngine;
-using FieldNavigation;
 
 using System;
 using System.Linq;

@@ -3,7 +3,6 @@ using System.Linq;
 
 using Random = UnityEngine.Random;
 
-using UTG = UTGameManager;
 
 /// <summary>
 /// Shadow creature that trails its summoner, picks an enemy within reach and fires the turret at
@@ -52,7 +51,7 @@ public class ParseeShadowBehaviour : CreatureBehaviour
                       var debuff = GetComponent<DebuffYuureisen>();
                       if (debuff)
                       {
-                          debuff.Remove();
+                          debuff.Dismiss();
                       }
                   };
     }
@@ -119,7 +118,7 @@ public class ParseeShadowBehaviour : CreatureBehaviour
             lastAttackTime = BattleTime.time;
             // BeginAttack runs on every peer for visuals, but damage is applied only here, on the
             // owner.
-            UTG.NetworkUtility.RPC<int>(this, UnityEngine.RPCMode.All, BeginAttack, target.actorID);
+            JALDADOR.NetworkUtility.RPC<int>(this, UnityEngine.RPCMode.All, BeginAttack, target.actorID);
             StartCoroutine(DamageCoroutine(target as PartyBehaviour));
         }
         else if (BattleTime.time >= nextSearchTime)
@@ -142,11 +141,11 @@ public class ParseeShadowBehaviour : CreatureBehaviour
             {
                 if (tgt == null)
                 {
-                    UTG.NetworkUtility.RPC<int>(this, UnityEngine.RPCMode.All, SetTarget, -1);
+                    JALDADOR.NetworkUtility.RPC<int>(this, UnityEngine.RPCMode.All, SetTarget, -1);
                 }
                 else
                 {
-                    UTG.NetworkUtility.RPC<int>(this, UnityEngine.RPCMode.All, SetTarget, tgt.actorID);
+                    JALDADOR.NetworkUtility.RPC<int>(this, UnityEngine.RPCMode.All, SetTarget, tgt.actorID);
                 }
             }
         }

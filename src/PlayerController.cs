@@ -1,6 +1,6 @@
 using System.Linq;
 using UnityEngine;
-using UTG;
+using JALDADOR;
 
 /// <summary>
 /// プレイヤーのキーボード・マウス操作クラス。

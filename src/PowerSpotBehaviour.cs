@@ -45,7 +45,7 @@ public sealed class PowerSpotBehaviour : MonoBehaviour
 	{
 		get
 		{
-			return batman.battleData.gameMode < GameController.GameMode.DualPlay
+			return batman.battleData.gameMode < BattleData.GameMode.MultiTest
 				|| Network.isServer;
 		}
 	}

@@ -30,7 +30,7 @@ public class RoomListItem : MonoBehaviour {
 		if(NetworkManager.GetTeamID(playerID) >= 2) {			
 			// The selected party is checked against the shared character database before
 			// declaring, so an invalid party never reaches matchmaking.
-			if(SaveData.lastSelectedParty.Validate(NetworkManager.charDB) != CharPartyStatus.Result.OK) {
+			if(SaveData.lastSelectedParty.Validate(NetworkManager.charDB) != DeckError.NoError) {
 				// 不正なパーティで出陣表明しようとした
 				SoundManager.NoticeSE();
 				SystemMenu.ShowDialog("不正なパーティ","選択中のパーティではバトルに参加できません。\nパーティ編成画面でパーティを組み直して下さい。");

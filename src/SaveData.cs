@@ -7,7 +7,7 @@ using System.IO;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UTG;
+using JALDADOR;
 
 [System.Serializable]
 public sealed class PlayerData : System.IEquatable<PlayerData> {
@@ -612,7 +612,7 @@ public static class SaveData {
         return (instance.selectableStage & (1 << index)) != 0;
     }
 
-    public static void UnlockStage(string sceneName, bool unlock) {
+    public static void UnlockStage(string sceneName, bool unlock = true) {
         var index = System.Array.IndexOf(BattleSceneNameList, sceneName);
         if(index < 0) return;
         var flag = 1 << index;
@@ -635,7 +635,7 @@ public static class SaveData {
         return instance.charList.Contains(id);
     }
 
-    public static void UnlockChar(CharID id, bool unlock) {
+    public static void UnlockChar(CharID id, bool unlock = true) {
         if(!id.isPlayable) return;
         if(unlock) {
             if(!IsCharUnlocked(id)) {
@@ -656,7 +656,7 @@ public static class SaveData {
         else return instance.hasOnmyoPartsYAN[index];
     }
 
-    public static void UnlockOnmyoDama(int yinYan, int index, bool unlock) {
+    public static void UnlockOnmyoDama(int yinYan, int index, bool unlock = true) {
         if(IsOnmyoDamaUnlocked(yinYan, index) == unlock) return;
         if(yinYan == 0) {
             instance.hasOnmyoPartsYIN[index] = unlock;
@@ -685,7 +685,7 @@ public static class SaveData {
         return instance.chapterFlags[index, chapterID - 1];
     }
 
-    public static void UnlockChapter(int scenarioID, int chapterID, bool unlock) {
+    public static void UnlockChapter(int scenarioID, int chapterID, bool unlock = true) {
         short index = (short)(scenarioID - 1);
         instance.chapterFlags[index, chapterID - 1] = unlock;
         isDirty = instance.chapterFlags.isDirty;

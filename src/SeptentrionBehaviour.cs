@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Linq;
 
-using UTG = UTGameManager;
 
 /// <summary>
 /// Trap that damages every living party within range when it expires, whatever team they are on.
@@ -26,10 +25,10 @@ public class SeptentrionBehaviour : TrapObjectBehaviour
 
     protected override IEnumerator DieCoroutine()
     {
-        batman.AddEvent(new EffectSequence(this, true, explosionFx));
+        batman.QueueEvent(new EffectSequence(this, true, explosionFx));
 
         UnityEngine.Vector3 pos = position;
-        PartyBehaviour[] targets = batman.AllParties().ToArray();
+        PartyBehaviour[] targets = batman.allParties.ToArray();
         foreach (PartyBehaviour o in targets)
         {
             // areaSize is compared against a squared distance, so the radius is 3 units.

@@ -103,7 +103,7 @@ public static partial class SpecaEffects
 	{
 		BattleCamera battleCamera = BattleManager.instance.battleCamera;
 		{
-			battleCamera.SetDistance(CamDist2);
+			battleCamera.SetDistance(CamDistWide);
 			Vector3 offset = param.direction * param.distance;
 			offset.z = 0f;
 			Vector3 position = param.caster.position + offset;
@@ -119,8 +119,8 @@ public static partial class SpecaEffects
 	{
 		BattleCamera battleCamera = BattleManager.instance.battleCamera;
 		{
-			battleCamera.SetDistance(CamDist3);
-			Vector3 position = param.caster.chara.footPosition + param.direction * param.distance;
+			battleCamera.SetDistance(CamDistHigh);
+			Vector3 position = param.caster.position + param.direction * param.distance;
 			// The foot position sits at ground level. Raising it by one unit centres the camera
 			// nearer the body.
 			position.y += 1f;
@@ -158,7 +158,7 @@ public static partial class SpecaEffects
 	{
 		BattleCamera battleCamera = BattleManager.instance.battleCamera;
 		{
-			battleCamera.SetDistance(CamDist2);
+			battleCamera.SetDistance(CamDistWide);
 			Vector3 offset = param.direction * param.distance;
 			offset.z = 0f;
 			battleCamera.SetPos(param.caster.position + offset);
@@ -173,7 +173,7 @@ public static partial class SpecaEffects
 	{
 		BattleCamera battleCamera = BattleManager.instance.battleCamera;
 		{
-			battleCamera.SetDistance(CamDist2);
+			battleCamera.SetDistance(CamDistWide);
 			Vector3 offset = param.direction * param.distance;
 			offset.z = 0f;
 			battleCamera.SetPos(param.caster.position + offset);
@@ -188,7 +188,7 @@ public static partial class SpecaEffects
 	{
 		BattleCamera battleCamera = BattleManager.instance.battleCamera;
 		{
-			battleCamera.SetDistance(CamDist2);
+			battleCamera.SetDistance(CamDistWide);
 			Vector3 offset = param.direction * param.distance;
 			offset.z = 0f;
 			battleCamera.SetPos(param.caster.position + offset);
@@ -251,7 +251,7 @@ public static partial class SpecaEffects
 		BattleCamera battleCamera = BattleManager.instance.battleCamera;
 		{
 			battleCamera.SetDistance(CamDistWide);
-			Vector3 position = param.caster.chara.footPosition + param.direction * param.distance;
+			Vector3 position = param.caster.position + param.direction * param.distance;
 			position.y += 1f;
 			battleCamera.SetPos(position);
 			
@@ -286,7 +286,7 @@ public static partial class SpecaEffects
 		BattleCamera battleCamera = BattleManager.instance.battleCamera;
 		{
 			battleCamera.SetDistance(CamDistWide);
-			Vector3 position = param.caster.chara.footPosition + param.direction * param.distance;
+			Vector3 position = param.caster.position + param.direction * param.distance;
 			position.y += 1f;
 			battleCamera.SetPos(position);
 			
@@ -299,16 +299,16 @@ public static partial class SpecaEffects
 	public static IEnumerator レイディアントトレジャーガン(SpecaBehaviour speca, Params param)
 	{
 		float counterFactor = 1f;
-		// Scans for the first target whose hp is below the caster's DEM and stops there. One such
-		// target is enough. With no targets or none below DEM, the factor stays at its starting
+		// Scans for the first target whose currentHP is below the caster's ATK and stops there. One
+		// such target is enough. With no targets or none below ATK, the factor stays at its starting
 		// value.
 		for (int n=0; n<(param.targets.Length); n++)
 		{
-			// DEM is read fresh each pass but does not change within the loop, so every target is
+			// ATK is read fresh each pass but does not change within the loop, so every target is
 			// compared against the same threshold.
-			int damage = param.caster.status.DEM;
+			int damage = param.caster.status.ATK;
 			
-			if (param.targets[n].hp < damage){
+			if (param.targets[n].currentHP < damage){
 				counterFactor = 1.25f;
 				break;
 			}
@@ -316,7 +316,7 @@ public static partial class SpecaEffects
 		
 		BattleCamera battleCamera = BattleManager.instance.battleCamera;
 		{
-			battleCamera.SetDistance(CamDist2);
+			battleCamera.SetDistance(CamDistWide);
 			Vector3 offset = param.direction * param.distance;
 			offset.z = 0f;
 			battleCamera.SetPos(param.caster.position + offset);
@@ -371,7 +371,7 @@ public static partial class SpecaEffects
 	{
 		BattleCamera battleCamera = BattleManager.instance.battleCamera;
 		{
-			battleCamera.SetDistance(CamDist2);
+			battleCamera.SetDistance(CamDistWide);
 			Vector3 offset = param.direction * param.distance;
 			offset.z = 0f;
 			battleCamera.SetPos(param.caster.position + offset);
@@ -386,7 +386,7 @@ public static partial class SpecaEffects
 	{
 		BattleCamera battleCamera = BattleManager.instance.battleCamera;
 		{
-			battleCamera.SetDistance(CamDist2);
+			battleCamera.SetDistance(CamDistWide);
 			Vector3 offset = param.direction * param.distance;
 			offset.z = 0f;
 			battleCamera.SetPos(param.caster.position + offset);
@@ -402,7 +402,7 @@ public static partial class SpecaEffects
 		BattleCamera battleCamera = BattleManager.instance.battleCamera;
 		{
 			battleCamera.SetDistance(CamDistWide);
-			Vector3 position = param.caster.chara.footPosition + param.direction * param.distance;
+			Vector3 position = param.caster.position + param.direction * param.distance;
 			position.y += 1f;
 			battleCamera.SetPos(position);
 			
@@ -465,14 +465,14 @@ public static partial class SpecaEffects
 	
 	public static IEnumerator 式走る(SpecaBehaviour speca, Params param)
 	{
-		// The factor drops from 0.5 to 0.25 when any target's hp is under DEM, halving the
+		// The factor drops from 0.5 to 0.25 when any target's currentHP is under ATK, halving the
 		// cooldown for a likely finishing blow.
 		float counterFactor = 0.5f;
 		for (int n=0; n<(param.targets.Length); n++)
 		{
-			int damage = param.caster.status.DEM;
+			int damage = param.caster.status.ATK;
 			
-			if (param.targets[n].hp < damage){
+			if (param.targets[n].currentHP < damage){
 				counterFactor = 0.25f;
 				break;
 			}
@@ -496,9 +496,9 @@ public static partial class SpecaEffects
 		float counterFactor = 0.5f;
 		for (int n=0; n<(param.targets.Length); n++)
 		{
-			int damage = param.caster.status.DEM;
+			int damage = param.caster.status.ATK;
 			
-			if (param.targets[n].hp < damage){
+			if (param.targets[n].currentHP < damage){
 				counterFactor = 0.25f;
 				break;
 			}
@@ -634,11 +634,11 @@ public static partial class SpecaEffects
 			
 			// Null party slots are skipped. Each shown member adds 0.1 s, so a full party
 			// lengthens the effect before the heal applies.
-			foreach (PartyBehaviour pb in BattleManager.instance.partyMems){
+			foreach (PartyBehaviour pb in BattleManager.instance.AllParties(param.caster.teamID)){
 				if (pb==null)
 					continue;
 				
-				SummonEffect("Music3", pb.chara, 0.8f);
+				SummonEffect("Music3", pb.leaderChar, 0.8f);
 				
 				yield return new WaitForSeconds(0.1f);
 			}
@@ -647,14 +647,14 @@ public static partial class SpecaEffects
 		}
 		
 		// The heal follows the visuals and runs only for a controlled caster. Null slots are
-		// skipped again because partyMems is walked a second time.
+		// skipped again because the team is walked a second time.
 		if (param.caster.isUnderControl){
-			foreach (PartyBehaviour pb in BattleManager.instance.partyMems){
+			foreach (PartyBehaviour pb in BattleManager.instance.AllParties(param.caster.teamID)){
 				if (pb==null)
 					continue;
 				
 				// INT 50 heals 50 × 0.1 + 10 = 15.
-				HealHP(param.caster, pb.profile, param.caster.status.INT * 0.1f + 10f);
+				pb.Heal(param.caster, (int)(param.caster.status.INT * 0.1f + 10f));
 			}
 		}
 		
@@ -676,10 +676,10 @@ public static partial class SpecaEffects
 			battleCamera.SetPos(position);
 			yield return new WaitForSeconds(0.2f);
 			
-			foreach (PartyBehaviour pb in BattleManager.instance.partyMems){
+			foreach (PartyBehaviour pb in BattleManager.instance.AllParties(param.caster.teamID)){
 				if (pb==null) continue;
 				
-				SummonEffect("Ritual1", pb.chara, 0.8f);
+				SummonEffect("Ritual1", pb.leaderChar, 0.8f);
 				
 				yield return new WaitForSeconds(0.1f);
 			}
@@ -688,11 +688,12 @@ public static partial class SpecaEffects
 		}
 		
 		if (param.caster.isUnderControl){
-			foreach (PartyBehaviour pb in BattleManager.instance.partyMems){
+			foreach (PartyBehaviour pb in BattleManager.instance.AllParties(param.caster.teamID)){
 				if (pb==null) continue;
 				
-				// The SP heal is 4 percent of amount. INT 40 gives (10 + 40) × 0.04 = 2.
-				HealSP(param.caster, pb.profile, amount * 0.04f);
+				// The speca power gain for the member's team is 4 percent of amount. INT 40 gives
+				// (10 + 40) × 0.04 = 2.
+				BattleManager.instance.AddSpecaPower(pb.teamID, amount * 0.04f);
 			}
 		}
 		
@@ -708,12 +709,12 @@ public static partial class SpecaEffects
 			
 			yield return new WaitForSeconds(0.2f);
 			
-			foreach (PartyBehaviour pb in BattleManager.instance.partyMems){
+			foreach (PartyBehaviour pb in BattleManager.instance.AllParties(param.caster.teamID)){
 				if (pb==null)
 					continue;
 				
 				
-				SummonEffect("Music4", pb.chara, 0.8f);
+				SummonEffect("Music4", pb.leaderChar, 0.8f);
 				
 				yield return new WaitForSeconds(0.1f);
 			}
@@ -737,8 +738,8 @@ public static partial class SpecaEffects
 		// This uses the same finisher scan, but it starts at 0.75 and drops to 0.5.
 		float counterFactor = 0.75f;
 		for (int n=0; n<(param.targets.Length); n++){
-			int damage = param.caster.status.DEM;
-			if (param.targets[n].hp < damage){
+			int damage = param.caster.status.ATK;
+			if (param.targets[n].currentHP < damage){
 				counterFactor = 0.5f;
 				break;
 			}
@@ -761,8 +762,8 @@ public static partial class SpecaEffects
 	{
 		float counterFactor = 0.5f;
 		for (int n=0; n<(param.targets.Length); n++){
-			int damage = param.caster.status.DEM;
-			if (param.targets[n].hp < damage){
+			int damage = param.caster.status.ATK;
+			if (param.targets[n].currentHP < damage){
 				counterFactor = 0.25f;
 				break;
 			}
@@ -771,7 +772,7 @@ public static partial class SpecaEffects
 		BattleCamera battleCamera = BattleManager.instance.battleCamera;
 		{
 			battleCamera.SetDistance(CamDistWide);
-			Vector3 position = param.caster.chara.footPosition + param.direction * param.distance;
+			Vector3 position = param.caster.position + param.direction * param.distance;
 			position.y += 1f;
 			battleCamera.SetPos(position);
 			
@@ -783,13 +784,13 @@ public static partial class SpecaEffects
 	
 	public static IEnumerator 閃々散華(SpecaBehaviour speca, Params param)
 	{
-		// AGI adds 0.001 per point to either base. AGI 200 gives 0.75 + 0.2 = 0.95, or 0.5 + 0.2 =
-		// 0.7 when a target is below DEM.
-		float counterFactor = 0.75f + (param.caster.status.AGI * 0.1f /100f);
+		// SPD adds 0.001 per point to either base. SPD 10 gives 0.75 + 0.01 = 0.76, or 0.5 + 0.01 =
+		// 0.51 when a target is below ATK.
+		float counterFactor = 0.75f + (param.caster.status.SPD * 0.1f /100f);
 		for (int n=0; n<(param.targets.Length); n++){
-			int damage = param.caster.status.DEM;
-			if (param.targets[n].hp < damage){
-				counterFactor = 0.5f + (param.caster.status.AGI * 0.1f /100f);
+			int damage = param.caster.status.ATK;
+			if (param.targets[n].currentHP < damage){
+				counterFactor = 0.5f + (param.caster.status.SPD * 0.1f /100f);
 				break;
 			}
 		}
@@ -798,7 +799,7 @@ public static partial class SpecaEffects
 		{
 			battleCamera.SetDistance(CamDistWide);
 			
-			Vector3 position = param.caster.chara.footPosition + param.direction * param.distance;
+			Vector3 position = param.caster.position + param.direction * param.distance;
 			position.y += 1f;
 			
 			battleCamera.SetPos(position);
@@ -813,8 +814,8 @@ public static partial class SpecaEffects
 	{
 		float counterFactor = 0.75f;
 		for (int n=0; n<(param.targets.Length); n++){
-			int damage = param.caster.status.DEM;
-			if (param.targets[n].hp < damage){
+			int damage = param.caster.status.ATK;
+			if (param.targets[n].currentHP < damage){
 				counterFactor = 0.5f;
 				break;
 			}
@@ -881,14 +882,14 @@ public static partial class SpecaEffects
 		
 		// Buffs are applied one member at a time with a LongEffectTime gap. The cooldown starts
 		// only after every non-null member has been handled.
-		foreach (PartyBehaviour pb in BattleManager.instance.partyMems){
+		foreach (PartyBehaviour pb in BattleManager.instance.AllParties(param.caster.teamID)){
 			if (pb==null)
 				continue;
 			
-			SummonEffect("Nice", pb.chara, 0.8f);
-			// Each member gets the same buff with the fixed arguments 3 and 60. These do not scale
-			// with INT.
-			BuffBajyo(param.caster, pb.profile, 3, 60);
+			SummonEffect("Nice", pb.leaderChar, 0.8f);
+			// Each member gets the same SPD +3 for 60 s (the mounted-speed buff). These do not
+			// scale with INT.
+			pb.AddBuff<BuffSPD>(param.caster, 3, 60);
 			
 			yield return new WaitForSeconds(LongEffectTime);
 		}
@@ -910,13 +911,13 @@ public static partial class SpecaEffects
 			yield return new WaitForSeconds(DefaultEffectTime);
 		}
 		
-		foreach (PartyBehaviour pb in BattleManager.instance.partyMems){
+		foreach (PartyBehaviour pb in BattleManager.instance.AllParties(param.caster.teamID)){
 			if (pb==null)
 				continue;
 			
-			SummonEffect("Seal1", pb.chara, 0.8f);
+			SummonEffect("Seal1", pb.leaderChar, 0.8f);
 			// Every member receives -15 for the computed duration.
-			BuffDanmaku(param.caster, pb.profile, -15, duration);
+			pb.AddBuff<BuffDanmakuKekkai>(param.caster, -15, duration);
 			
 			yield return new WaitForSeconds(LongEffectTime);
 		}
@@ -962,25 +963,25 @@ public static partial class SpecaEffects
 		
 		if (isPositive)
 		{
-			foreach (PartyBehaviour pb in BattleManager.instance.partyMems){
+			foreach (PartyBehaviour pb in BattleManager.instance.AllParties(param.caster.teamID)){
 				if (pb==null)
 					continue;
 				
-				SummonEffect("EffectEkimu3", pb.chara, 0.8f);
+				SummonEffect("EffectEkimu3", pb.leaderChar, 0.8f);
 				// The message is shown once per non-null member, not once per cast.
 				SkillMsgNormal(param.caster, param.casterChar, "誘蛾");
-				BuffPositive(param.caster, pb.profile, duration);
+				BuffPositive(param.caster, pb, duration);
 				
 				yield return new WaitForSeconds(LongEffectTime);
 			}
 		}else{
-			foreach (PartyBehaviour pb in BattleManager.instance.partyMems){
+			foreach (PartyBehaviour pb in BattleManager.instance.AllParties(param.caster.teamID)){
 				if (pb==null)
 					continue;
 				
-				SummonEffect("EffectEkimu1", pb.chara, 0.8f);
+				SummonEffect("EffectEkimu1", pb.leaderChar, 0.8f);
 				SkillMsgNormal(param.caster, param.casterChar, "呪殺");
-				BuffNegativeCharmStun(param.caster, pb.profile, duration);
+				pb.AddBuff<DebuffStun>(param.caster, 0, duration);
 				
 				yield return new WaitForSeconds(LongEffectTime);
 			}
@@ -1003,12 +1004,12 @@ public static partial class SpecaEffects
 			yield return new WaitForSeconds(DefaultEffectTime);
 		}
 		
-		foreach (PartyBehaviour pb in BattleManager.instance.partyMems){
+		foreach (PartyBehaviour pb in BattleManager.instance.AllParties(param.caster.teamID)){
 			if (pb==null)
 				continue;
 			// The message repeats for each member, each time paired with that member's buff.
 			SkillMsgNormal(param.caster, param.casterChar, "百万同一鬼");
-			BuffSheep(param.caster, pb.profile, duration);
+			pb.AddBuff<DebuffPanic>(param.caster, 0, duration);
 			
 			yield return new WaitForSeconds(LongEffectTime);
 		}

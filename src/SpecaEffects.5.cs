@@ -3,7 +3,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using P2T;
 
 /// <summary>
 /// Script for speca effects. Later, maybe speca effect scripts should directly specify which parameters there is. For now, they just mostly use the parameters in SpecaEffects.Params

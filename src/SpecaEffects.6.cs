@@ -198,7 +198,7 @@ public static partial class SpecaEffects
             {
                 // 全パーティ大量回復＋持久力強化
                 target.Heal(param.caster, 250, true);
-                target.AddBuff<BuffFazioli>(param.caster, time: time);
+                target.AddBuff<BuffFazioli>(param.caster, duration: time);
             }
             else if (level == 2)
             {
@@ -237,7 +237,7 @@ public static partial class SpecaEffects
             if (level >= 3)
             {
                 // 全パーティ強化（行動速度上げ＋被ダメージ減少＋幻影）
-                target.AddBuff<BuffHinoPhantasm>(param.caster, power: 0, time: time);
+                target.AddBuff<BuffHinoPhantasm>(param.caster, amount: 0, duration: time);
             }
             else if (level == 2)
             {

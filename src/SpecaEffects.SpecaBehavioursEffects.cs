@@ -80,7 +80,7 @@ public static partial class SpecaEffects
 				SpecaDefenseCritical.Apply(target, 1, BattleManager.CALC_TIME(170));
 			} else if (level == 2) {
 				// ゲームデータは減算値
-				target.AddBuff<ReductionCR>(5, 5, BattleManager.CALC_TIME(170));
+				target.AddBuff<ReductionCR>(param.caster, 5, BattleManager.CALC_TIME(170));
 			} else {
 				target.AddBuff<DebuffDEF>(param.caster, 6);
 			}
@@ -98,7 +98,7 @@ public static partial class SpecaEffects
 			if (level >= 3) {
 				SpecaRandomCritical.Apply(target, 2, BattleManager.CALC_TIME(170));
 			} else if (level == 2) {
-				target.AddBuff<AdvantageOnTime>(20, 10, BattleManager.CALC_TIME(170));
+				target.AddBuff<AdvantageOnTime>(param.caster, 20, BattleManager.CALC_TIME(170));
 			} else {
 				target.AddBuff<BuffCR>(param.caster, 10, BattleManager.CALC_TIME(170));
 			}

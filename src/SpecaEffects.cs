@@ -1,6 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
-using UTG;
+using JALDADOR;
 using UnityEngine;
 
 public static partial class SpecaEffects
@@ -51,7 +51,7 @@ public static partial class SpecaEffects
 			// fxID must be a valid index into that list, or the lookup throws before anything is
 			// spawned.
 			var creatureSpawned
-				= UTG.Utils.Instantiate<CreatureBehaviour>(param.casterChar.specaFx[fxID],
+				= JALDADOR.Utils.Instantiate<CreatureBehaviour>(param.casterChar.specaFx[fxID],
 									pos,
 									rot);
 			
@@ -86,7 +86,7 @@ public static partial class SpecaEffects
 		{
 			// fxID must be a valid index into the casting character's specaFx list.
 			var trapSpawned
-				= UTG.Utils.Instantiate<TrapObjectBehaviour>(param.casterChar.specaFx[fxID],
+				= JALDADOR.Utils.Instantiate<TrapObjectBehaviour>(param.casterChar.specaFx[fxID],
 									pos,
 									rot);
 

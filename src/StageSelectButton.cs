@@ -23,7 +23,7 @@ public class StageSelectButton : MonoBehaviour
 	{
 		// In network modes only the server may open the stage list; clients just mirror the synced
 		// choice.
-		if (battleData.gameMode >= BattleData.GameMode.Client && !Network.isServer)
+		if (battleData.gameMode >= BattleData.GameMode.MultiTest && !Network.isServer)
 		{
 			selectedStage.isEnabled = false;
 		}
@@ -59,7 +59,7 @@ public class StageSelectButton : MonoBehaviour
 		// 6 is the length of the "Stage " prefix, e.g. "Stage Forest" becomes "Forest".
 		battleData.sceneName = sender.spriteName.Remove(0, 6);
 		
-		if (battleData.gameMode >= BattleData.GameMode.Client)
+		if (battleData.gameMode >= BattleData.GameMode.MultiTest)
 		{
 			NetworkManager.SyncStageSelect();
 		}

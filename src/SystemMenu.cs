@@ -225,7 +225,7 @@ public class SystemMenu : MonoBehaviour
 			EventDelegate.Add( instance.dialogButton.onClick, new EventDelegate(callback) );
 		}
 	}
-	public static void ShowYesNoDialog(string title, string content, string yesButton, EventDelegate.Callback yesCallback, string noButton, EventDelegate.Callback noCallback)
+	public static void ShowYesNoDialog(string title, string content, string yesButton, EventDelegate.Callback yesCallback, string noButton, EventDelegate.Callback noCallback = null)
 	{
 		if(instance == null)
 		{

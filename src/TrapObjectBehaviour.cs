@@ -1,6 +1,5 @@
 using System.Collections;
 
-using UTG = UTGameManager;
 
 /// <summary>
 /// Base class for timed area objects. The owner counts down the lifetime and broadcasts death; each
@@ -16,6 +15,8 @@ public abstract class TrapObjectBehaviour : NetworkActor
 
     protected abstract void OnInitialize();
     protected abstract void OnUpdate();
+
+    public UnityEngine.Vector3 position { get { return transform.position; } }
     protected abstract IEnumerator DieCoroutine();
 
     public int timeRemain
@@ -93,7 +94,7 @@ public abstract class TrapObjectBehaviour : NetworkActor
 
         if (isUnderControl)
         {
-            UTG.NetworkUtility.RPC(this, UnityEngine.RPCMode.All, OnGameOver);
+            JALDADOR.NetworkUtility.RPC(this, UnityEngine.RPCMode.All, OnGameOver);
         }
     }
 

@@ -3,7 +3,6 @@ using System.Linq;
 
 using Random = UnityEngine.Random;
 
-using UTG = UTGameManager;
 
 public class VolcanoFireBehaviour : TrapObjectBehaviour
 {

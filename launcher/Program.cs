@@ -1,0 +1,207 @@
+// The start: the Unity player's part and no more. It loads the first scene (or the one named on
+// the command line, as pressing Play on one scene in the editor), runs frames at 60 a second in real
+// time, turns typed lines into the player's mouse and keys, and prints the screen.
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Globalization;
+using System.Linq;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+static class Program
+{
+    const float FrameTime = 1f / 60f;
+    static float waitUntil;
+
+    static int Main(string[] args)
+    {
+        Console.OutputEncoding = System.Text.Encoding.UTF8;
+        // The documents folder (where the game keeps its save) exists in a user's home, as on a desktop.
+        System.IO.Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) + "/Documents");
+        Engine.urlOpened += url => Console.WriteLine("[open url] " + url);
+        Scenes.Register();
+        SceneManager.LoadScene(args.Length > 0 ? args[0] : "Logo");
+
+        var lines = new BlockingCollection<string>();
+        var reader = new Thread(() =>
+        {
+            string line;
+            while ((line = Console.In.ReadLine()) != null) lines.Add(line);
+            lines.Add("quit");
+        });
+        reader.IsBackground = true;
+        reader.Start();
+
+        var clock = Stopwatch.StartNew();
+        double next = 0;
+        while (!Engine.quitRequested)
+        {
+            while (Time.realtimeSinceStartup >= waitUntil && lines.TryTake(out var line))
+            {
+                try
+                {
+                    Run(line.Trim());
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine("! " + e.Message);
+                }
+                if (Engine.quitRequested) break;
+            }
+            if (Engine.quitRequested) break;
+            Engine.Step(FrameTime);
+            next += FrameTime;
+            var ahead = next - clock.Elapsed.TotalSeconds;
+            if (ahead > 0) Thread.Sleep(TimeSpan.FromSeconds(ahead));
+        }
+        return 0;
+    }
+
+    static void Run(string line)
+    {
+        if (line.Length == 0 || line.StartsWith("#")) return;
+        var words = line.Split(' ', 2);
+        var rest = words.Length > 1 ? words[1].Trim() : "";
+        switch (words[0])
+        {
+            case "quit": Engine.quitRequested = true; break;
+            case "wait": waitUntil = Time.realtimeSinceStartup + Number(rest); break;
+            case "show": Show(); break;
+            case "click": Click(Find(rest), -1, "OnClick"); break;
+            case "rclick": Click(Find(rest), -2, "OnClick"); break;
+            case "dclick": Click(Find(rest), -1, "OnDoubleClick"); break;
+            case "hover":
+                Find(rest).SendMessage("OnHover", true, SendMessageOptions.DontRequireReceiver);
+                break;
+            case "drag":
+            {
+                var (from, to) = Split(rest);
+                var a = Find(from);
+                var b = Find(to);
+                UICamera.currentTouchID = -1;
+                a.SendMessage("OnDragStart", SendMessageOptions.DontRequireReceiver);
+                b.SendMessage("OnDragOver", a, SendMessageOptions.DontRequireReceiver);
+                b.SendMessage("OnDrop", a, SendMessageOptions.DontRequireReceiver);
+                a.SendMessage("OnDragEnd", SendMessageOptions.DontRequireReceiver);
+                break;
+            }
+            case "type":
+            {
+                var (name, text) = Split(rest);
+                Find(name).GetComponent<UIInput>().value = text;
+                break;
+            }
+            case "submit": Find(rest).SendMessage("OnSubmit", SendMessageOptions.DontRequireReceiver); break;
+            case "toggle":
+            {
+                var (name, state) = Split(rest);
+                Find(name).GetComponent<UIToggle>().value = state == "on";
+                break;
+            }
+            case "slide":
+            {
+                var (name, value) = Split(rest);
+                Find(name).GetComponent<UISlider>().value = Number(value);
+                break;
+            }
+            case "pick":
+            {
+                var (name, item) = Split(rest);
+                Find(name).GetComponent<UIPopupList>().value = item;
+                break;
+            }
+            case "key":
+                if (Enum.TryParse<KeyCode>(rest, out var key)) Engine.PressKey(key);
+                else Engine.PressButton(rest);
+                break;
+            case "mouse":
+            {
+                var (x, z) = Split(rest);
+                var camera = Camera.main;
+                if (!camera) throw new Exception("no camera");
+                Engine.SetMousePosition(camera.WorldToScreenPoint(new Vector3(Number(x), 0f, Number(z))));
+                break;
+            }
+            default: Console.WriteLine("! unknown command: " + words[0]); break;
+        }
+    }
+
+    static (string, string) Split(string text)
+    {
+        // A name with spaces can be quoted: "Stage Button" on
+        if (text.StartsWith("\""))
+        {
+            var end = text.IndexOf('"', 1);
+            return (text.Substring(1, end - 1), text.Substring(end + 1).Trim());
+        }
+        var words = text.Split(' ', 2);
+        return (words[0], words.Length > 1 ? words[1].Trim() : "");
+    }
+
+    static float Number(string text)
+    {
+        return float.Parse(text, CultureInfo.InvariantCulture);
+    }
+
+    static string PathOf(GameObject go)
+    {
+        var t = go.transform;
+        var path = go.name;
+        while ((t = t.parent) != null) path = t.name + "/" + path;
+        return path;
+    }
+
+    /// <summary>
+    /// An active GameObject by name or by the end of its path.
+    /// </summary>
+    static GameObject Find(string name)
+    {
+        name = name.Trim('"');
+        var found = Engine.AllObjects().Where(g => g.activeInHierarchy
+            && (g.name == name || PathOf(g) == name || PathOf(g).EndsWith("/" + name))).ToList();
+        if (found.Count == 0) throw new Exception("not found: " + name);
+        return found[found.Count - 1];
+    }
+
+    static void Click(GameObject go, int touchID, string message)
+    {
+        var button = go.GetComponent<UIButton>();
+        if (button && !button.isEnabled)
+        {
+            Console.WriteLine("(disabled) " + go.name);
+            return;
+        }
+        UICamera.currentTouchID = touchID;
+        go.SendMessage(message, SendMessageOptions.DontRequireReceiver);
+        UICamera.currentTouchID = -1;
+    }
+
+    /// <summary>
+    /// Prints the visible widgets of the screen.
+    /// </summary>
+    static void Show()
+    {
+        Console.WriteLine("== " + SceneManager.GetActiveScene().name);
+        foreach (var go in Engine.AllObjects().Where(g => g.activeInHierarchy))
+        {
+            var parts = new System.Collections.Generic.List<string>();
+            var label = go.GetComponent<UILabel>();
+            if (label && label.enabled && !string.IsNullOrEmpty(label.text)) parts.Add("\"" + label.text.Replace("\n", "\\n") + "\"");
+            var button = go.GetComponent<UIButton>();
+            if (button) parts.Add(button.isEnabled ? "[button]" : "[button, disabled]");
+            var input = go.GetComponent<UIInput>();
+            if (input) parts.Add("[input \"" + input.value + "\"]");
+            var toggle = go.GetComponent<UIToggle>();
+            if (toggle) parts.Add(toggle.value ? "[on]" : "[off]");
+            var slider = go.GetComponent<UISlider>();
+            if (slider) parts.Add("[slider " + slider.value.ToString("0.00", CultureInfo.InvariantCulture) + "]");
+            var popup = go.GetComponent<UIPopupList>();
+            if (popup) parts.Add("[pick " + popup.value + ": " + string.Join(", ", popup.items) + "]");
+            var sprite = go.GetComponent<UISprite>();
+            if (sprite && sprite.fillAmount < 1f) parts.Add("[gauge " + sprite.fillAmount.ToString("0.00", CultureInfo.InvariantCulture) + "]");
+            if (parts.Count > 0) Console.WriteLine(PathOf(go) + " " + string.Join(" ", parts));
+        }
+    }
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// DeckData.Validate の結果.
+/// </summary>
+public enum DeckError
+{
+	NoError,
+	CostOver,
+	NotEnough,
+}
