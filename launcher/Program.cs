@@ -178,6 +178,11 @@ static class Program
         UICamera.currentTouchID = -1;
     }
 
+    static string Quote(UILabel label)
+    {
+        return label ? "\"" + (label.text ?? "").Replace("\n", "\\n") + "\"" : "";
+    }
+
     /// <summary>
     /// Prints the visible widgets of the screen.
     /// </summary>
@@ -187,14 +192,17 @@ static class Program
         foreach (var go in Engine.AllObjects().Where(g => g.activeInHierarchy))
         {
             var parts = new System.Collections.Generic.List<string>();
+            // A button's or toggle's own label is printed on its line.
+            var parent = go.transform.parent;
+            var owned = parent && (parent.GetComponent<UIButton>() || parent.GetComponent<UIToggle>());
             var label = go.GetComponent<UILabel>();
-            if (label && label.enabled && !string.IsNullOrEmpty(label.text)) parts.Add("\"" + label.text.Replace("\n", "\\n") + "\"");
+            if (label && label.enabled && !owned && !string.IsNullOrEmpty(label.text)) parts.Add(Quote(label));
             var button = go.GetComponent<UIButton>();
-            if (button) parts.Add(button.isEnabled ? "[button]" : "[button, disabled]");
+            if (button) parts.Add((button.isEnabled ? "[button " : "[button, disabled ") + Quote(go.GetComponentInChildren<UILabel>()) + "]");
             var input = go.GetComponent<UIInput>();
             if (input) parts.Add("[input \"" + input.value + "\"]");
             var toggle = go.GetComponent<UIToggle>();
-            if (toggle) parts.Add(toggle.value ? "[on]" : "[off]");
+            if (toggle) parts.Add((toggle.value ? "[on " : "[off ") + Quote(go.GetComponentInChildren<UILabel>()) + "]");
             var slider = go.GetComponent<UISlider>();
             if (slider) parts.Add("[slider " + slider.value.ToString("0.00", CultureInfo.InvariantCulture) + "]");
             var popup = go.GetComponent<UIPopupList>();

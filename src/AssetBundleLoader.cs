@@ -9,6 +9,8 @@ using UnityEngine;
 public static class AssetBundleLoader
 {
 	static bool commonLoaded;
+	// 読み込んだ複製の置き場: 動かさず、シーンをまたいで残す (Matching で読んで戦闘で使う)
+	static GameObject loaded;
 
 	/// <summary>
 	/// キャラクター間で共有する共通 AssetBundle (フォント) を読み込む.
@@ -28,7 +30,15 @@ public static class AssetBundleLoader
 			Debug.LogError("AssetBundle not found: " + assetName);
 			yield break;
 		}
-		onLoaded(UnityEngine.Object.Instantiate((GameObject)request.asset));
+		if (!loaded)
+		{
+			loaded = new GameObject("AssetBundles");
+			loaded.SetActive(false);
+			UnityEngine.Object.DontDestroyOnLoad(loaded);
+		}
+		var copy = UnityEngine.Object.Instantiate((GameObject)request.asset);
+		copy.transform.SetParent(loaded.transform, false);
+		onLoaded(copy);
 	}
 
 	/// <summary>

@@ -226,12 +226,10 @@ public class EndGameCutin : MonoBehaviour
 					yield return a.Current;
 				}
 			}
-			else {
-				StageDB.GotoScene("Scenario");
-				// Victory saves progress after the scene change; defeat and draw reload the save
-				// instead.
-				SaveData.Save();
-			}
+			StageDB.GotoScene("Scenario");
+			// Victory, with or without a Win event, saves progress after the scene change; defeat
+			// and draw reload the save instead.
+			SaveData.Save();
 		}
 		else {
 			// Other offline modes without an event manager stay in the battle scene.

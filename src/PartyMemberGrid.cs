@@ -117,9 +117,9 @@ public class PartyMemberGrid : UIGrid, IComparer<Transform>
 	{
 		// Rows are kept by their y position, top first, and the comparer only orders items within
 		// the same y.
-		var sorted = list.OrderByDescending(t => t.localPosition.y).ThenBy(t => t, this);
+		var sorted = list.OrderByDescending(t => t.localPosition.y).ThenBy(t => t, this).ToArray();
 		list.Clear();
-		list.AddRange(sorted.ToArray());
+		list.AddRange(sorted);
 	}
 
 	public int Compare(Transform x, Transform y)

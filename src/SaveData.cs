@@ -688,7 +688,7 @@ public static class SaveData {
     public static void UnlockChapter(int scenarioID, int chapterID, bool unlock = true) {
         short index = (short)(scenarioID - 1);
         instance.chapterFlags[index, chapterID - 1] = unlock;
-        isDirty = instance.chapterFlags.isDirty;
+        isDirty |= instance.chapterFlags.isDirty;
     }
 
     public static bool WasChapterUnlocked(int scenarioID, int chapterID) {
@@ -710,7 +710,7 @@ public static class SaveData {
     public static void OpenAchivement(int scenarioID, int chapterID, int triggerID, bool open) {
         short key = SaveInstance.CalcTriggerKey(scenarioID, chapterID);
         instance.triggerFlags[key, triggerID - 1] = open;
-        isDirty = instance.triggerFlags.isDirty;
+        isDirty |= instance.triggerFlags.isDirty;
     }
 #endregion
 }
