@@ -81,10 +81,11 @@ static class Program
                 var a = Find(from);
                 var b = Find(to);
                 UICamera.currentTouchID = -1;
+                // NGUI's order: over the target, the drag ends, then the drop lands.
                 a.SendMessage("OnDragStart", SendMessageOptions.DontRequireReceiver);
                 b.SendMessage("OnDragOver", a, SendMessageOptions.DontRequireReceiver);
-                b.SendMessage("OnDrop", a, SendMessageOptions.DontRequireReceiver);
                 a.SendMessage("OnDragEnd", SendMessageOptions.DontRequireReceiver);
+                b.SendMessage("OnDrop", a, SendMessageOptions.DontRequireReceiver);
                 break;
             }
             case "type":

@@ -129,7 +129,6 @@ public class AIManager : MonoBehaviour
 			this.difficulty = Mathf.Clamp(battleData.AIDifficulty, 1, DifficultyMax);
 		this.allies = batman.AllParties(teamID).ToArray();
 		this.enemies = batman.AllParties(1 - teamID).ToArray();
-		this.powerSpot = FindObjectOfType<PowerSpotBehaviour>();
 		transform.SetParent(batman.transform, false);
 	}
 
@@ -137,6 +136,8 @@ public class AIManager : MonoBehaviour
 	{
 		while (BattleTime.isPaused)
 			yield return null;
+		// The power spot is created after the AI in the opening, so it is looked up here.
+		this.powerSpot = FindObjectOfType<PowerSpotBehaviour>();
 
 		foreach (PartyBehaviour party in batman.AllParties(teamID))
 		{

@@ -152,7 +152,7 @@ public sealed class BattleCharDash : ExclusiveBattleCharState
             transform.rotation = Quaternion.RotateTowards(transform.rotation, Quaternion.LookRotation(offset), BattleTime.deltaTime * 1080f);
             yield return null;
 
-            if (party.moveState || party.followState)
+            if (party.isDead)
             {
                 // 撃破された場合はExitState()が呼ばれているので処理を終了する
                 yield break;

@@ -109,9 +109,13 @@ public sealed class BuffCritical : Buff {
 public sealed class BuffDaikekkai : BuffBase {
 	private GameObject fx = null;
 
+	protected override void OnInitialize() {
+		victim.status.damageAbsorb += 70;
+	}
+
 	protected override void OnDestroy() {
 		if (! BattleManager.exists) return;
-		// Removes the 70 absorb; this class never adds it, so whatever applies the buff must.
+		// Removes the 70 absorb added in OnInitialize.
 		victim.status.damageAbsorb -= 70;
 
 		if (fx) UnityEngine.Object.Destroy(fx);

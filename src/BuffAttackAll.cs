@@ -23,6 +23,13 @@ public abstract class BuffAttackAll : UberBuff {
 	protected virtual void AttackOutpost(OutpostBehaviour target) {
 	}
 	
+	protected override void OnInitialize() {
+		base.OnInitialize();
+		// The strike effect is the caster's first effect prefab, carried by the holder.
+		fx = UnityEngine.Object.Instantiate(casterChar.specaFx[0]);
+		victimParty.AddFx(fx,false);
+	}
+	
 	protected override void OnDestroy() {
 		if(!BattleManager.exists) {
 			return;

@@ -29,6 +29,11 @@ public abstract class BuffRitualBoundary : BuffBase
 	#endregion
 
 	#region Overridable Methods
+	protected override void OnInitialize()
+	{
+		batman = BattleManager.instance;
+	}
+
 	protected override void OnDestroy()
 	{
 		// Skipped when the battle manager is gone, since parties and their effects are being torn

@@ -55,10 +55,11 @@ public abstract class NetworkBehaviour : MonoBehaviour
 		return players.ContainsKey(player);
 	}
 
+	/// <summary>SaveData.teamName と同じく体験版のプレイヤーには "*" が付く.</summary>
 	public string GetTeamName(NetworkPlayer player)
 	{
 		Player p;
-		return players.TryGetValue(player, out p) ? p.data.teamName : null;
+		return players.TryGetValue(player, out p) ? p.data.teamName + (p.isDemo ? "*" : "") : null;
 	}
 
 	/// <summary>0 or 1 for a battle player, 2 for anyone else.</summary>
@@ -136,12 +137,13 @@ public abstract class NetworkBehaviour : MonoBehaviour
 		BroadcastRPC("SetBattlePlayerRP", player, slot, assign ? 1 : 0);
 	}
 
-	// スロットの出し入れ。自分が入ったら操作チームもそれに合わせる
+	// スロットの出し入れ。入った人のチーム名を対戦の表示に使い、自分が入ったら操作チームもそれに合わせる
 	[RPC]
 	void SetBattlePlayerRP(NetworkPlayer player, int slot, int assign)
 	{
 		isAssigned[slot] = assign != 0;
 		battlePlayers[slot] = player;
+		if (assign != 0) netman.battleData.teamName[slot] = GetTeamName(player);
 		SoundManager.PlaySE(assign != 0 ? netman.assignBattlePlayerSE : netman.resignBattlePlayerSE);
 		if (player == Network.player) {
 			netman.battleData.controllerType = assign != 0 ? (BattleData.ControllerType)slot : BattleData.ControllerType.Spectator;

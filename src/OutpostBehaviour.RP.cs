@@ -2,8 +2,9 @@ using UnityEngine;
 
 public sealed partial class OutpostBehaviour
 {
-	// Outposts strike parties in their ring for this percentage of the party's max HP.
-	const int OutpostATK = 10;
+	// Outposts strike parties in their ring for this percentage of the party's max HP, the value
+	// PartyBehaviour.CalcDamage's comment gives (20 on 1000 max HP deals 200).
+	const int OutpostATK = 20;
 
 	[RPC]
 	void InitializeRP(int teamID, int partyID)

@@ -663,6 +663,8 @@ public sealed partial class PartyBehaviour : BattleActor {
 		// Remaining seconds count down as whole seconds. Example: exitTime 5, 2.7 s elapsed gives
 		// 5 - 2 = 3.
 		var remain = Mathf.Max(0, exitTime - Mathf.FloorToInt(BattleTime.time - exitTimerStart));
+		// MoveTo and Follow send their order after starting the exit, so the first check waits a frame.
+		yield return null;
 		while (true) {
 			// The countdown needs a move or follow order; cancelling that order stops the exit.
 			if (!moveState && !followState) {

@@ -37,6 +37,9 @@ public static partial class SpecaEffects
 			offset.z = 0f;
 			battleCamera.SetPos(param.caster.position + offset);
 			
+			if (param.caster.isUnderControl)
+				SpecaDamage(param, 200 + param.caster.status.INT * 3, 40 + param.caster.status.INT / 2);
+			
 			yield return new WaitForSeconds(DefaultEffectTime);
 		}
 		
@@ -58,10 +61,10 @@ public static partial class SpecaEffects
 			battleCamera.SetDistance(CamDistWide);
 			battleCamera.SetPos(position);
 			
-			// Only a caster under control places the trap. Camera and wait run for every caster,
-			// so the cooldown is set either way.
+			// Only a caster under control sets up the cage around itself (amount is the squared
+			// radius). Camera and wait run for every caster, so the cooldown is set either way.
 			if (param.caster.isUnderControl){
-				SetupTrap(param, Specaid.sakuya_secret_skill, position, Quaternion.identity, duration);
+				param.caster.AddBuff<BuffMaidBoundary>(param.caster, Mathf.FloorToInt(Mathf.Pow(speca.area.width_radius, 2f)), duration);
 			}
 			
 			yield return new WaitForSeconds(DefaultEffectTime);
@@ -73,15 +76,11 @@ public static partial class SpecaEffects
 	
 	public static IEnumerator 吸血鬼のカリスマ(SpecaBehaviour speca, Params param)
 	{
-		// INT 30 gives 20 + 10 = 30, which is used for both the summon's lifetime and the
-		// cooldown.
+		// INT 30 gives 20 + 10 = 30, which is used for both the buff's time and the cooldown.
 		int duration = 20 + param.caster.status.INT / 3;
 		
 		
 		Vector3 position = param.caster.position + param.direction * param.distance;
-		// LookRotation faces the summon along the aim direction. The trap effects that pass
-		// Quaternion.identity instead ignore aim.
-		Quaternion direction = Quaternion.LookRotation(param.direction);
 		
 		BattleCamera battleCamera = BattleManager.instance.battleCamera;
 		{
@@ -89,7 +88,7 @@ public static partial class SpecaEffects
 			battleCamera.SetPos(position);
 			
 			if (param.caster.isUnderControl){
-				SummonCreature(param, Specaid.remilia_charisma, position, direction, duration);
+				param.caster.AddBuff<BuffCharisma>(param.caster, 0, duration);
 			}
 			
 			yield return new WaitForSeconds(DefaultEffectTime);
@@ -109,6 +108,9 @@ public static partial class SpecaEffects
 			Vector3 position = param.caster.position + offset;
 			battleCamera.SetPos(Map.instance.TraceForward(position));
 			
+			if (param.caster.isUnderControl)
+				SpecaDamage(param, 400 + param.caster.status.INT * 3, 80 + param.caster.status.INT / 2);
+			
 			yield return new WaitForSeconds(LongEffectTime);
 		}
 		
@@ -117,6 +119,8 @@ public static partial class SpecaEffects
 	
 	public static IEnumerator 不夜城レッド(SpecaBehaviour speca, Params param)
 	{
+		int duration = 15 + param.caster.status.INT / 5;
+		
 		BattleCamera battleCamera = BattleManager.instance.battleCamera;
 		{
 			battleCamera.SetDistance(CamDistHigh);
@@ -126,10 +130,16 @@ public static partial class SpecaEffects
 			position.y += 1f;
 			battleCamera.SetPos(position);
 			
+			// The cross hits the enemies in it, and the caster is powered up for the duration.
+			if (param.caster.isUnderControl){
+				SpecaDamage(param, 300 + param.caster.status.INT * 3, 50 + param.caster.status.INT / 2);
+				param.caster.AddBuff<BuffFuyajouRed>(param.caster, 2, duration);
+			}
+			
 			yield return new WaitForSeconds(LongEffectTime);
 		}
 		
-		speca.SetCooldownTime(1f);
+		speca.SetCooldownTime(duration);
 	}
 	
 	public static IEnumerator そして誰もいなくなるか(SpecaBehaviour speca, Params param)
@@ -137,7 +147,6 @@ public static partial class SpecaEffects
 		int duration = 15 + param.caster.status.INT / 5;
 		
 		Vector3 position = param.caster.position + param.direction * param.distance;
-		Quaternion direction = Quaternion.LookRotation(param.direction);
 		
 		BattleCamera battleCamera = BattleManager.instance.battleCamera;
 		{
@@ -145,7 +154,7 @@ public static partial class SpecaEffects
 			battleCamera.SetPos(position);
 			
 			if (param.caster.isUnderControl){
-				SummonCreature(param, Specaid.meiling_nobody_end, position, direction, duration);
+				param.caster.AddBuff<BuffDareIna>(param.caster, 0, duration);
 			}
 			
 			yield return new WaitForSeconds(DefaultEffectTime);
@@ -156,6 +165,10 @@ public static partial class SpecaEffects
 	
 	public static IEnumerator 遊んでくれるの(SpecaBehaviour speca, Params param)
 	{
+		// The targets are taunted to attack the caster while a chain (specaFx[1]) binds them; the
+		// caster is powered up for the same time.
+		int duration = 10 + param.caster.status.INT / 5;
+		
 		BattleCamera battleCamera = BattleManager.instance.battleCamera;
 		{
 			battleCamera.SetDistance(CamDistWide);
@@ -163,10 +176,18 @@ public static partial class SpecaEffects
 			offset.z = 0f;
 			battleCamera.SetPos(param.caster.position + offset);
 			
+			if (param.caster.isUnderControl)
+				param.caster.AddBuff<BuffAsondeUp>(param.caster, 0, duration);
+			foreach (BattleActor target in param.targets){
+				JALDADOR.Utils.Instantiate<SpecaFxAsonde>(param.casterChar.specaFx[1]).Initialize(param.caster, target, duration);
+				if (param.caster.isUnderControl)
+					target.AddBuff<DebuffAsondeTaunt>(param.caster, 0, duration);
+			}
+			
 			yield return new WaitForSeconds(LongEffectTime);
 		}
 		
-		speca.SetCooldownTime(1f);
+		speca.SetCooldownTime(duration);
 	}
 	
 	public static IEnumerator 客星の明るすぎる夜(SpecaBehaviour speca, Params param)
@@ -263,20 +284,8 @@ public static partial class SpecaEffects
 	
 	public static IEnumerator 幽霊船永久停泊(SpecaBehaviour speca, Params param)
 	{
-		// A fixed cooldown that does not scale with any stat.
-		const int duration  = 15;
-		
-		BattleCamera battleCamera = BattleManager.instance.battleCamera;
-		{
-			battleCamera.SetDistance(CamDistWide);
-			Vector3 offset = param.direction * param.distance;
-			offset.z = 0f;
-			battleCamera.SetPos(param.caster.position + offset);
-			
-			yield return new WaitForSeconds(LongEffectTime);
-		}
-		
-		speca.SetCooldownTime(duration);
+		// 効果の本体は Speca201
+		return Speca201(speca, param);
 	}
 	
 	public static IEnumerator 毘天の弟子(SpecaBehaviour speca, Params param)
@@ -384,17 +393,8 @@ public static partial class SpecaEffects
 	
 	public static IEnumerator 平安京の悪夢(SpecaBehaviour speca, Params param)
 	{
-		BattleCamera battleCamera = BattleManager.instance.battleCamera;
-		{
-			battleCamera.SetDistance(CamDistWide);
-			Vector3 offset = param.direction * param.distance;
-			offset.z = 0f;
-			battleCamera.SetPos(param.caster.position + offset);
-			
-			yield return new WaitForSeconds(LongEffectTime);
-		}
-		
-		speca.SetCooldownTime(1f);
+		// 効果の本体は Speca209
+		return Speca209(speca, param);
 	}
 	
 	public static IEnumerator 仮面喪心舞暗黒能楽(SpecaBehaviour speca, Params param)
@@ -439,28 +439,8 @@ public static partial class SpecaEffects
 	
 	public static IEnumerator コールドスナップ(SpecaBehaviour speca, Params param)
 	{
-		const int duration  = 15;
-		
-		// The offset is flattened here, before the summon position is built. The summon spawns at
-		// the caster's depth, unlike the effects that use the raw direction.
-		Vector3 offset = param.direction * param.distance;
-		offset.z = 0f;
-		Vector3 position = param.caster.position + offset;
-		Quaternion direction = Quaternion.LookRotation(param.direction);
-		
-		BattleCamera battleCamera = BattleManager.instance.battleCamera;
-		{
-			battleCamera.SetDistance(CamDistSelf, true);
-			battleCamera.SetPos(position);
-			
-			if (param.caster.isUnderControl){
-				SummonCreature(param, Specaid.cirno_cold_snap, position, direction, duration);
-			}
-			
-			yield return new WaitForSeconds(DefaultEffectTime);
-		}
-		
-		speca.SetCooldownTime(duration);
+		// 効果の本体は Speca205
+		return Speca205(speca, param);
 	}
 	
 	public static IEnumerator 式走る(SpecaBehaviour speca, Params param)
@@ -596,13 +576,13 @@ public static partial class SpecaEffects
 	}
 	
 	/// <summary>
-	/// Shared helper for music-style effects. amount is computed once, before the wait, from INT at
-	/// cast time. For example, INT 20 gives 30. The action runs once per target after the
+	/// Shared helper for music-style effects. The concert level (1..3) is read once, before the
+	/// wait, after the cut-in has played the concert. The action runs once per target after the
 	/// animation, and only for a controlled caster.
 	/// </summary>
 	private static IEnumerator ApplyMusicEffect(SpecaBehaviour speca, Params param, Action<BattleActor, int> action)
 	{
-		int amount = 10 + param.caster.status.INT;
+		int amount = MusicTimer.Find(param.caster.teamID).level;
 		
 		BattleCamera battleCamera = BattleManager.instance.battleCamera;
 		{
@@ -625,112 +605,20 @@ public static partial class SpecaEffects
 	
 	public static IEnumerator グァルネリデルジェス(SpecaBehaviour speca, Params param)
 	{
-		BattleCamera battleCamera = BattleManager.instance.battleCamera;
-		{
-			battleCamera.SetDistance(CamDistWide);
-			battleCamera.SetPos(param.caster.position + new Vector3(0f, 0.5f, 0f));
-			// The short pause lets the camera settle before the per-member effects start.
-			yield return new WaitForSeconds(0.2f);
-			
-			// Null party slots are skipped. Each shown member adds 0.1 s, so a full party
-			// lengthens the effect before the heal applies.
-			foreach (PartyBehaviour pb in BattleManager.instance.AllParties(param.caster.teamID)){
-				if (pb==null)
-					continue;
-				
-				SummonEffect("Music3", pb.leaderChar, 0.8f);
-				
-				yield return new WaitForSeconds(0.1f);
-			}
-			
-			yield return new WaitForSeconds(DefaultEffectTime);
-		}
-		
-		// The heal follows the visuals and runs only for a controlled caster. Null slots are
-		// skipped again because the team is walked a second time.
-		if (param.caster.isUnderControl){
-			foreach (PartyBehaviour pb in BattleManager.instance.AllParties(param.caster.teamID)){
-				if (pb==null)
-					continue;
-				
-				// INT 50 heals 50 × 0.1 + 10 = 15.
-				pb.Heal(param.caster, (int)(param.caster.status.INT * 0.1f + 10f));
-			}
-		}
-		
-		speca.SetCooldownTime(1f);
+		// 効果の本体は Speca202
+		return Speca202(speca, param);
 	}
 
 	public static IEnumerator ヒノファンタズム(SpecaBehaviour speca, Params param)
 	{
-		// amount is taken before the wait, so INT changes during the animation do not affect it.
-		int amount = 10 + param.caster.status.INT;
-		
-		BattleCamera battleCamera = BattleManager.instance.battleCamera;
-		{		
-			battleCamera.SetDistance(CamDistWide);
-			// The focus moves up from the camera's current position, not the caster's, so the
-			// result depends on where the previous effect left the camera.
-			Vector3 position = battleCamera.pos;
-			position.y += 0.8f;
-			battleCamera.SetPos(position);
-			yield return new WaitForSeconds(0.2f);
-			
-			foreach (PartyBehaviour pb in BattleManager.instance.AllParties(param.caster.teamID)){
-				if (pb==null) continue;
-				
-				SummonEffect("Ritual1", pb.leaderChar, 0.8f);
-				
-				yield return new WaitForSeconds(0.1f);
-			}
-			
-			yield return new WaitForSeconds(DefaultEffectTime);
-		}
-		
-		if (param.caster.isUnderControl){
-			foreach (PartyBehaviour pb in BattleManager.instance.AllParties(param.caster.teamID)){
-				if (pb==null) continue;
-				
-				// The speca power gain for the member's team is 4 percent of amount. INT 40 gives
-				// (10 + 40) × 0.04 = 2.
-				BattleManager.instance.AddSpecaPower(pb.teamID, amount * 0.04f);
-			}
-		}
-		
-		speca.SetCooldownTime(1f);
+		// 効果の本体は Tactics_3_0
+		return Tactics_3_0(speca, param);
 	}
 	
 	public static IEnumerator ファツィオーリ冥奏(SpecaBehaviour speca, Params param)
 	{
-		BattleCamera battleCamera = BattleManager.instance.battleCamera;
-		{
-			battleCamera.SetDistance(CamDistWide);
-			battleCamera.SetPos(param.caster.position + new Vector3(0f, 0.5f, 0f));
-			
-			yield return new WaitForSeconds(0.2f);
-			
-			foreach (PartyBehaviour pb in BattleManager.instance.AllParties(param.caster.teamID)){
-				if (pb==null)
-					continue;
-				
-				
-				SummonEffect("Music4", pb.leaderChar, 0.8f);
-				
-				yield return new WaitForSeconds(0.1f);
-			}
-			
-			yield return new WaitForSeconds(DefaultEffectTime);
-		}
-		
-		if (param.caster.isUnderControl){
-			Debug.Log(param.targets);
-			// The call does not use the loop index, so it repeats once per target with the same
-			// arguments. With no targets it does not run.
-			for (int n=0; n<(param.targets.Length); n++)
-				Remarried(param.caster, param.caster.status.INT * 0.1f + 10);
-		}
-		
-		speca.SetCooldownTime(1f);
+		// 効果の本体は Tactics_4_0
+		return Tactics_4_0(speca, param);
 	}
 	
 	public static IEnumerator 斬れぬものなどあんまり無い(SpecaBehaviour speca, Params param)

@@ -136,7 +136,7 @@ public static partial class SpecaEffects
 
 	public static IEnumerator 丑の刻参り七日目(SpecaBehaviour speca, Params param)
 	{
-		yield break;
+		return CurseStep(param, speca);
 	}
 
 	public static IEnumerator 怪力乱神(SpecaBehaviour speca, Params param)
@@ -326,7 +326,7 @@ public static partial class SpecaEffects
 
 	public static IEnumerator 祇園様の力(SpecaBehaviour speca, Params param)
 	{
-		yield break;
+		return MakeSpecaDrop(param, speca);
 	}
 
 	public static IEnumerator 天宇受売命(SpecaBehaviour speca, Params param)
@@ -346,12 +346,12 @@ public static partial class SpecaEffects
 
 	public static IEnumerator 狂いの落葉(SpecaBehaviour speca, Params param)
 	{
-		yield break;
+		return MakeSpecaMero(param, speca);
 	}
 
 	public static IEnumerator 秋の空と乙女の心(SpecaBehaviour speca, Params param)
 	{
-		yield break;
+		return MakeSpecaMinori(param, speca);
 	}
 
 	/// <summary>
@@ -359,7 +359,7 @@ public static partial class SpecaEffects
 	/// </summary>
 	public static IEnumerator 厄神様のバイオリズム(SpecaBehaviour speca, Params param)
 	{
-		yield break;
+		return MakeSpecaOio(param, speca);
 	}
 
 	public static IEnumerator 河童のポロロッカ(SpecaBehaviour speca, Params param)
@@ -403,7 +403,7 @@ public static partial class SpecaEffects
 	/// </summary>
 	public static IEnumerator ミシャグジさま(SpecaBehaviour speca, Params param)
 	{
-		yield break;
+		return MakeSpecaMyWall(param, speca);
 	}
 
 	public static IEnumerator 洩矢の鉄の輪(SpecaBehaviour speca, Params param)
@@ -421,7 +421,7 @@ public static partial class SpecaEffects
 	/// </summary>
 	public static IEnumerator 天女の檄雷(SpecaBehaviour speca, Params param)
 	{
-		yield break;
+		return MakeSpecaShigezo(param, speca);
 	}
 
 	public static IEnumerator 雷雲棘魚(SpecaBehaviour speca, Params param)
@@ -516,22 +516,24 @@ public static partial class SpecaEffects
 
 	public static IEnumerator 夢想封印(SpecaBehaviour speca, Params param)
 	{
-		yield break;
+		// amount 200: ATK と INT +20、連射 0.58 倍、被ダメージ -60
+		return SelfBuff<BuffMusouFuuin>(speca, param, 200, 15 + param.caster.status.INT / 5);
 	}
 
 	public static IEnumerator 博麗大結界(SpecaBehaviour speca, Params param)
 	{
-		yield break;
+		return Daikekkai(param, speca);
 	}
 
 	public static IEnumerator 妖怪退治のエキスパート(SpecaBehaviour speca, Params param)
 	{
-		yield break;
+		return SelfBuff<BuffExpert>(speca, param, 0, 15 + param.caster.status.INT / 5);
 	}
 
 	public static IEnumerator スターダストレヴァリエ(SpecaBehaviour speca, Params param)
 	{
-		yield break;
+		// ダッシュが暴走し、突進中は specaFx[1] をまとって当たった敵を攻撃する (BattleCharDash)
+		return SelfBuff<BuffStarDust>(speca, param, 0, 15 + param.caster.status.INT / 5);
 	}
 
 	/// <summary>
@@ -539,12 +541,36 @@ public static partial class SpecaEffects
 	/// </summary>
 	public static IEnumerator 借りてくぜっ(SpecaBehaviour speca, Params param)
 	{
-		yield break;
+		BattleCamera battleCamera = BattleManager.instance.battleCamera;
+		battleCamera.SetDistance(CamDistSelf, true);
+
+		PartyBehaviour target = param.targets.Length > 0 ? param.targets[0] as PartyBehaviour : null;
+		if (target)
+		{
+			battleCamera.SetPos(target.position);
+
+			yield return new WaitForSeconds(0.25f);
+
+			// 相手のリーダーのスペカを 15 秒借りる (BuffSpecaReplace が返す). 借りている間、相手はそのスペカを使えない.
+			if (param.caster.isUnderControl)
+			{
+				target.AddBuff<DebuffSpecaReplace>(param.caster, target.currentLeaderIndex);
+				param.caster.AddBuff<BuffSpecaReplace>(param.caster, target.partyID);
+				param.caster.AddBuff<BuffKaritekuZe>(param.caster, 0, 15f);
+			}
+		}
+		else
+			battleCamera.SetPos(param.caster.position + param.direction * param.distance);
+
+		yield return new WaitForSeconds(DefaultEffectTime);
+
+		// 借りたスペカはすぐ使える. 元のスペカは返されたときに再詠唱が済む.
+		speca.SetCooldownTime(InstantCoolDown);
 	}
 
 	public static IEnumerator マスタースパーク(SpecaBehaviour speca, Params param)
 	{
-		yield break;
+		return AreaDamage(speca, param, 360 + param.caster.status.INT * 3, 60 + param.caster.status.INT / 2);
 	}
 
 	/// <summary>
@@ -552,17 +578,17 @@ public static partial class SpecaEffects
 	/// </summary>
 	public static IEnumerator ナイトバード(SpecaBehaviour speca, Params param)
 	{
-		yield break;
+		return NightBirdSpeca(param, speca);
 	}
 
 	public static IEnumerator 大妖精の息吹(SpecaBehaviour speca, Params param)
 	{
-		yield break;
+		return AreaHeal(speca, param, 100 + param.caster.status.INT * 5);
 	}
 
 	public static IEnumerator アイシクルフォール(SpecaBehaviour speca, Params param)
 	{
-		yield break;
+		return AreaDamage(speca, param, 180 + param.caster.status.INT * 3, 30 + param.caster.status.INT / 2);
 	}
 
 	/// <summary>
@@ -570,7 +596,8 @@ public static partial class SpecaEffects
 	/// </summary>
 	public static IEnumerator あたいったら最強ね(SpecaBehaviour speca, Params param)
 	{
-		yield break;
+		// ATK +20、被ダメージ -50. 時間切れで倒れる
+		return SelfBuff<BuffSaikyou>(speca, param, 20, 15 + param.caster.status.INT / 5);
 	}
 
 	/// <summary>
@@ -578,12 +605,14 @@ public static partial class SpecaEffects
 	/// </summary>
 	public static IEnumerator ソードフリーザー(SpecaBehaviour speca, Params param)
 	{
-		yield break;
+		// 格闘で斬った敵に DebuffSwordFreezer (SkillMelee)
+		return SelfBuff<BuffSwordFreezer>(speca, param, 0, 15 + param.caster.status.INT / 5);
 	}
 
 	public static IEnumerator 気を使う程度の能力(SpecaBehaviour speca, Params param)
 	{
-		yield break;
+		// 自分のパーティ (Self) を最大ライフの 3 割回復
+		return AreaHeal(speca, param, param.caster.maxHP * 3 / 10);
 	}
 
 	/// <summary>
@@ -591,12 +620,12 @@ public static partial class SpecaEffects
 	/// </summary>
 	public static IEnumerator 極彩颱風(SpecaBehaviour speca, Params param)
 	{
-		yield break;
+		return SelfBuff<BuffGokusai>(speca, param, 0, 15 + param.caster.status.INT / 5);
 	}
 
 	public static IEnumerator 小悪魔の悪戯(SpecaBehaviour speca, Params param)
 	{
-		yield break;
+		return AreaDebuff<DebuffPanic>(speca, param, 12);
 	}
 
 	/// <summary>
@@ -604,7 +633,7 @@ public static partial class SpecaEffects
 	/// </summary>
 	public static IEnumerator 賢者の石(SpecaBehaviour speca, Params param)
 	{
-		yield break;
+		return SelfBuff<BuffElixir>(speca, param, 0, 15 + param.caster.status.INT / 5);
 	}
 
 	/// <summary>
@@ -612,11 +641,29 @@ public static partial class SpecaEffects
 	/// </summary>
 	public static IEnumerator ロイヤルフレア(SpecaBehaviour speca, Params param)
 	{
-		yield break;
+		return AreaDamage(speca, param, 420 + param.caster.status.INT * 3, 70 + param.caster.status.INT / 2);
 	}
 
 	public static IEnumerator ザワールド(SpecaBehaviour speca, Params param)
 	{
-		yield break;
+		// 時計の演出 (specaFx[1] の子の SpecaFxTheWorld) が消えるまで、範囲内の敵の時を止める.
+		const float duration = 7f;
+
+		BattleCamera battleCamera = BattleManager.instance.battleCamera;
+		{
+			battleCamera.SetDistance(CamDistWide, true);
+			battleCamera.SetPos(param.caster.position);
+
+			if (param.caster.isUnderControl)
+			{
+				param.caster.InstantiateSpecaFxOverNetwork(param.caster.GetCharIndex(param.casterChar), 1, param.caster.position, Quaternion.identity, false);
+				foreach (BattleActor target in param.targets)
+					target.AddBuff<DebuffLunaClock>(param.caster, 0, duration);
+			}
+
+			yield return new WaitForSeconds(DefaultEffectTime);
+		}
+
+		speca.SetCooldownTime(duration);
 	}
 }

@@ -74,11 +74,9 @@ static class Play
     {
         Engine.Reset();
         Scenes.Register();
-        var data = BattleDataAsset.Get();
-        data.gameMode = BattleData.GameMode.SingleTest;
-        data.controllerType = BattleData.ControllerType.Player1;
-        data.AIDifficulty = 5;
-        setup?.Invoke(data);
+        // the shared BattleData afresh, with its preset members
+        UnityEngine.Object.DestroyImmediate(BattleDataAsset.Get());
+        setup?.Invoke(BattleDataAsset.Get());
         SceneManager.LoadScene(scene);
         Until(() => BattleManager.exists && BattleTime.time > 0f, 60f);
         return BattleManager.instance;
@@ -118,19 +116,28 @@ static class Play
     }
 
     /// <summary>
-    /// Scenario → scenario 1, chapter → Decide → the pre-match talk skipped → Matching → Decide →
-    /// the battle, stepped until its opening talk is read and time runs.
+    /// Scenario → scenario 1, chapter → Decide → the pre-match talk skipped → Matching; with battle,
+    /// → Decide → the battle, stepped until its opening talk is read and time runs.
     /// </summary>
-    public static BattleManager Chapter(int chapter)
+    public static BattleManager Chapter(int chapter, bool battle = true)
     {
         Start("Scenario");
         Click("Scenario 1");
         Click("Chapter 1-" + chapter);
         Click("Decide");
-        Talk(() => Scene == "Matching", skip: true);
-        Until(() => Find("Decide") != null);
+        Talk(() => Scene == "Matching" && Find("Decide") != null, skip: true);
+        if (!battle) return null;
         Click("Decide");
         Talk(() => BattleManager.exists && BattleTime.time > 0f, skip: true);
         return BattleManager.instance;
+    }
+
+    /// <summary>
+    /// Battle time runs on a real-time clock; this moves it forward at once (as a network time sync does), then one frame.
+    /// </summary>
+    public static void Skip(float seconds)
+    {
+        BattleTime.Sync(BattleTime.time + seconds);
+        Engine.Step();
     }
 }

@@ -4,7 +4,6 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 using T = CharType;
-using C = EventTrigger.Condition;
 using Target = EventTrigger.Target;
 
 public class ScenarioTests
@@ -117,38 +116,60 @@ public class ScenarioTests
         Assert.False(SaveData.IsChapterUnlocked(1, 2));
     }
 
+    [Fact]
+    public void ScriptedEnemySpellCardIsCastByTheAIWithItsTalk()
+    {
+        NewSave();
+        SaveData.UnlockChapter(1, 2);
+        var battle = Play.Chapter(2);
+        battle.AddSpecaPower(1, 20);
+        var lines = new List<string>();
+        for (int i = 0; i < 6000 && !lines.Contains("相手も撃ってくるぞ。範囲から逃げろ！"); i++)
+        {
+            Play.Skip(1 / 60f);
+            Play.Talk(() => Play.Find("Next") == null, lines);
+        }
+        Assert.Contains("相手も撃ってくるぞ。範囲から逃げろ！", lines);
+    }
+
     [Theory]
     [InlineData(1, T.None, T.None)]
     [InlineData(3, T.Cirno, T.Daiyousei)]
     public void BeforePartyBuildingTheFirstPartyIsForced(int chapter, T first, T second)
     {
         NewSave();
+        SaveData.UnlockChapter(1, 2);
         SaveData.UnlockChapter(1, 3);
-        var battle = Play.Chapter(chapter);
-        var data = battle.battleData;
-        Assert.Equal(new[] { first, second }, new[] { 0, 1 }.Select(i => data.GetCharStatus(i)?.charID.type ?? T.None));
-        Assert.Equal(T.Reimu, data.GetCharStatus(2).charID.type);
+        Play.Chapter(chapter, battle: false);
+        var data = EventManager.instance.battleData;
+        Assert.Equal(new[] { first, second, T.Reimu, T.Marisa }, Enumerable.Range(0, 4).Select(i => data.GetCharStatus(i)?.charID.type ?? T.None));
         Assert.Equal(chapter == 1 ? "練習相手" : "湖の妖精たち", data.teamName[1]);
+        EventManager.instance.UnloadEvent();
     }
 
     [Fact]
     public void WinningChapterThreeOpensChapterFourPartyBuildingAndNetworkPlay()
     {
         NewSave();
+        SaveData.UnlockChapter(1, 2);
+        SaveData.UnlockChapter(1, 3);
         Play.Start("Title");
         Play.Click("Party");
         Assert.True(Play.Shows("選択不可能"));
-        Play.Start("Scenario");
+        Play.Chapter(3, battle: false);
         var seq = new EventManager.EventSequence(new[] { EventData.FindTrigger(0, 2, 2) });
         EventManager.instance.StartCoroutine(seq.Action());
         var lines = new List<string>();
         Assert.True(Play.Talk(() => seq.isDone, lines));
+        EventManager.instance.UnloadEvent();
         Assert.Contains("チャプター「門の前」が\nアンロックされました", lines);
         Assert.True(SaveData.IsPartyBuildUnlocked());
         Assert.True(SaveData.IsCharUnlocked(new CharID(T.Cirno, 0)));
         Assert.True(SaveData.IsAchivementOpen(1, 3, 3));
-        Play.Click("Back");
-        Play.Click("Party");
+        Play.Start("Scenario");
+        Play.Click("Scenario 1");
+        Play.Click("Chapter 1-4");
+        Play.Click("Decide");
         Assert.Equal("Party", Play.Scene);
         Play.Start("Title");
         Play.Click("Network");

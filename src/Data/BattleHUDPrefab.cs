@@ -30,6 +30,7 @@ public static class BattleHUDPrefab
 			retreat.eliminate = Sprite(retreat.gameObject, "Eliminate", "撃破");
 			retreat.outpost = Sprite(retreat.gameObject, "Outpost Down", "拠点陥落");
 			Inspector.Fill(end, sizes);
+			Inspector.Fill(retreat, sizes);
 			Inspector.Fill(hud, sizes);
 			UI.Add<ParticleSystem>(hud.powerSpotParticle.gameObject, "Glow");
 			// 演出, 演奏のゲージ, 陰陽玉の表示は出番まで隠れている
@@ -38,7 +39,18 @@ public static class BattleHUDPrefab
 			foreach (Transform t in end.transform) t.gameObject.SetActive(false);
 			foreach (var cutin in new MonoBehaviour[] { hud.specaCutin, hud.onmyoCutin, retreat, end })
 				cutin.gameObject.SetActive(false);
+			OnUILayer(p);
 		});
+	}
+
+	/// <summary>
+	/// NGUI の層に置く: 戦闘のポーズ (BattleTime.isPaused) でも止まらない.
+	/// </summary>
+	public static GameObject OnUILayer(GameObject go)
+	{
+		foreach (var t in go.GetComponentsInChildren<Transform>(true))
+			t.gameObject.layer = LayerMask.NameToLayer("NGUI");
+		return go;
 	}
 
 	static UISprite Sprite(GameObject parent, string name, string text)
@@ -57,7 +69,7 @@ public static class BattleHUDPrefab
 		{
 			var hp = p.AddComponent<PartyHP>();
 			hp.root = UI.Child(p, "Root");
-			Inspector.Fill(hp, hp.root);
+			OnUILayer(Inspector.Fill(hp, hp.root).gameObject);
 		});
 	}
 }

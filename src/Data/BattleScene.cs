@@ -33,8 +33,11 @@ public static class BattleScene
 		var uiRoot = UI.Add<UIRoot>(null, "UI Root").gameObject;
 		UI.Add<UICamera>(uiRoot, "Camera");
 		Common.SystemMenu(uiRoot);
+		BattleHUDPrefab.OnUILayer(uiRoot);
 
 		var battle = UI.Add<BattleManager>(null, "Battle");
+		// 管理の層: 演出やポーズで BattleTime が止まっても動き続け、再開させる
+		battle.gameObject.layer = LayerMask.NameToLayer("Manager");
 		battle.time = BattleTime;
 		battle.battleData = BattleDataAsset.Get();
 		battle.battleCamera = CameraRig("Battle Camera", true);
@@ -120,7 +123,7 @@ public static class BattleScene
 			selector.size = new Vector3(1.5f, 2f, 1.5f);
 			party.fixedFxRoot = UI.Child(party.charRoot[0].gameObject, "Fx").transform;
 			party.partyHpPrefab = BattleHUDPrefab.PartyHP();
-			party.damageDisplay = Assets.Prefab("Damage Display", d => Inspector.Fill(d.AddComponent<DamageDisplay>()));
+			party.damageDisplay = Assets.Prefab("Damage Display", d => BattleHUDPrefab.OnUILayer(Inspector.Fill(d.AddComponent<DamageDisplay>()).gameObject));
 			party.bulletPrefab = new[] { Bullet("Bullet Blue"), Bullet("Bullet Red") };
 			party.meleePrefab = new[] { Effect("Melee 1"), Effect("Melee 2") };
 			party.laserPrefab = new[] { Effect("Laser 1"), Effect("Laser 2") };

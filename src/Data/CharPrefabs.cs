@@ -25,7 +25,7 @@ public static class CharPrefabs
 				model.AddComponent<SkinnedMeshRenderer>();
 				var battleChar = p.AddComponent<BattleChar>();
 				battleChar.mainAnimator = model.AddComponent<Animator>();
-				battleChar.specaFx = specaFx;
+				battleChar.specaFx = SpecaFxPrefabs.For(status.charID.type, specaFx);
 				battleChar.victoryText = status.charName + "たちが勝利を収めた。";
 				Inspector.Fill(battleChar, ("specaCutin", 3), ("option", 0));
 			}));

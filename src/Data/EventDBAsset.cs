@@ -247,7 +247,7 @@ public static class EventDBAsset
 			chapterDesc = c.desc,
 			tutorial = c.tutorial,
 			sceneName = c.scene,
-			bgmLoop = Assets.Sound("bgm_" + c.scene, 120f),
+			bgmLoop = Assets.Sound("bgm_chapter " + c.name, 120f),
 			enemy = enemy,
 			eventChar = c.eventChar.Select(t => new CharID(t, 0)).ToArray(),
 			plots = c.plots.Select(p => new PlotData

@@ -305,7 +305,7 @@ namespace UnityEngine
         static int lastViewID;
         static int levelPrefix;
         static int nextPlayer;
-        static int maxConn;
+        static int maxConn, closedLimit;
         internal static int listenPort;
         static double timeOffset, nextSend, nextPing;
         static TcpListener listener;
@@ -333,15 +333,21 @@ namespace UnityEngine
             get { return me; }
         }
 
-        // -1 closes the server to anyone beyond those connected now.
+        // -1 holds the limit at those connected now (a slot that one of them leaves stays open).
         public static int maxConnections
         {
             get { return maxConn; }
             set
             {
                 maxConn = value;
+                closedLimit = links.Count;
                 MasterServer.Update();
             }
+        }
+
+        internal static int Limit
+        {
+            get { return maxConn < 0 ? closedLimit : maxConn; }
         }
 
         public static bool isServer
@@ -474,7 +480,7 @@ namespace UnityEngine
                     {
                         error = NetworkConnectionError.InvalidPassword;
                     }
-                    else if (links.Count >= (maxConn < 0 ? links.Count : maxConn))
+                    else if (links.Count >= Limit)
                     {
                         error = NetworkConnectionError.TooManyConnectedPlayers;
                     }
@@ -894,18 +900,6 @@ namespace UnityEngine
                 case 5: return ReadViewID(r);
                 default: return ReadPlayer(r);
             }
-        }
-
-        // What an argument list becomes on the other side.
-        internal static object[] RoundTrip(object[] args)
-        {
-            var w = new BinaryWriter(new MemoryStream());
-            foreach (var arg in args)
-            {
-                WriteArg(w, arg);
-            }
-            var r = new BinaryReader(new MemoryStream(((MemoryStream)w.BaseStream).ToArray()));
-            return args.Select(_ => ReadArg(r)).ToArray();
         }
 
         static Vector3 ReadVector(BinaryReader r)
@@ -1417,7 +1411,7 @@ namespace UnityEngine
             var lines = new[]
             {
                 type, name, note, Network.listenPort.ToString(), (connected + 1).ToString(),
-                ((Network.maxConnections < 0 ? connected : Network.maxConnections) + 1).ToString(),
+                (Network.Limit + 1).ToString(),
                 (Network.incomingPassword ?? "") != "" ? "1" : "0", Environment.ProcessId.ToString()
             };
             Directory.CreateDirectory(Path.GetDirectoryName(registered));
