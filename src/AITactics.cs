@@ -51,6 +51,16 @@ public abstract class AITactics : MonoBehaviour
 		return AIState.Execute<T>(aiman, party);
 	}
 
+	/// <summary>
+	/// 交戦を始めるときにスペカを注文する: 自分への強化, 敵への攻撃か弱体化 (撃つかどうかは AIManager が決める).
+	/// </summary>
+	protected void OrderSpellCard(BattleActor enemy)
+	{
+		if (!aiman.OrderSpellCard(SpecaBehaviour.EffectType.Buff, party)
+			&& !aiman.OrderSpellCard(SpecaBehaviour.EffectType.Damage, enemy))
+			aiman.OrderSpellCard(SpecaBehaviour.EffectType.Debuff, enemy);
+	}
+
 	protected PartyBehaviour FindEnemyInRange(float sqrRange)
 	{
 		return party.otherParties.Where(o => o.party.teamID != party.teamID && o.party.IsSelectable(party.teamID) && o.sqrDistance <= sqrRange)

@@ -15,8 +15,10 @@ public class AITacticsDefense : AITactics
 			if (!isBusy) {
 				var enemy = target.otherParties.Where(o => o.party.teamID != party.teamID && o.party.IsSelectable(party.teamID)
 					&& o.sqrDistance <= target.sqrOuterRingSize * 4f).Select(o => o.party).FirstOrDefault();
-				if (enemy)
+				if (enemy) {
 					Order<AIStateAttack>().target = enemy;
+					OrderSpellCard(enemy);
+				}
 				else if ((target.position - party.position).sqrMagnitude > target.sqrOuterRingSize || party.isInBase)
 					Order<AIStateMoveTo>().destination = Vector3.Scale(target.position, new Vector3(1f, 0f, 1f));
 			}

@@ -9,6 +9,7 @@ public class AITacticsHeal : AITactics
 	{
 		var heal = Order<AIStateHealInBase>();
 		heal.goal = party.maxHP * 4 / 5;
+		aiman.OrderSpellCard(SpecaBehaviour.EffectType.Heal, party);
 		while (heal)
 			yield return null;
 		Destroy(this);

@@ -12,8 +12,10 @@ public class AITacticsKeepPowerSpot : AITactics
 			if (!isBusy) {
 				var enemy = FindEnemyInRange(Mathf.Pow(party.status.attackRange, 2f));
 				var spot = aiman.powerSpot;
-				if (enemy)
+				if (enemy) {
 					Order<AIStateAttack>().target = enemy;
+					OrderSpellCard(enemy);
+				}
 				else if (spot && (party.isInBase || (spot.transform.position - party.position).sqrMagnitude > PowerSpotBehaviour.SqrRange))
 					Order<AIStateMoveTo>().destination = Vector3.Scale(spot.transform.position, new Vector3(1f, 0f, 1f));
 				else

@@ -11,8 +11,10 @@ public class AITacticsKill : AITactics
 	{
 		while (target && target.IsSelectable(party.teamID) && !party.isDead) {
 			party.autoAttack.target = target;
-			if (!isBusy)
+			if (!isBusy) {
 				Order<AIStateAttack>().target = target;
+				OrderSpellCard(target);
+			}
 			yield return null;
 		}
 		Destroy(this);

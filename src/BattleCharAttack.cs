@@ -45,18 +45,19 @@ public sealed class BattleCharAttack : ExclusiveBattleCharState
             if (party.isUnderControl)
             {
                 // A BuffElixir takes over the hit ahead of BuffAttackAll; either one replaces the
-                // normal damage coroutine and also stops the turret from playing in Start.
+                // normal damage coroutine and also stops the turret from playing in Start. The
+                // buff runs its strike itself, since it lands after this short state has ended.
                 attackOverride = party.GetComponent<BuffElixir>();
                 if (attackOverride)
                 {
-                    StartCoroutine(attackOverride.AttackCoroutine(isCritical));
+                    attackOverride.StartCoroutine(attackOverride.AttackCoroutine(isCritical));
                     return;
                 }
 
                 attackOverride = party.GetComponent<BuffAttackAll>();
                 if (attackOverride)
                 {
-                    StartCoroutine(attackOverride.AttackCoroutine(isCritical));
+                    attackOverride.StartCoroutine(attackOverride.AttackCoroutine(isCritical));
                     return;
                 }
 

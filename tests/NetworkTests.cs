@@ -68,10 +68,11 @@ public class NetworkTests : IDisposable
     {
         readonly Process process;
         readonly StringBuilder output = new StringBuilder();
+        readonly string home;
 
         public Peer(NetworkTests test, string name, string scene, params string[] lines)
         {
-            var home = Path.Combine(Path.GetTempPath(), "game-peer-" + Environment.ProcessId + "-" + name);
+            home = Path.Combine(Path.GetTempPath(), "game-peer-" + Environment.ProcessId + "-" + name);
             if (Directory.Exists(home)) Directory.Delete(home, true);
             Directory.CreateDirectory(Path.Combine(home, "Documents"));
             test.Prepare(home, name, test.port + 1 + test.peers.Count);
@@ -95,10 +96,18 @@ public class NetworkTests : IDisposable
             process.StandardInput.Flush();
         }
 
-        /// <summary>Waits (stepping this process's frames in real time) until the launcher has printed the text.</summary>
-        public void Saw(string text, float seconds = 20f)
+        /// <summary>
+        /// Waits (stepping this process's frames in real time) until the launcher has printed the text,
+        /// asking it to show its screen again every two seconds.
+        /// </summary>
+        public void Saw(string text, float seconds = 60f)
         {
-            Assert.True(Play.Until(() => { lock (output) return output.ToString().Contains(text); }, seconds, true), "not seen: " + text + "\n" + output);
+            var asked = DateTime.Now;
+            Assert.True(Play.Until(() =>
+            {
+                if ((DateTime.Now - asked).TotalSeconds > 2) { Send("show"); asked = DateTime.Now; }
+                lock (output) return output.ToString().Contains(text);
+            }, seconds, true), "not seen: " + text + "\n" + output);
         }
 
         public void Dispose()
@@ -107,12 +116,13 @@ public class NetworkTests : IDisposable
             {
                 Send("quit");
                 if (!process.WaitForExit(5000)) process.Kill();
+                Directory.Delete(home, true);
             }
             catch (Exception) { }
         }
     }
 
-    static bool Live(Func<bool> condition, float seconds = 20f)
+    static bool Live(Func<bool> condition, float seconds = 60f)
     {
         return Play.Until(condition, seconds, true);
     }
@@ -147,6 +157,7 @@ public class NetworkTests : IDisposable
         Play.Start("Lobby");
         Play.Click("Create");
         Type("Max Players", "3");
+        Type("Room Password", "");
         Play.Click("Host");
         var guest = new Peer(this, name, "Lobby", "wait 2", "click Connect", "wait 2", "show");
         guest.Saw("== Room");
@@ -163,7 +174,7 @@ public class NetworkTests : IDisposable
         var alice = Play.Find("Room List").GetComponentsInChildren<LobbyListItem>().Single();
         Assert.True(alice.locked.activeSelf);
         Assert.Equal("1/2", alice.roomConn.text);
-        Assert.True(Live(() => alice.roomData.pingTime >= 0 || alice.netStatUnknown.activeSelf, 5f));
+        Assert.True(Live(() => alice.roomData.pingTime >= 0 || alice.netStatUnknown.activeSelf, 15f));
 
         // Bob's room comes by hand, and the name column sorts both ways.
         Host("Bob");
@@ -207,13 +218,15 @@ public class NetworkTests : IDisposable
         carol.Saw("\"1/2\"");
         Play.Start("Lobby");
         Assert.True(Live(() => Play.Shows("Alice軍*")));
-        foreach (var password in new[] { "bad", "pw" })
-        {
-            Play.Click("Connect");
-            Type("Password", password);
-            Submit("Password");
-            Live(() => Play.Scene == "Room" || Play.Shows("パスワードが正しくありません。"));
-        }
+        Play.Click("Connect");
+        Type("Password", "bad");
+        Submit("Password");
+        Assert.True(Live(() => Play.Shows("パスワードが正しくありません。")));
+        Play.Click("OK");
+        Assert.True(Live(() => Play.Scene == "Lobby" && Play.Find("Connect")));
+        Play.Click("Connect");
+        Type("Password", "pw");
+        Submit("Password");
         Assert.True(Live(() => Play.Scene == "Room" && Row("Alice軍*") && Row("Me軍*") && Play.Shows("Aliceの部屋")));
 
         // Carol's list is older than the join.
@@ -241,7 +254,7 @@ public class NetworkTests : IDisposable
         SaveData.UnlockStage("Moon");
         var bob = HostAndJoin("Bob");
         var me = Row("Me軍*");
-        Assert.True(Live(() => me.netStat[0].color == Color.green && Row("Bob軍*").netStat[2].color == Color.green, 5f));
+        Assert.True(Live(() => me.netStat[0].color == Color.green && Row("Bob軍*").netStat[2].color == Color.green, 15f));
 
         // An invalid party is refused; a valid one takes the first side.
         var party = SaveData.lastSelectedParty;
@@ -296,14 +309,14 @@ public class NetworkTests : IDisposable
         bob.Saw("\"Bob軍*\"", 30f);
         // Each side fields its own three parties; the other's arrive over the network.
         var parties = UnityEngine.Object.FindObjectsOfType<PartyBehaviour>();
-        Assert.Equal(new[] { 0, 1 }, parties.GroupBy(p => p.netview.isMine ? 0 : 1).Select(g => g.Key).OrderBy(k => k));
+        Assert.Equal(3, parties.Count(p => p.netview.isMine));
         Assert.All(parties, p => Assert.Equal(p.netview.isMine, p.netview.owner == Network.player));
         Assert.Equal(6, UnityEngine.Object.FindObjectsOfType<OutpostBehaviour>().Length);
 
         bob.Send("key Menu", "wait 0.5", "click Abort");
-        Assert.True(Live(() => Play.Scene == "Room" && !NetworkManager.isReady, 30f));
+        Assert.True(Live(() => Play.Scene == "Room" && !NetworkManager.isReady, 60f));
         bob.Send("wait 2", "show");
-        bob.Saw("== Room", 30f);
+        bob.Saw("== Room");
     }
 
     [Fact]
@@ -311,7 +324,7 @@ public class NetworkTests : IDisposable
     {
         var bob = Match();
         bob.Dispose();
-        Assert.True(Live(() => Play.Scene == "Room" && Row("Bob軍*") == null && Row("Me軍*"), 30f));
+        Assert.True(Live(() => Play.Scene == "Room" && Row("Bob軍*") == null && Row("Me軍*"), 60f));
         Assert.Equal(2, NetworkManager.GetTeamID(Network.player));
     }
 

@@ -30,14 +30,21 @@ public static class ChallengeScene
 		UI.Button(go, "Decide", "決定", menu, "Decide");
 		UI.Button(go, "Back", "戻る", menu, "Back");
 
-		// ステージ選択: ボタンの絵の名前が "Stage " + シーン名
+		StageSelect(go, battleData, menu.stageDB);
+	}
+
+	/// <summary>
+	/// ステージ選択 (チャレンジと通信対戦の部屋): ボタンの絵の名前が "Stage " + シーン名.
+	/// </summary>
+	public static void StageSelect(GameObject go, BattleData battleData, StageDB stageDB)
+	{
 		var stage = UI.Add<StageSelectButton>(go, "Stage Select");
 		stage.battleData = battleData;
 		stage.stageSelectSE = Assets.Sound("se_stage", 0.3f);
 		stage.selectedStage = UI.Button(stage.gameObject, "Stage", "ステージ", stage, "StartSelectStage");
 		stage.selectedStage.gameObject.AddComponent<UISprite>();
 		stage.stageList = UI.Child(stage.gameObject, "Stage List", false);
-		stage.stageButton = menu.stageDB.db.Select(s => s.sceneName).Prepend(StageData.Random.sceneName).Distinct().Select(name =>
+		stage.stageButton = stageDB.db.Select(s => s.sceneName).Prepend(StageData.Random.sceneName).Select(name =>
 		{
 			var button = UI.Button(stage.stageList, name, "", null, null);
 			var sprite = button.gameObject.AddComponent<UISprite>();

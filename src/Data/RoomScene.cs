@@ -43,20 +43,6 @@ public static class RoomScene
 		menu.startBattleSE = Assets.Sound("se_start_battle", 1f);
 		UI.Button(go, "Back", "戻る", menu, "Back");
 
-		var stage = UI.Add<StageSelectButton>(go, "Stage Select");
-		stage.battleData = menu.battleData;
-		stage.stageSelectSE = Assets.Sound("se_stage", 0.3f);
-		stage.selectedStage = UI.Button(stage.gameObject, "Stage", "ステージ", stage, "StartSelectStage");
-		stage.selectedStage.gameObject.AddComponent<UISprite>();
-		stage.stageList = UI.Child(stage.gameObject, "Stage List", false);
-		stage.stageButton = menu.stageDB.db.Select(s => s.sceneName).Prepend(StageData.Random.sceneName).Select(name =>
-		{
-			var button = UI.Button(stage.stageList, name, "", null, null);
-			var sprite = button.gameObject.AddComponent<UISprite>();
-			sprite.spriteName = "Stage " + name;
-			button.onClick.Add(UI.Call(stage, "SelectStage", sprite));
-			return button;
-		}).ToArray();
-		UI.Button(stage.stageList, "Cancel", "やめる", stage, "SelectStage", (object)null);
+		ChallengeScene.StageSelect(go, menu.battleData, menu.stageDB);
 	}
 }
