@@ -137,7 +137,8 @@ public abstract class NetworkBehaviour : MonoBehaviour
 		BroadcastRPC("SetBattlePlayerRP", player, slot, assign ? 1 : 0);
 	}
 
-	// スロットの出し入れ。入った人のチーム名を対戦の表示に使い、自分が入ったら操作チームもそれに合わせる
+	// スロットの出し入れ。入った人のチーム名を対戦の表示に使い、自分が入ったら操作チームもそれに合わせる。
+	// 誰かが入るたびに席にいる人は自分の編成を全員へ送る (後から入った人にも届く)
 	[RPC]
 	void SetBattlePlayerRP(NetworkPlayer player, int slot, int assign)
 	{
@@ -148,6 +149,7 @@ public abstract class NetworkBehaviour : MonoBehaviour
 		if (player == Network.player) {
 			netman.battleData.controllerType = assign != 0 ? (BattleData.ControllerType)slot : BattleData.ControllerType.Spectator;
 		}
+		if (assign != 0 && GetTeamID(Network.player) < 2) NetworkManager.SyncTeamMember();
 	}
 
 	[RPC]

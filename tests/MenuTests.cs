@@ -270,6 +270,10 @@ public class MenuTests
             Assert.True(SaveData.IsCharUnlocked(Id("Cirno")) && SaveData.IsPartyBuildUnlocked());
             Assert.False(SaveData.IsCharUnlocked(Id("Wriggle")));
             Assert.Equal((2, 3, 0), (SaveData.GetOnmyoDama(0).yin, SaveData.GetOnmyoDama(0).yan, SaveData.lastSelectedOnmyoSlot));
+            // The first start after the carry-over takes its unlocks, saves, and goes on to Title without the name prompt.
+            Play.Start("Logo");
+            Assert.True(Play.Until(() => Play.Scene == "Title", 10f, realTime: true));
+            Assert.False(SaveData.isOverrided || SaveData.isDirty);
         }
         finally
         {

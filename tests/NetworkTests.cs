@@ -159,7 +159,9 @@ public class NetworkTests : IDisposable
         Type("Max Players", "3");
         Type("Room Password", "");
         Play.Click("Host");
-        var guest = new Peer(this, name, "Lobby", "wait 2", "click Connect", "wait 2", "show");
+        var guest = new Peer(this, name, "Lobby");
+        guest.Saw("new host found: Me軍*");
+        guest.Send("click Connect", "wait 2", "show");
         guest.Saw("== Room");
         Assert.True(Live(() => Row(name + "軍*")));
         return guest;
@@ -216,6 +218,7 @@ public class NetworkTests : IDisposable
         var alice = Host("Alice", "pw");
         var carol = new Peer(this, "Carol", "Lobby", "wait 2", "show");
         carol.Saw("\"1/2\"");
+        carol.Send("toggle \"Auto Refresh\" off");
         Play.Start("Lobby");
         Assert.True(Live(() => Play.Shows("Alice軍*")));
         Play.Click("Connect");
@@ -285,13 +288,20 @@ public class NetworkTests : IDisposable
         Assert.True(Live(() => Row("Bob軍*") == null));
     }
 
+    /// <summary>The party every player here has (Prepare), as BattleData's member indices.</summary>
+    static int[] Deck()
+    {
+        var db = CharDBAsset.Get();
+        return db.db.Where(c => c.charID.rank == 0 && (int)c.charID.type <= 11).OrderBy(c => c.cost).Take(6).Select(c => db.GetCharIndex(c.charID)).ToArray();
+    }
+
     /// <summary>This process hosting, a launcher joining, both declared and the host starting the match.</summary>
     Peer Match()
     {
         var bob = HostAndJoin("Bob");
         Play.Click("Declare");
         bob.Send("click Declare");
-        Assert.True(Live(() => NetworkManager.isReady));
+        Assert.True(Live(() => NetworkManager.isReady && BattleDataAsset.Get().member.SequenceEqual(Deck().Concat(Deck()))));
         Play.Click("Start");
         Assert.True(Live(() => Play.Scene == "Matching"));
         bob.Send("wait 1", "show");
@@ -303,17 +313,25 @@ public class NetworkTests : IDisposable
     public void MatchPlaysOnBothSidesUntilTheGuestAborts()
     {
         var bob = Match();
-        Assert.Equal(new[] { "Me軍*", "Bob軍*" }, BattleDataAsset.Get().teamName);
+        var data = BattleDataAsset.Get();
+        Assert.Equal(new[] { "Me軍*", "Bob軍*" }, data.teamName);
+        // The guest's VS screen shows the same two parties (two characters a frame).
+        for (int i = 0; i < 12; i++)
+            bob.Saw("partyFrame" + (1 + i / 6) + (i % 6 / 2) + "/charName" + (i % 2) + " \"" + data.GetCharStatus(i).charName + "\"");
         Assert.True(Live(() => BattleManager.exists && UnityEngine.Object.FindObjectsOfType<PartyBehaviour>().Length == 6, 60f));
         bob.Send("wait 3", "show");
-        bob.Saw("\"Bob軍*\"", 30f);
+        bob.Saw("Team Name 1 \"Me軍*\"");
+        bob.Saw("Team Name 2 \"Bob軍*\"");
+        bob.Saw("Time \"24");
         // Each side fields its own three parties; the other's arrive over the network.
         var parties = UnityEngine.Object.FindObjectsOfType<PartyBehaviour>();
         Assert.Equal(3, parties.Count(p => p.netview.isMine));
         Assert.All(parties, p => Assert.Equal(p.netview.isMine, p.netview.owner == Network.player));
         Assert.Equal(6, UnityEngine.Object.FindObjectsOfType<OutpostBehaviour>().Length);
 
-        bob.Send("key Menu", "wait 0.5", "click Abort");
+        bob.Send("key Menu", "show");
+        bob.Saw("Abort [button");
+        bob.Send("click Abort");
         Assert.True(Live(() => Play.Scene == "Room" && !NetworkManager.isReady, 60f));
         bob.Send("wait 2", "show");
         bob.Saw("== Room");
