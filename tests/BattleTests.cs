@@ -154,6 +154,8 @@ public class BattleTests : System.IDisposable
         var enemy = battle.parties[1, 0]; // no dodge skill, so every shot lands
         enemy.MoveTo(new Vector3(10f, 0f, 0f));
         Play.Skip(5f);
+        // out of its base first: a stop during the exit countdown would cancel the exit
+        Assert.True(Play.Until(() => !enemy.isInBase));
         enemy.JumpTo(party.position + Vector3.right * 3f);
         enemy.Stop();
         var hp = enemy.currentHP;
@@ -168,7 +170,7 @@ public class BattleTests : System.IDisposable
         var ai = battle.AllParties(1).ToArray();
         Assert.True(Live(() => ai.Any(p => p.GetComponent<AITacticsKeepPowerSpot>()), 3f));
         Assert.True(Live(() => ai.Any(p => p.GetComponent<AIStateSiege>() || p.GetComponent<AITacticsKill>()), 8f));
-        Assert.True(Live(() => ai.Any(p => !p.isInBase), 5f));
+        Assert.True(Live(() => ai.Any(p => !p.isInBase), 10f)); // the exit countdown alone is 5 s
         var hurt = ai.First(p => !p.isInBase);
         hurt.Damage(null, hurt.currentHP - 50);
         Assert.True(Live(() => hurt.GetComponent<AITacticsHeal>(), 3f));

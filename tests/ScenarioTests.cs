@@ -123,6 +123,13 @@ public class ScenarioTests
         SaveData.UnlockChapter(1, 2);
         var battle = Play.Chapter(2);
         battle.AddSpecaPower(1, 20);
+        // the player's party goes out into the reach of the enemy's マスタースパーク (the walk there skipped)
+        var party = (PartyBehaviour)battle.battleCamera.target;
+        Play.Mouse(5f, 0f);
+        Play.Key("Move");
+        Play.Skip(5f);
+        Assert.True(Play.Until(() => !party.isInBase));
+        party.JumpTo(new Vector3(5f, 0f, 0f));
         var lines = new List<string>();
         for (int i = 0; i < 6000 && !lines.Contains("相手も撃ってくるぞ。範囲から逃げろ！"); i++)
         {
