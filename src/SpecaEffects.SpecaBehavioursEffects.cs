@@ -82,7 +82,7 @@ public static partial class SpecaEffects
 				// ゲームデータは減算値
 				target.AddBuff<ReductionCR>(param.caster, 5, BattleManager.CALC_TIME(170));
 			} else {
-				target.AddBuff<DebuffDEF>(param.caster, 6);
+				target.AddBuff<DebuffAbsorb>(param.caster, 6);
 			}
 		});
 
@@ -100,7 +100,7 @@ public static partial class SpecaEffects
 			} else if (level == 2) {
 				target.AddBuff<AdvantageOnTime>(param.caster, 20, BattleManager.CALC_TIME(170));
 			} else {
-				target.AddBuff<BuffCR>(param.caster, 10, BattleManager.CALC_TIME(170));
+				target.AddBuff<BuffCritical>(param.caster, 10, BattleManager.CALC_TIME(170));
 			}
 		});
 
