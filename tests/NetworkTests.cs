@@ -338,6 +338,18 @@ public class NetworkTests : IDisposable
     }
 
     [Fact]
+    public void DestroyingTheGuestsHomebaseEndsTheMatchOnBothSidesAndBothReturnToTheRoom()
+    {
+        var bob = Match();
+        Assert.True(Live(() => BattleManager.exists && BattleTime.time > 0f && UnityEngine.Object.FindObjectsOfType<PartyBehaviour>().Length == 6, 60f));
+        var battle = BattleManager.instance;
+        battle.outposts[1, 1].Damage(battle.parties[0, 1], 100000);
+        bob.Saw("敗北");
+        Assert.True(Live(() => Play.Scene == "Room", 120f));
+        bob.Saw("== Room");
+    }
+
+    [Fact]
     public void AGuestLeavingMidMatchEndsItForTheHost()
     {
         var bob = Match();
