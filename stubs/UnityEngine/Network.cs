@@ -431,6 +431,8 @@ namespace UnityEngine
             }
             maxConn = connections;
             nextPlayer = 1;
+            // The clocks start over with each session (the frame clock may have been reset since the last).
+            timeOffset = nextSend = nextPing = 0;
             me = new NetworkPlayer(0, me.guid);
             peerType = NetworkPeerType.Server;
             listenPort = listenPort_;
@@ -542,6 +544,7 @@ namespace UnityEngine
                 return NetworkConnectionError.IncorrectParameters;
             }
             peerType = NetworkPeerType.Connecting;
+            timeOffset = nextSend = nextPing = 0;
             Background(() =>
             {
                 var link = new Link { tcp = new TcpClient() };
