@@ -82,6 +82,8 @@ public class BattleCamera : MonoBehaviour
 
 	public void SetDistance(float distance, bool immediate = false)
 	{
+		// 「カメラのズームなし」ではカットインやイベントが距離を変えない
+		if (SaveData.noCameraZoom) return;
 		this.distance = distance;
 		if (immediate) {
 			currentDistance = distance;

@@ -22,7 +22,7 @@ public sealed class SoundManager : MonoBehaviour
 		}
 	}
 
-	// 音量設定 (ConfigMenu が書き込む)
+	// 音量設定 (起動時に SaveData から, 以後 ConfigMenu が書き込む)
 	public static float masterVolume = 1.0f;
 	public static float volumeBGM = 1.0f;
 	public static float volumeSE = 1.0f;
@@ -55,6 +55,9 @@ public sealed class SoundManager : MonoBehaviour
 			Destroy(gameObject);
 			return;
 		}
+		masterVolume = SaveData.masterVolume;
+		volumeBGM = SaveData.volumeBGM;
+		volumeSE = SaveData.volumeSE;
 		bgmSource = gameObject.AddComponent<AudioSource>();
 		seSource = gameObject.AddComponent<AudioSource>();
 		DontDestroyOnLoad(gameObject);
@@ -66,6 +69,8 @@ public sealed class SoundManager : MonoBehaviour
 			fadeLevel = Mathf.Lerp(fadeFrom, fadeTo, (Time.realtimeSinceStartup - fadeStart) / fadeTime);
 		else
 			fadeLevel = fadeTo;
+		bgmSource.volume = masterVolume * volumeBGM * fadeLevel;
+		seSource.volume = masterVolume * volumeSE;
 		// イントロが終わったらループ部分を繰り返す
 		if (loopClip && !bgmSource.isPlaying)
 		{
@@ -97,6 +102,8 @@ public sealed class SoundManager : MonoBehaviour
 	public static void PlayBGM(AudioClip intro, AudioClip loop, bool restart, float delay)
 	{
 		var self = instance;
+		// 曲を始めるとフェードアウトは解ける
+		FadeIn(0f);
 		if (!restart && self.loopClip == loop && self.bgmSource.isPlaying) return;
 		self.StopAllCoroutines();
 		self.StartCoroutine(self.PlayBGMRoutine(intro, loop, delay));

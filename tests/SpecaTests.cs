@@ -62,6 +62,26 @@ public class SpecaTests
     }
 
     [Fact]
+    public void WithNoCameraZoomTheCutInLeavesThePlayersDistance()
+    {
+        SaveData.noCameraZoom = true; // Config's 「カメラのズームなし」
+        try
+        {
+            var (battle, party, _, _) = Field(new CharID(CharType.Reimu, 0), new Vector3(0f, 0f, 8f));
+            var lens = battle.battleCamera.mainCamera.transform;
+            Engine.Run(2f); // the camera settles from the opening's bird's-eye view
+            var z = lens.localPosition.z;
+            Play.Key("SpellCard");
+            Assert.False(Play.Until(() => Mathf.Abs(lens.localPosition.z - z) > 0.5f, 5f));
+            Assert.True(party.GetComponent<BuffMusouFuuin>());
+        }
+        finally
+        {
+            SaveData.noCameraZoom = false;
+        }
+    }
+
+    [Fact]
     public void RefusedOnLowPower()
     {
         var (battle, party, _, _) = Field(new CharID(CharType.Reimu, 0), new Vector3(0f, 0f, 8f));

@@ -34,6 +34,7 @@ public class StartTests
         Play.Click("Submit");
         Assert.True(Play.Until(() => Play.Scene == "Title" && Play.Find("Logo Menu") == null));
         Assert.True(Play.Shows("v5.0.0"));
+        Assert.Equal(0.4f, Sources().Item1); // Logo's fade-out ends when Title's music starts
         SaveData.Load();
         Assert.Equal("まりさ", SaveData.playerName);
     }
@@ -92,6 +93,9 @@ public class StartTests
         Play.Click("Config");
         Assert.True(Play.Until(() => Play.Scene == "Config"));
         Play.Find("SE Volume").GetComponent<UISlider>().value = 0.2f;
+        Play.Find("BGM Volume").GetComponent<UISlider>().value = 0.5f;
+        Engine.Step();
+        Assert.Equal((0.5f, 0.2f), Sources()); // heard at once
         Play.Click("Back");
         Assert.True(Play.Shows("変更されています"));
         Play.Click("No");
@@ -101,5 +105,18 @@ public class StartTests
         SaveData.Load();
         Assert.Equal("さくや", SaveData.playerName);
         Assert.Equal(0.2f, SaveData.volumeSE);
+        SoundManager.volumeBGM = SoundManager.volumeSE = 1f; // as a new process starts
+        Play.Start("Title"); // a restart: the saved volumes reach the sources, the BGM's with its fade
+        Assert.Equal((0.5f, 0.2f), Sources());
+        SoundManager.FadeBGM(0.5f, 0f);
+        Engine.Step();
+        Assert.Equal((0.25f, 0.2f), Sources());
+    }
+
+    /// <summary>The volumes of SoundManager's BGM and SE sources.</summary>
+    static (float, float) Sources()
+    {
+        var sources = Object.FindObjectOfType<SoundManager>().GetComponents<AudioSource>();
+        return (sources[0].volume, sources[1].volume);
     }
 }

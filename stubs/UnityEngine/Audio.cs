@@ -20,6 +20,7 @@ namespace UnityEngine
         PlayClock clock;
 
         public AudioClip clip { get; set; }
+        public float volume { get; set; } = 1f;
         public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
 
         public bool isPlaying
