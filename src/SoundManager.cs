@@ -52,6 +52,7 @@ public sealed class SoundManager : MonoBehaviour
 			instance_.defaultIntro = defaultIntro;
 			instance_.defaultBGM = defaultBGM;
 			instance_.overrideIntro = instance_.overrideBGM = null;
+			enabled = false;
 			Destroy(gameObject);
 			return;
 		}
