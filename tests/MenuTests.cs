@@ -121,11 +121,16 @@ public class MenuTests
         Play.Find("Skill Filter").GetComponent<UIPopupList>().value = "指定なし";
         Assert.Equal(5, Listed().Length);
 
+        var detail = Play.Find("Detail").GetComponent<UITexture>();
+        Engine.Run(1f);
+        Assert.True(detail.transform.localPosition.x < 0f && !detail.GetComponent<Collider2D>().enabled); // idle, out of sight
         Play.Click("Patchouli", -1, "OnDoubleClick");
-        Assert.True(Play.Until(() => Play.Find("Detail").GetComponent<UITexture>().alpha == 1f, 2f));
+        Assert.True(Play.Until(() => detail.transform.localPosition.x == 0f, 2f));
         Assert.Equal("火水木金土符「賢者の石」", Text("Detail", "Speca"));
+        Assert.True(detail.mainTexture && detail.GetComponent<Collider2D>().enabled);
         Play.Click("Detail");
-        Assert.True(Play.Until(() => Play.Find("Detail").GetComponent<UITexture>().alpha == 0f, 2f));
+        Assert.True(Play.Until(() => !detail.mainTexture, 2f)); // slid away, then its texture unloaded
+        Assert.True(detail.transform.localPosition.x < 0f);
     }
 
     [Fact]

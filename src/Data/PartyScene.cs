@@ -42,12 +42,14 @@ public static class PartyScene
 		menu.memberStatusSpecaName = UI.Label(status.gameObject, "Speca");
 		menu.memberStatusSpecaCost = UI.Label(status.gameObject, "Speca Cost");
 
-		// 詳細: ダブルクリックで表示, クリックで閉じる
+		// 詳細: ダブルクリックで左から滑り込み, クリックで左へ消える (消えたら OnFinishHideDetail)
 		menu.detailPanel = UI.Texture(go, "Detail");
-		menu.detailPanel.gameObject.AddComponent<Collider2D>();
-		var tween = menu.detailPanel.gameObject.AddComponent<TweenAlpha>();
-		tween.from = 0f;
+		menu.detailPanel.gameObject.AddComponent<Collider2D>().enabled = false;
+		var tween = menu.detailPanel.gameObject.AddComponent<TweenPosition>();
+		tween.from = new Vector3(-Screen.width, 0f, 0f);
 		tween.duration = 0.3f;
+		tween.enabled = false;
+		tween.onFinished.Add(UI.Call(menu, "OnFinishHideDetail"));
 		menu.detailTween = tween;
 		menu.detailPanel.gameObject.AddComponent<UIButton>().onClick.Add(UI.Call(menu, "HideDetail"));
 		var detail = UI.Child(menu.detailPanel.gameObject, "Content");

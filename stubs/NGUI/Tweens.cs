@@ -1,6 +1,7 @@
-// Stand-in for NGUI's tweeners (UITweener, TweenAlpha, TweenColor, TweenScale): each runs from
-// `from` to `to` over `duration` seconds of real time (NGUI ignores the time scale), enabled while
-// running, and turns itself off at either end.
+// Stand-in for NGUI's tweeners (UITweener, TweenAlpha, TweenColor, TweenPosition, TweenScale): each
+// runs from `from` to `to` over `duration` seconds of real time (NGUI ignores the time scale),
+// enabled while running, and turns itself off at either end, then runs its onFinished.
+using System.Collections.Generic;
 using UnityEngine;
 
 public abstract class UITweener : MonoBehaviour
@@ -16,6 +17,7 @@ public abstract class UITweener : MonoBehaviour
     public Method method = Method.Linear;
     public float duration = 1f;
     public float delay;
+    public List<EventDelegate> onFinished = new List<EventDelegate>();
 
     float factor;
     float direction = 1f;
@@ -69,6 +71,7 @@ public abstract class UITweener : MonoBehaviour
             factor = Mathf.Clamp01(factor);
             Sample(factor);
             enabled = false;
+            EventDelegate.Execute(onFinished);
             return;
         }
         Sample(factor);
@@ -181,6 +184,17 @@ public class TweenColor : UITweener
         tw.to = color;
         tw.FinishIfInstant();
         return tw;
+    }
+}
+
+public class TweenPosition : UITweener
+{
+    public Vector3 from;
+    public Vector3 to;
+
+    protected override void OnUpdate(float t)
+    {
+        transform.localPosition = Vector3.Lerp(from, to, t);
     }
 }
 
