@@ -18,8 +18,9 @@ static class Program
     static int Main(string[] args)
     {
         Console.OutputEncoding = System.Text.Encoding.UTF8;
-        // The documents folder (where the game keeps its save) exists in a user's home, as on a desktop.
-        System.IO.Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) + "/Documents");
+        // The documents folder (where the game keeps its save) exists in a user's home, as on a desktop,
+        // also in a home that does not exist yet (the unverified path is HOME itself, not "").
+        System.IO.Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile, Environment.SpecialFolderOption.DoNotVerify) + "/Documents");
         Engine.urlOpened += url => Console.WriteLine("[open url] " + url);
         Scenes.Register();
         SceneManager.LoadScene(args.Length > 0 ? args[0] : "Logo");

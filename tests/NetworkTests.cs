@@ -76,14 +76,7 @@ public class NetworkTests : IDisposable
             if (Directory.Exists(home)) Directory.Delete(home, true);
             Directory.CreateDirectory(Path.Combine(home, "Documents"));
             test.Prepare(home, name, test.port + 1 + test.peers.Count);
-            var bin = AppContext.BaseDirectory.TrimEnd('/');
-            var launcher = Path.GetFullPath(Path.Combine(bin, "../../../../launcher/bin", Path.GetFileName(Path.GetDirectoryName(bin)), "net10.0/Launcher.dll"));
-            var info = new ProcessStartInfo("dotnet", "\"" + launcher + "\" " + scene)
-            {
-                RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false, StandardOutputEncoding = Encoding.UTF8
-            };
-            info.Environment["HOME"] = home;
-            process = Process.Start(info);
+            process = Play.Launcher(scene, home);
             process.OutputDataReceived += (_, e) => { lock (output) output.AppendLine(e.Data); };
             process.BeginOutputReadLine();
             test.peers.Add(this);

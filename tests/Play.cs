@@ -1,5 +1,8 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using System.Text;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -30,6 +33,34 @@ static class Play
             if (realTime) System.Threading.Thread.Sleep(16);
         }
         return condition();
+    }
+
+    /// <summary>The launcher in its own process at a scene, with its own home; typed lines go to its input, its screen comes out.</summary>
+    public static Process Launcher(string scene, string home)
+    {
+        var bin = AppContext.BaseDirectory.TrimEnd('/');
+        var launcher = Path.GetFullPath(Path.Combine(bin, "../../../../launcher/bin", Path.GetFileName(Path.GetDirectoryName(bin)), "net10.0/Launcher.dll"));
+        var info = new ProcessStartInfo("dotnet", "\"" + launcher + "\" " + scene)
+        {
+            RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false, StandardOutputEncoding = Encoding.UTF8
+        };
+        info.Environment["HOME"] = home;
+        return Process.Start(info);
+    }
+
+    /// <summary>Launch's home: a folder not made yet when the launcher starts.</summary>
+    public static readonly string launchHome = Path.Combine(Path.GetTempPath(), "game-launch-" + Environment.ProcessId);
+
+    /// <summary>The launcher at a scene from a home not made yet, fed the typed lines, then quit; what it printed.</summary>
+    public static string Launch(string scene, params string[] lines)
+    {
+        if (Directory.Exists(launchHome)) Directory.Delete(launchHome, true);
+        using var process = Launcher(scene, launchHome);
+        var output = process.StandardOutput.ReadToEndAsync();
+        foreach (var line in lines.Append("quit")) process.StandardInput.WriteLine(line);
+        process.StandardInput.Flush();
+        if (!process.WaitForExit(60000)) process.Kill();
+        return output.Result;
     }
 
     public static GameObject Find(string name)

@@ -1,3 +1,4 @@
+using System.IO;
 using Xunit;
 
 public class SaveDataTests
@@ -10,6 +11,13 @@ public class SaveDataTests
         SaveData.playerName = "まりさ";
         SaveData.Load();
         Assert.Equal("れいむ", SaveData.playerName);
+    }
+
+    [Fact]
+    public void ALauncherInAHomeNotMadeYetKeepsItsSaveThere()
+    {
+        Play.Launch("Config", "wait 1", "type \"Player Name\" まりさ", "click Decide", "wait 1");
+        Assert.True(File.Exists(Path.Combine(Play.launchHome, "Documents/UTG/gstsav.dat")));
     }
 
     [Theory]
