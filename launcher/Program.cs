@@ -14,6 +14,7 @@ static class Program
 {
     const float FrameTime = 1f / 60f;
     static float waitUntil;
+    static GameObject hovered;
 
     static int Main(string[] args)
     {
@@ -65,6 +66,8 @@ static class Program
         if (line.Length == 0 || line.StartsWith("#")) return;
         var words = line.Split(' ', 2);
         var rest = words.Length > 1 ? words[1].Trim() : "";
+        // A press or a move takes the mouse off what it hovered, and the tooltip with it.
+        if (words[0] is "click" or "rclick" or "dclick" or "drag" or "mouse") hovered = null;
         switch (words[0])
         {
             case "quit": Engine.quitRequested = true; break;
@@ -74,7 +77,11 @@ static class Program
             case "rclick": Click(Find(rest), -2, "OnClick"); break;
             case "dclick": Click(Find(rest), -1, "OnDoubleClick"); break;
             case "hover":
-                Find(rest).SendMessage("OnHover", true, SendMessageOptions.DontRequireReceiver);
+                // The mouse rests there: NGUI's tooltip (hidden when the hover moves) is asked for after the hover.
+                hovered = Find(rest);
+                UITooltip.Show(null);
+                hovered.SendMessage("OnHover", true, SendMessageOptions.DontRequireReceiver);
+                hovered.SendMessage("OnTooltip", true, SendMessageOptions.DontRequireReceiver);
                 break;
             case "drag":
             {
@@ -191,6 +198,8 @@ static class Program
     static void Show()
     {
         Console.WriteLine("== " + SceneManager.GetActiveScene().name);
+        if (hovered && hovered.activeInHierarchy && UITooltip.text != null)
+            Console.WriteLine(PathOf(hovered) + " [tooltip \"" + UITooltip.text.Replace("\n", "\\n") + "\"]");
         foreach (var go in Engine.AllObjects().Where(g => g.activeInHierarchy))
         {
             var parts = new System.Collections.Generic.List<string>();

@@ -150,6 +150,13 @@ public class MenuTests
     }
 
     [Fact]
+    public void HoveringASkillIconInTheLauncherShowsItsTooltip()
+    {
+        var screen = Play.Launch("Party", "wait 1", "hover \"Party 2 Status/Skill 2\"", "show");
+        Assert.Contains("Skill 2 [tooltip \"■[b]レーザー[/b]\\n力を溜めて", screen);
+    }
+
+    [Fact]
     public void QuitSavesAndASecondStartReadsBackNameOptionsPartyAndUnlocks()
     {
         NewSave();
