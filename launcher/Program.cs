@@ -87,10 +87,14 @@ static class Program
             {
                 var (from, to) = Split(rest);
                 var a = Find(from);
-                var b = Find(to);
+                var named = Find(to);
                 UICamera.currentTouchID = -1;
                 // NGUI's order: over the target, the drag ends, then the drop lands.
                 a.SendMessage("OnDragStart", SendMessageOptions.DontRequireReceiver);
+                // The target is where NGUI's raycast hits: the topmost collider lying over the named object
+                // (itself or its children), the dragged one aside, whose collider is off while it is dragged.
+                var b = named.GetComponentsInChildren<Transform>().Select(t => t.gameObject).LastOrDefault(g => g != a
+                    && (g.GetComponent<Collider>() is Collider c && c.enabled || g.GetComponent<Collider2D>() is Collider2D c2 && c2.enabled)) ?? named;
                 b.SendMessage("OnDragOver", a, SendMessageOptions.DontRequireReceiver);
                 a.SendMessage("OnDragEnd", SendMessageOptions.DontRequireReceiver);
                 b.SendMessage("OnDrop", a, SendMessageOptions.DontRequireReceiver);

@@ -157,6 +157,15 @@ public class MenuTests
     }
 
     [Fact]
+    public void ALauncherDropOnAFilledSlotLandsOnTheMemberLyingThere()
+    {
+        // Reimu sits in Slot 3: Marisa dropped there lands on Reimu's panel, and the two swap.
+        var screen = Play.Launch("Party", "wait 1", "drag Marisa \"Slot 3\"", "show");
+        Assert.Contains("Slot 3/Marisa/", screen);
+        Assert.Contains("Slot 4/Reimu/", screen);
+    }
+
+    [Fact]
     public void QuitSavesAndASecondStartReadsBackNameOptionsPartyAndUnlocks()
     {
         NewSave();

@@ -127,6 +127,8 @@ public static class PartyScene
 	{
 		var panel = p.AddComponent<PartyMemberPanel>();
 		p.AddComponent<UIDragDropItem>();
+		// 当たり判定: 枠に入ったパネルは枠の上にあり、そこへのドロップはパネルが受ける
+		p.AddComponent<Collider2D>();
 		p.AddComponent<NameByChar>();
 		panel.rootWidget = p.AddComponent<UIWidget>();
 		panel.memberPanleRoot = UI.Add<UIWidget>(p, "Member View");
