@@ -129,6 +129,8 @@ static class Program
                 if (Enum.TryParse<KeyCode>(rest, out var key)) Engine.PressKey(key);
                 else Engine.PressButton(rest);
                 break;
+            case "hold": Engine.SetButton(rest, true); break;
+            case "release": Engine.SetButton(rest, false); break;
             case "mouse":
             {
                 var (x, z) = Split(rest);
