@@ -14,12 +14,14 @@ static class Program
 {
     const float FrameTime = 1f / 60f;
     static float waitUntil;
+    static GameObject hovered;
 
     static int Main(string[] args)
     {
         Console.OutputEncoding = System.Text.Encoding.UTF8;
-        // The documents folder (where the game keeps its save) exists in a user's home, as on a desktop.
-        System.IO.Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) + "/Documents");
+        // The documents folder (where the game keeps its save) exists in a user's home, as on a desktop,
+        // also in a home that does not exist yet (the unverified path is HOME itself, not "").
+        System.IO.Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile, Environment.SpecialFolderOption.DoNotVerify) + "/Documents");
         Engine.urlOpened += url => Console.WriteLine("[open url] " + url);
         Scenes.Register();
         SceneManager.LoadScene(args.Length > 0 ? args[0] : "Logo");
@@ -64,6 +66,8 @@ static class Program
         if (line.Length == 0 || line.StartsWith("#")) return;
         var words = line.Split(' ', 2);
         var rest = words.Length > 1 ? words[1].Trim() : "";
+        // A press or a move takes the mouse off what it hovered, and the tooltip with it.
+        if (words[0] is "click" or "rclick" or "dclick" or "drag" or "mouse") hovered = null;
         switch (words[0])
         {
             case "quit": Engine.quitRequested = true; break;
@@ -73,16 +77,24 @@ static class Program
             case "rclick": Click(Find(rest), -2, "OnClick"); break;
             case "dclick": Click(Find(rest), -1, "OnDoubleClick"); break;
             case "hover":
-                Find(rest).SendMessage("OnHover", true, SendMessageOptions.DontRequireReceiver);
+                // The mouse rests there: NGUI's tooltip (hidden when the hover moves) is asked for after the hover.
+                hovered = Find(rest);
+                UITooltip.Show(null);
+                hovered.SendMessage("OnHover", true, SendMessageOptions.DontRequireReceiver);
+                hovered.SendMessage("OnTooltip", true, SendMessageOptions.DontRequireReceiver);
                 break;
             case "drag":
             {
                 var (from, to) = Split(rest);
                 var a = Find(from);
-                var b = Find(to);
+                var named = Find(to);
                 UICamera.currentTouchID = -1;
                 // NGUI's order: over the target, the drag ends, then the drop lands.
                 a.SendMessage("OnDragStart", SendMessageOptions.DontRequireReceiver);
+                // The target is where NGUI's raycast hits: the topmost collider lying over the named object
+                // (itself or its children), the dragged one aside, whose collider is off while it is dragged.
+                var b = named.GetComponentsInChildren<Transform>().Select(t => t.gameObject).LastOrDefault(g => g != a
+                    && (g.GetComponent<Collider>() is Collider c && c.enabled || g.GetComponent<Collider2D>() is Collider2D c2 && c2.enabled)) ?? named;
                 b.SendMessage("OnDragOver", a, SendMessageOptions.DontRequireReceiver);
                 a.SendMessage("OnDragEnd", SendMessageOptions.DontRequireReceiver);
                 b.SendMessage("OnDrop", a, SendMessageOptions.DontRequireReceiver);
@@ -117,6 +129,8 @@ static class Program
                 if (Enum.TryParse<KeyCode>(rest, out var key)) Engine.PressKey(key);
                 else Engine.PressButton(rest);
                 break;
+            case "hold": Engine.SetButton(rest, true); break;
+            case "release": Engine.SetButton(rest, false); break;
             case "mouse":
             {
                 var (x, z) = Split(rest);
@@ -190,6 +204,8 @@ static class Program
     static void Show()
     {
         Console.WriteLine("== " + SceneManager.GetActiveScene().name);
+        if (hovered && hovered.activeInHierarchy && UITooltip.text != null)
+            Console.WriteLine(PathOf(hovered) + " [tooltip \"" + UITooltip.text.Replace("\n", "\\n") + "\"]");
         foreach (var go in Engine.AllObjects().Where(g => g.activeInHierarchy))
         {
             var parts = new System.Collections.Generic.List<string>();

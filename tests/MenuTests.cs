@@ -155,6 +155,22 @@ public class MenuTests
     }
 
     [Fact]
+    public void HoveringASkillIconInTheLauncherShowsItsTooltip()
+    {
+        var screen = Play.Launch("Party", "wait 1", "hover \"Party 2 Status/Skill 2\"", "show");
+        Assert.Contains("Skill 2 [tooltip \"■[b]レーザー[/b]\\n力を溜めて", screen);
+    }
+
+    [Fact]
+    public void ALauncherDropOnAFilledSlotLandsOnTheMemberLyingThere()
+    {
+        // Reimu sits in Slot 3: Marisa dropped there lands on Reimu's panel, and the two swap.
+        var screen = Play.Launch("Party", "wait 1", "drag Marisa \"Slot 3\"", "show");
+        Assert.Contains("Slot 3/Marisa/", screen);
+        Assert.Contains("Slot 4/Reimu/", screen);
+    }
+
+    [Fact]
     public void QuitSavesAndASecondStartReadsBackNameOptionsPartyAndUnlocks()
     {
         NewSave();
