@@ -20,6 +20,7 @@ public class BattleTests : System.IDisposable
         Assert.Equal(6, battle.allOutposts.Count());
         Assert.Equal(6, battle.allParties.Count());
         Assert.All(battle.allParties, p => Assert.True(p.isInBase));
+        Assert.False(Play.Shows("捲土重来")); // the trial holds no orb
         var t = battle.timeRemain;
         Assert.True(Live(() => battle.timeRemain < t));
     }

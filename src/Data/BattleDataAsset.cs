@@ -18,7 +18,7 @@ public static class BattleDataAsset
 		{
 			data.charDB = CharDBAsset.Get();
 			data.onmyoDB = OnmyoDBAsset.Get();
-			data.onmyoDama = new[] { new OnmyoDama(0, 0), new OnmyoDama(0, 0) };
+			data.onmyoDama = new[] { new OnmyoDama(-1, -1), new OnmyoDama(-1, -1) };
 			data.member = defaultMember.Select(t => data.charDB.GetCharIndex(new CharID(t, 0))).ToArray();
 			data.teamName = new[] { "プレイヤー", "コンピュータ" };
 			data.sceneName = "Hakurei";
