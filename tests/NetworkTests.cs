@@ -194,6 +194,9 @@ public class NetworkTests : IDisposable
     public void HostChecksTheSettingsThenOpensTheRoom()
     {
         Play.Start("Lobby");
+        Play.Click("Create");
+        Play.Click("Cancel");
+        Assert.Null(Play.Find("Host"));
         foreach (var (max, title) in new[] { ("x", "不明なサーバー設定"), ("1", "不正なサーバー設定") })
         {
             Play.Click("Create");

@@ -46,10 +46,10 @@ public static class LobbyScene
 		UI.Button(go, "Back", "戻る", menu, "Back");
 
 		menu.mask = UI.Child(go, "Input Mask", false);
-		menu.password = UI.Child(go, "Password Dialog", false);
+		menu.password = UI.Child(menu.mask, "Password Dialog", false);
 		menu.passwordInput = UI.Input(menu.password, "Password");
 		UI.Button(menu.password, "Cancel", "やめる", menu, "CancelInput");
-		menu.serverSetting = UI.Child(go, "Server Setting", false);
+		menu.serverSetting = UI.Child(menu.mask, "Server Setting", false);
 		menu.maxConnectionInput = UI.Input(menu.serverSetting, "Max Players");
 		menu.serverPasswordInput = UI.Input(menu.serverSetting, "Room Password");
 		UI.Button(menu.serverSetting, "Host", "開始", menu, "BeginServer");
