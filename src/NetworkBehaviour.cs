@@ -30,6 +30,9 @@ public abstract class NetworkBehaviour : MonoBehaviour
 
 	public bool isWaiting { get; protected set; }
 
+	/// <summary>ホストの選んだランダム: 出陣表明した人は空いている側に無作為に入る (サーバーだけが使う).</summary>
+	public bool isRandomTeam;
+
 	public IEnumerable<NetworkPlayer> activePlayerIDs { get { return order.ToArray(); } }
 
 	/// <summary>
@@ -114,6 +117,7 @@ public abstract class NetworkBehaviour : MonoBehaviour
 	protected void AssignBattlePlayer(NetworkPlayer player)
 	{
 		int slot = System.Array.IndexOf(isAssigned, false);
+		if (isRandomTeam && slot == 0 && !isAssigned[1]) slot = Random.Range(0, 2);
 		if (GetTeamID(player) < 2 || slot < 0) return;
 		SetBattlePlayer(player, slot, true);
 	}

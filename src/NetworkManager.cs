@@ -265,6 +265,7 @@ public class NetworkManager : MonoBehaviour
     public static void RandomTeam(bool isRandom)
     {
         if (isOnline) {
+            instance.activeBehaviour.isRandomTeam = isRandom;
         }
     }
 #endregion

@@ -277,6 +277,10 @@ public class NetworkTests : IDisposable
         Assert.Equal(new Color(150 / 255f, 16 / 255f, 0), Row("Bob軍*").colorOverlay.color);
         bob.Send("click Declare");
         Assert.True(Live(() => !Play.Find("Start").GetComponent<UIButton>().isEnabled && !Row("Bob軍*").playerCheckMark.activeSelf));
+        // ランダム: a declaring player takes a free side at random
+        Play.Click("Declare");
+        Play.Click("Random Team");
+        Assert.Contains(1, Enumerable.Range(0, 20).Select(_ => { Play.Click("Declare"); var side = NetworkManager.GetTeamID(Network.player); Play.Click("Declare"); return side; }).ToArray());
 
         // Unlocked stages within the trial's only.
         Play.Click("Stage");

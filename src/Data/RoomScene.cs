@@ -21,9 +21,12 @@ public static class RoomScene
 			toggle.group = 1;
 			toggle.value = i == 1;
 			UI.Label(toggle.gameObject, "Label", i == 0 ? "ランダム" : "参加順");
-			toggle.onChange.Add(UI.Call(menu, "CheckRandomTeam", toggle));
+			// ランダムのトグルの値がそのまま選択 (参加順を選ぶとランダムが外れる)
+			if (i == 0) toggle.onChange.Add(UI.Call(menu, "CheckRandomTeam", toggle));
 			return toggle;
 		}).ToArray();
+		// NGUI のトグルは開始時に状態を伝える: 部屋に入るたび表示どおり参加順から
+		NetworkManager.RandomTeam(false);
 		menu.listItemContainer = UI.Child(go, "Players");
 		menu.listItemPrefab = Assets.Prefab("Room Player", p =>
 		{
