@@ -69,7 +69,9 @@ static class Program
             case "quit": Engine.quitRequested = true; break;
             case "wait": waitUntil = Time.realtimeSinceStartup + Number(rest); break;
             case "show": Show(); break;
-            case "click": Click(Find(rest), -1, "OnClick"); break;
+            case "click":
+                if (!Engine.PressGuiButton(rest.Trim('"'))) Click(Find(rest), -1, "OnClick");
+                break;
             case "rclick": Click(Find(rest), -2, "OnClick"); break;
             case "dclick": Click(Find(rest), -1, "OnDoubleClick"); break;
             case "hover":
@@ -212,5 +214,7 @@ static class Program
             if (sprite && sprite.fillAmount < 1f) parts.Add("[gauge " + sprite.fillAmount.ToString("0.00", CultureInfo.InvariantCulture) + "]");
             if (parts.Count > 0) Console.WriteLine(PathOf(go) + " " + string.Join(" ", parts));
         }
+        // The GUI windows drawn over the screen (labels and buttons; click presses a button by its text).
+        foreach (var window in Engine.GuiWindows()) Console.WriteLine("GUI " + window);
     }
 }

@@ -377,6 +377,17 @@ public class NetworkTests : IDisposable
     }
 
     [Fact]
+    public void TheHostCancelsWaitingWithTheNoticesButton()
+    {
+        var bob = HostAndJoin("Bob");
+        NetworkManager.WaitForOtherPlayers(0f, 60f);
+        Assert.True(Live(() => Engine.PressGuiButton("中断"), 5f));
+        bob.Send("wait 2", "show");
+        bob.Saw("同期待ち中にタイムアウトしました。");
+        Assert.True(Live(() => !NetworkManager.isBusy && Row("Bob軍*") == null));
+    }
+
+    [Fact]
     public void LeaveGoesBackToLobbyThenTitle()
     {
         Play.Start("Lobby");

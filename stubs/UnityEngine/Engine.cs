@@ -40,6 +40,18 @@ namespace UnityEngine
         public static void SetAxis(string name, float value) { Input.axes[name] = value; }
         public static void SetMousePosition(Vector3 screenPos) { Input.mousePosition = screenPos; }
 
+        // The labels and buttons of the GUI windows drawn in the last frame, one line a window.
+        public static IEnumerable<string> GuiWindows() { return GUILayout.windows.ToArray(); }
+
+        // Presses the button of that text in a window of the last frame (seen by the next frame's OnGUI); false if there is none.
+        public static bool PressGuiButton(string text)
+        {
+            if (!GUILayout.windows.Exists(w => w.Contains(" [button \"" + text + "\"]")))
+                return false;
+            GUILayout.pressed = text;
+            return true;
+        }
+
         public static void SetButton(string name, bool held)
         {
             if (held)
@@ -81,9 +93,11 @@ namespace UnityEngine
                         if (c is MonoBehaviour mb && mb.live)
                             Call(mb, "OnPostRender", null);
             MouseOver();
+            GUILayout.windows.Clear();
             foreach (var mb in LiveScripts())
                 if (mb.live)
                     Call(mb, "OnGUI", null);
+            GUILayout.pressed = null;
             FlushDestroyed();
         }
 
@@ -102,6 +116,8 @@ namespace UnityEngine
             SceneManager.Reset();
             Time.Reset();
             Input.Reset();
+            GUILayout.windows.Clear();
+            GUILayout.pressed = null;
             quitRequested = false;
         }
 

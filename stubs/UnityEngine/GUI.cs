@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine's immediate-mode drawing (GL) and GUI (GUI, GUILayout, GUIStyle):
-// nothing is drawn, no button is ever pressed, and window functions are not called.
+// nothing is drawn; a window's function is called and the labels and buttons it lays out are kept
+// for the frame (Engine.GuiWindows), and a button is pressed by its text (Engine.PressGuiButton).
 
 namespace UnityEngine
 {
@@ -61,6 +62,11 @@ namespace UnityEngine
 
     public static class GUILayout
     {
+        // What the windows of this frame's OnGUI hold, one line a window; the button text pressed for the next OnGUI.
+        internal static readonly System.Collections.Generic.List<string> windows = new System.Collections.Generic.List<string>();
+        internal static string pressed;
+        static System.Text.StringBuilder window;
+
         public static GUILayoutOption Width(float width)
         {
             return new GUILayoutOption();
@@ -68,16 +74,25 @@ namespace UnityEngine
 
         public static Rect Window(int id, Rect screenRect, GUI.WindowFunction func, string text, params GUILayoutOption[] options)
         {
+            window = new System.Text.StringBuilder("window " + id + (string.IsNullOrEmpty(text) ? "" : " \"" + text + "\""));
+            func(id);
+            windows.Add(window.ToString());
+            window = null;
             return screenRect;
         }
 
         public static bool Button(string text, params GUILayoutOption[] options)
         {
-            return false;
+            window?.Append(" [button \"" + text + "\"]");
+            if (window == null || pressed != text)
+                return false;
+            pressed = null;
+            return true;
         }
 
         public static void Label(string text, params GUILayoutOption[] options)
         {
+            window?.Append(" \"" + text + "\"");
         }
 
         public static void BeginArea(Rect screenRect, GUIStyle style)
