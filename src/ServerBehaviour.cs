@@ -234,7 +234,9 @@ public sealed class ServerBehaviour : NetworkBehaviour
 			BroadcastRPC ("PlayerDisconnected", playerID);
 
 			//対戦時にプレイヤーが抜けたらキャンセル
-			if (isInBattle) {
+			// While waiting, WaitCoroutine does this once the wait ends (cancelling here would clear
+			// the waiting list and leave that wait running).
+			if (isInBattle && !isWaiting) {
 				// A battle only survives a leaver if the remaining players are still ready;
 				// otherwise everyone goes back to the room.
 				if (!isReady)

@@ -377,14 +377,14 @@ public class NetworkTests : IDisposable
     }
 
     [Fact]
-    public void TheHostCancelsWaitingWithTheNoticesButton()
+    public void TheHostCancelsWaitingInAMatchWithTheNoticesButton()
     {
-        var bob = HostAndJoin("Bob");
+        var bob = Match();
+        Assert.True(Live(() => Play.Find("Decide") != null && !NetworkManager.isBusy));
         NetworkManager.WaitForOtherPlayers(0f, 60f);
         Assert.True(Live(() => Engine.PressGuiButton("中断"), 5f));
-        bob.Send("wait 2", "show");
         bob.Saw("同期待ち中にタイムアウトしました。");
-        Assert.True(Live(() => !NetworkManager.isBusy && Row("Bob軍*") == null));
+        Assert.True(Live(() => Play.Scene == "Room" && !NetworkManager.isBusy && Row("Bob軍*") == null));
     }
 
     [Fact]
