@@ -187,6 +187,9 @@ public class NetworkTests : IDisposable
     public void HostChecksTheSettingsThenOpensTheRoom()
     {
         Play.Start("Lobby");
+        Play.Click("Create");
+        Play.Click("Cancel");
+        Assert.Null(Play.Find("Host"));
         foreach (var (max, title) in new[] { ("x", "不明なサーバー設定"), ("1", "不正なサーバー設定") })
         {
             Play.Click("Create");
@@ -267,6 +270,10 @@ public class NetworkTests : IDisposable
         Assert.Equal(new Color(150 / 255f, 16 / 255f, 0), Row("Bob軍*").colorOverlay.color);
         bob.Send("click Declare");
         Assert.True(Live(() => !Play.Find("Start").GetComponent<UIButton>().isEnabled && !Row("Bob軍*").playerCheckMark.activeSelf));
+        // ランダム: a declaring player takes a free side at random
+        Play.Click("Declare");
+        Play.Click("Random Team");
+        Assert.Contains(1, Enumerable.Range(0, 20).Select(_ => { Play.Click("Declare"); var side = NetworkManager.GetTeamID(Network.player); Play.Click("Declare"); return side; }).ToArray());
 
         // Unlocked stages within the trial's only.
         Play.Click("Stage");
@@ -360,6 +367,17 @@ public class NetworkTests : IDisposable
         bob.Send("wait 2", "show");
         bob.Saw("同期待ち中にタイムアウトしました。");
         Assert.True(Live(() => !NetworkManager.isBusy && Row("Bob軍*") == null));
+    }
+
+    [Fact]
+    public void TheHostCancelsWaitingInAMatchWithTheNoticesButton()
+    {
+        var bob = Match();
+        Assert.True(Live(() => Play.Find("Decide") != null && !NetworkManager.isBusy));
+        NetworkManager.WaitForOtherPlayers(0f, 60f);
+        Assert.True(Live(() => Engine.PressGuiButton("中断"), 5f));
+        bob.Saw("同期待ち中にタイムアウトしました。");
+        Assert.True(Live(() => Play.Scene == "Room" && !NetworkManager.isBusy && Row("Bob軍*") == null));
     }
 
     [Fact]
