@@ -4,7 +4,8 @@ using System.Linq;
 
 /// <summary>
 /// Base of every buff and debuff: a component on the victim's BattleActor object that lasts
-/// duration seconds of battle time (negative: until dismissed) and undoes itself in OnDestroy.
+/// duration seconds of battle time (negative, or 0 with no caster as the battle's own setup gives
+/// it: until dismissed) and undoes itself in OnDestroy.
 /// </summary>
 public abstract class BuffEffect : MonoBehaviour
 {
@@ -59,8 +60,8 @@ public abstract class BuffEffect : MonoBehaviour
 	{
 		if (isEnded || victim == null) return;
 		if (onUpdate != null) onUpdate();
-		// 負の時間は無期限
-		if (timeRemain < 0f) return;
+		// 負の時間は無期限; so is 0 with no caster (the early chapters' outposts). DenwaDead's 0 ends at once.
+		if (timeRemain < 0f || timeRemain == 0f && caster == null) return;
 		timeRemain = Mathf.Max(0f, timeRemain - BattleTime.deltaTime);
 		if (timeRemain <= 0f) End();
 	}

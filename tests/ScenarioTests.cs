@@ -85,6 +85,9 @@ public class ScenarioTests
         var battle = BattleManager.instance;
         Assert.Equal("Hakurei", Play.Scene);
         Assert.Equal("練習相手", BattleDataAsset.Get().teamName[1]);
+        // the chapter's outposts keep their weakness (absorb -300 given for 0 s) the whole battle
+        Play.Skip(100f);
+        Assert.Equal(-300, battle.outposts[1, 1].status.damageAbsorb);
         var ally = battle.parties[0, 1];
         var enemy = battle.parties[1, 1];
         enemy.Damage(ally, 1);
