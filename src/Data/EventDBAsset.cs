@@ -12,11 +12,11 @@ public static class EventDBAsset
 	static readonly int[] chapterCounts = { 8, 8, 3, 11, 6, 6, 5, 6, 5 };
 	static readonly string[] scenarioNames = { "紅魔の章", "シナリオ2", "萃夢の章", "永花の章", "緋風の章", "地霊の章", "シナリオ7", "星蓮の章", "シナリオ9" };
 
-	// シナリオ1の章: 名前, 説明, チュートリアル番号, ステージ, 敵チーム名, 敵 6 人 (2 人で 1 部隊), 戦闘にいなくても顔を出すキャラ, プロット (トリガー番号, コマンド)
+	// シナリオ1の章: 名前, 説明, チュートリアル番号, ステージ, 敵チーム名, 敵 6 人 (2 人で 1 部隊; 1-1, 1-2 はプレイヤーと同じく中央の 1 部隊だけ), 戦闘にいなくても顔を出すキャラ, プロット (トリガー番号, コマンド)
 	static readonly (string name, string desc, int tutorial, string scene, string enemyName, T[] enemy, T[] eventChar, (int index, string commands)[] plots)[] scenario1 =
 	{
 		("出陣", "霊夢と魔理沙の部隊で敵の本陣を攻め落とそう。部隊を動かし、敵の部隊を倒し、本陣を攻撃すれば勝利だ。", 1, "Hakurei", "練習相手",
-			new[] { T.Reimu, T.Marisa, T.Reimu, T.Marisa, T.Reimu, T.Marisa }, new T[0], new[] {
+			new[] { T.None, T.None, T.Reimu, T.Marisa, T.None, T.None }, new T[0], new[] {
 			(10, @"キャラ登録|霊夢|左外
 				移動|霊夢|左|0.5|easeOutQuad
 				キャラ登録|魔理沙|右
@@ -42,7 +42,7 @@ public static class EventDBAsset
 				アンロック|シナリオ|1|2"),
 		}),
 		("スペルカード", "パワーゲージを溜めてスペルカードを撃とう。魔理沙のスペルカードを敵の部隊に当てれば達成だ。", 2, "Hakurei", "腕試しの相手",
-			new[] { T.Marisa, T.Reimu, T.Marisa, T.Reimu, T.Marisa, T.Reimu }, new T[0], new[] {
+			new[] { T.None, T.None, T.Marisa, T.Reimu, T.None, T.None }, new T[0], new[] {
 			(10, @"キャラ登録|魔理沙|右
 				キャラ登録|霊夢|左
 				セリフ|魔理沙|今日はスペルカードの練習だ。
