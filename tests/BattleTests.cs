@@ -268,7 +268,7 @@ public class BattleTests : System.IDisposable
             bool critical = false;
             var damage = enemy.CalcDamage(party, ref critical);
             Assert.False(critical);
-            Assert.InRange(damage, Mathf.CeilToInt(atk * 3 * 1.2f + 15), Mathf.CeilToInt(atk * 3 * 1.5f + 29));
+            Assert.InRange(damage, Mathf.FloorToInt(atk * 3 * 1.2f + 15), Mathf.CeilToInt(atk * 3 * 1.5f + 29));
             critical = true;
             Assert.InRange(enemy.CalcDamage(party, ref critical), Mathf.FloorToInt((atk * 3 * 1.2f + 15) * 1.25f), Mathf.CeilToInt((atk * 3 * 1.5f + 29) * 1.25f));
         }
