@@ -365,10 +365,11 @@ namespace UnityEngine
             get { return links.Select(l => l.player).ToArray(); }
         }
 
-        // The server's clock on every peer: a client adds the offset measured against the server.
+        // The server's clock on every peer: a client adds the offset measured against the server,
+        // and keeps it once disconnected (the clock does not jump; each session starts it over).
         public static double time
         {
-            get { return Time.realtimeSinceStartup + (isClient ? timeOffset : 0.0); }
+            get { return Time.realtimeSinceStartup + timeOffset; }
         }
 
         public static NetworkViewID AllocateViewID()
