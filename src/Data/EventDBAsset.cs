@@ -207,8 +207,8 @@ public static class EventDBAsset
 			(50, @"キャラ登録|パチュリー|右
 				セリフ|パチュリー|詠唱の時間は十分あったわ。"),
 		}),
-		("館の主", "館の主とその家族が相手だ。三つの部隊のスペルカードに気をつけて、本陣を落とそう。", 0, "Koumakan Hall", "館の主",
-			new[] { T.Frandre, T.Koakuma, T.Remilia, T.Sakuya, T.Patchouli, T.Meirin }, new[] { T.Reimu }, new[] {
+		("館の主", "館の主とその家族が相手だ。二つの部隊のスペルカードに気をつけて、本陣を落とそう。", 0, "Koumakan Hall", "館の主",
+			new[] { T.Frandre, T.Koakuma, T.Remilia, T.Sakuya, T.None, T.None }, new[] { T.Reimu }, new[] {
 			(10, @"キャラ登録|レミリア|右
 				キャラ登録|霊夢|左
 				セリフ|レミリア|よくここまで来たわね。
