@@ -15,6 +15,9 @@ static class Program
     const float FrameTime = 1f / 60f;
     static float waitUntil;
     static GameObject hovered;
+    // The field point of the last `mouse`: the cursor stays over it while the camera moves (selecting a
+    // party pans the camera to it), until a press elsewhere.
+    static Vector3? fieldPoint;
 
     static int Main(string[] args)
     {
@@ -53,6 +56,7 @@ static class Program
                 if (Engine.quitRequested) break;
             }
             if (Engine.quitRequested) break;
+            if (fieldPoint is Vector3 point && Camera.main) Engine.SetMousePosition(Camera.main.WorldToScreenPoint(point));
             Engine.Step(FrameTime);
             next += FrameTime;
             var ahead = next - clock.Elapsed.TotalSeconds;
@@ -68,6 +72,7 @@ static class Program
         var rest = words.Length > 1 ? words[1].Trim() : "";
         // A press or a move takes the mouse off what it hovered, and the tooltip with it.
         if (words[0] is "click" or "rclick" or "dclick" or "drag" or "mouse") hovered = null;
+        if (words[0] is "click" or "rclick" or "dclick" or "drag" or "hover") fieldPoint = null;
         switch (words[0])
         {
             case "quit": Engine.quitRequested = true; break;
@@ -136,9 +141,8 @@ static class Program
             case "mouse":
             {
                 var (x, z) = Split(rest);
-                var camera = Camera.main;
-                if (!camera) throw new Exception("no camera");
-                Engine.SetMousePosition(camera.WorldToScreenPoint(new Vector3(Number(x), 0f, Number(z))));
+                if (!Camera.main) throw new Exception("no camera");
+                fieldPoint = new Vector3(Number(x), 0f, Number(z));
                 break;
             }
             default: Console.WriteLine("! unknown command: " + words[0]); break;
