@@ -171,9 +171,7 @@ public class ChallengeMenu : MonoBehaviour
 
         public int GetHashCode(CharStatus a)
         {
-            // Except hashes first, so two objects with the same type but different hashes are not
-            // treated as equal here.
-            return a.GetHashCode();
+            return a.charID.type.GetHashCode();
         }
     }
 }

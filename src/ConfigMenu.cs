@@ -141,7 +141,7 @@ public class ConfigMenu : MonoBehaviour
 	public void Back()
 	{
 		bool change = false;
-		if (pname != SaveData.playerName)
+		if (playerName.value != SaveData.playerName)
 			change = true;
 		if (volMas != SaveData.masterVolume)
 			change = true;
@@ -162,6 +162,9 @@ public class ConfigMenu : MonoBehaviour
 		{
 			SoundManager.NoticeSE();
 			SystemMenu.ShowYesNoDialog("変更されています", "変更内容を保存せずに戻りますか？", "ＯＫ", delegate {
+				SoundManager.masterVolume = SaveData.masterVolume;
+				SoundManager.volumeBGM = SaveData.volumeBGM;
+				SoundManager.volumeSE = SaveData.volumeSE;
 				SoundManager.CancelSE();
 				StageDB.GotoPreviousScene();
 			}, "戻らない", null);

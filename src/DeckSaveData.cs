@@ -24,6 +24,7 @@ class DeckSaveData
 	private void OnDeserialized (StreamingContext context)
 	{
 		// Assumes exactly 6 members; a shorter deserialized array would throw.
+		isEmpty = true;
 		for (int i = 0; i < 6; ++i) {
 			if (member [i] >= 0) {
 				isEmpty = false;

@@ -74,6 +74,8 @@ public class EventCutIn : MonoBehaviour
 
         skip.SetActive(true);
 
+        foreach (var cast in casts.Values)
+            Destroy(cast.paperdoll.gameObject);
         casts.Clear();
 
         var eventNoIndex = trigger.id.index;
@@ -718,10 +720,8 @@ public class EventCutIn : MonoBehaviour
                     {
                         var unlockCharName = command.param[1];
                         var rank = 0;
-                        // This branch reads param[2] without checking the length. A two-element
-                        // command throws IndexOutOfRangeException, and a rank that does not parse
-                        // becomes 0.
-                        int.TryParse(command.param[2], out rank);
+                        // A missing rank, or one that does not parse, becomes 0.
+                        if (command.param.Length > 2) int.TryParse(command.param[2], out rank);
 
                         var charStatus = EventManager.instance.battleData.charDB.FindChar(unlockCharName, rank);
                         if (charStatus == null)

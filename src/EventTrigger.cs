@@ -234,8 +234,9 @@ public class EventTrigger
         if (isUsed) return false;
         if (primeCondition != Condition.PreSpellcardEnemy) return false;
         if (!IsInTime(t)) return false;
-        // Unlike the other checks, this one never tests members or event flags.
+        // Unlike the other checks, this one never tests members.
         if (target != Target.None && target != opponent) return false;
+        if (!IsHitEventConditions()) return false;
         return true;
     }
 

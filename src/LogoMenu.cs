@@ -71,6 +71,7 @@ public class LogoMenu : MonoBehaviour
         // false and startup continues.
         SystemMenu.ShowYesNoDialog("バージョンアップ！", "新しいバージョンが公開されています。ゲームを\n終了して、ダウンロードページを開きますか？", "今すぐに", () => { wantUpdate = true; }, "また後で");
       }
+      www.Dispose();
       // Blocks until the dialog closes so the answer is known before deciding to quit.
       while (SystemMenu.isDialogBusy)
       {

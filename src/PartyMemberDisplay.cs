@@ -51,6 +51,7 @@ public class PartyMemberDisplay : MonoBehaviour
 		else
 		{
 			specaName.text = "なし";
+			specaName.transform.localPosition = Vector3.zero;
 		}
 		JALDADOR.Utils.AdjustLabelWidth(specaName, defaultSpecaNameWidth);
 	}

@@ -115,9 +115,8 @@ public class PartyMemberGrid : UIGrid, IComparer<Transform>
 
 	protected override void Sort(List<Transform> list)
 	{
-		// Rows are kept by their y position, top first, and the comparer only orders items within
-		// the same y.
-		var sorted = list.OrderByDescending(t => t.localPosition.y).ThenBy(t => t, this).ToArray();
+		// The comparer orders every item, across rows; equal items keep their order.
+		var sorted = list.OrderBy(t => t, this).ToArray();
 		list.Clear();
 		list.AddRange(sorted);
 	}

@@ -271,13 +271,13 @@ public class PartyMenu : MonoBehaviour {
 			detailSpecaNameWidth = detailSpecaName.width;
 		}
 		const char EMPTY_CHAR = (char) 12301;
-		string specaName = speca.specaName;
+		string specaName = speca ? speca.specaName : "なし";
 		detailSpecaName.text = specaName;
 		detailSpecaName.transform.localPosition
 			= (specaName[specaName.Length - 1] == EMPTY_CHAR) ? Vector3.right * 4 : Vector3.zero;
 		JALDADOR.Utils.AdjustLabelWidth(detailSpecaName, detailSpecaNameWidth);
-		detailSpecaDesc.text = speca.specaDesc;
-		detailSpecaCost.text = speca.cost.ToString();
+		detailSpecaDesc.text = speca ? speca.specaDesc : "";
+		detailSpecaCost.text = speca ? speca.cost.ToString() : "";
 		detailSpecaArea.SetSpeca(speca, detailSpecaAreaRoot);
 	}
 

@@ -258,11 +258,12 @@ public static class SaveData {
                 using(var desCryptoStream = new CryptoStream(fileStream, desCryptoService.CreateDecryptor(Encoding.ASCII.GetBytes(KeyCode64), Encoding.ASCII.GetBytes(IVCode64)), CryptoStreamMode.Read))
                 {
                     var formatter = new BinaryFormatter();
+                    formatter.Binder = new SaveDataBinder();
                     instance = formatter.Deserialize(desCryptoStream) as SaveInstance;
                 }
             }
         }
-        catch(SerializationException) {
+        catch(System.Exception e) when (e is SerializationException || e is CryptographicException) {
             Debug.LogError("SaveData is broken.");
             instance = new SaveInstance();
             isDirty = true;
@@ -329,7 +330,7 @@ public static class SaveData {
         instance.hasOnmyoPartsYIN.SetAll(true);
         instance.hasOnmyoPartsYAN.SetAll(true);
         if(charDB != null) {
-            instance.charList.AddRange(charDB.allPlayableChar.Select(s => s.charID));
+            instance.charList.AddRange(charDB.allPlayableChar.Select(s => s.charID).Where(id => !instance.charList.Contains(id)));
         }
         if(eventDB != null) {
             for(int i = 0; i < eventDB.db.Length; i++) {

@@ -149,6 +149,7 @@ internal class SaveFile {
 				var des = new DESCryptoServiceProvider();
 				using(var cs = new CryptoStream(fs, des.CreateDecryptor(System.Text.Encoding.ASCII.GetBytes(KeyCode64), System.Text.Encoding.ASCII.GetBytes(IVCode64)), CryptoStreamMode.Read)) {
 					var bf = new BinaryFormatter();
+					bf.Binder = new SaveDataBinder();
 					oldSaveData = bf.Deserialize(cs) as SaveFile;
 				}
 			}

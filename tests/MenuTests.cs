@@ -244,6 +244,11 @@ public class MenuTests
         Assert.Equal("", SaveData.playerName);
         Assert.False(SaveData.IsPartyBuildUnlocked() || SaveData.IsCharUnlocked(Id("Rumia")));
         Assert.True(SaveData.isDirty);
+        // one that holds an object that is no part of a save
+        using (var file = new CryptoStream(File.Create(SaveData.filePath), DES.Create().CreateEncryptor(Encoding.ASCII.GetBytes("SAVE_KEY"), Encoding.ASCII.GetBytes("SAVE_IV_")), CryptoStreamMode.Write))
+            new BinaryFormatter().Serialize(file, new Hashtable());
+        Assert.False(SaveData.Load());
+        Assert.Equal("", SaveData.playerName);
     }
 
     [Fact]
@@ -264,6 +269,7 @@ public class MenuTests
         for (int i = 0; i < 10; i++)
         {
             var party = Make("DeckSaveData");
+            Set(party, "isEmpty", false); // each was filled once
             Set(party, "member", i == 3 ? new[] { 1, 2, 4, 5, 6, 64 } : Enumerable.Repeat(-1, 6).ToArray());
             parties.SetValue(party, i);
         }

@@ -193,6 +193,7 @@ public class ScenarioTests
         Play.Start("Scenario");
         var lines = RunPlot(
             "アンロック|チルノ|1",
+            "アンロック|ルーミア",
             "アンロック|シナリオ|2|1",
             "アンロック|誰か|0",
             "スペカゲージ|味方|30",
@@ -201,6 +202,7 @@ public class ScenarioTests
             "踊る|霊夢");
         Assert.Equal(new[] {
             "チルノ★が使用可能になりました",
+            "ルーミアが使用可能になりました",
             "シナリオ「シナリオ2」がアンロックされました",
             "不明なコマンド:アンロック|誰か|0",
             "自軍のパワーゲージが 30 増加した！",
@@ -286,5 +288,9 @@ public class ScenarioTests
         Assert.True(SaveData.IsAchivementOpen(1, 1, 3));
         EventData.OpenFlag(EventData.FindTrigger(0, 1, 0));
         Assert.False(homebase.IsHitAttack(5f, Char(T.Reimu), Target.EnemyHomebase));
+        var cast = new EventTrigger(0, 0, 0, 60, new PermanentCharID[0], 0f, 250f, new[] { EventTrigger.Condition.PreSpellcardEnemy, EventTrigger.Condition.Event03 });
+        Assert.False(cast.IsCastingSpellcardByEnemy(5f, Target.EnemyParty2));
+        EventData.OpenFlag(EventData.FindTrigger(0, 0, 2));
+        Assert.True(cast.IsCastingSpellcardByEnemy(5f, Target.EnemyParty2));
     }
 }
