@@ -83,8 +83,8 @@ public class OnmyoCutin : MonoBehaviour
 		if (camera) {
 			camera.vignetting.intensity = 0.3f;
 		}
-		this.baseRenderer.enabled = false;
-		this.shadowRenderer.enabled = false;
+		this.baseRenderer.enabled = true;
+		this.shadowRenderer.enabled = true;
 		this.cutin.SetActive(false);
 		if (hpList != null) {
 			foreach (PartyHP hp in hpList) {

@@ -52,9 +52,9 @@ public static class OnmyoEffects
     public static IEnumerator 捲土重来(int teamID, OnmyoData data)
     {
         int count = 0;
-        // Here the filter picks opponent parties that are dead, unlike 三宝荒神 which picks living
-        // ones.
-        foreach (var p in BattleManager.instance.AllParties(1 - teamID).Where(p => p.isDead))
+        // Here the filter picks opponent parties that are not down, those in their base too, unlike
+        // 三宝荒神 which picks those out on the field.
+        foreach (var p in BattleManager.instance.AllParties(1 - teamID).Where(p => !p.isDead))
         {
             count++;
 

@@ -146,7 +146,7 @@ public sealed class SpecaBehaviour : MonoBehaviour
             case FilterType.EnemyPartyAndSummon:
                 return !isAlly && target.isAlive && ((target as PartyBehaviour) != null || (target as CreatureBehaviour) != null);
             case FilterType.EnemyPartyAndOutpost:
-                return !isAlly && target.isAlive && ((target as PartyBehaviour) != null || (target as CreatureBehaviour) != null || (target as OutpostBehaviour) != null);
+                return !isAlly && target.isAlive && ((target as PartyBehaviour) != null || (target as OutpostBehaviour) != null);
             case FilterType.DeadAlly:
                 return isAlly && target.isDead && (target as PartyBehaviour) != null && (target as PartyBehaviour).isInBase;
             case FilterType.DeadEnemy:

@@ -22,15 +22,16 @@ public class SpecaCutin : MonoBehaviour {
 	public ParticleSystem[] particles;
 
 	/// <summary>
-	/// Only particles[3] gets the +3000 render queue, so that set draws in front of the cut-in UI;
-	/// running Awake twice would add the offset twice.
+	/// Only particles[3] and its child systems get the +3000 render queue, once each, so that set
+	/// draws in front of the cut-in UI; running Awake twice would add the offset twice.
 	/// </summary>
 	void Awake()
 	{
 		// カットインのパーティクルを前面にするための調整
 		particles[3].GetComponent<ParticleSystem>().GetComponent<Renderer>().material.renderQueue += 3000;
 		foreach (var ps in particles[3].GetComponentsInChildren<ParticleSystem>())
-			ps.GetComponent<Renderer>().material.renderQueue += 3000;
+			if (ps != particles[3])
+				ps.GetComponent<Renderer>().material.renderQueue += 3000;
 	}
 
 	/// <summary>

@@ -318,7 +318,7 @@ public static partial class SpecaEffects
 			int damage = param.caster.status.ATK;
 			
 			if (param.targets[n].currentHP < damage){
-				counterFactor = 1.25f;
+				counterFactor = 0.75f;
 				break;
 			}
 		}
@@ -508,6 +508,8 @@ public static partial class SpecaEffects
 			
 			yield return new WaitForSeconds(LongEffectTime);
 		}
+		
+		speca.SetCooldownTime(1f);
 	}
 	
 	public static IEnumerator アーティフルサクリファイス(SpecaBehaviour speca, Params param)

@@ -158,4 +158,37 @@ public class SpecaTests
         // a frozen party cannot cast
         Assert.False(battle.CastSpellCard(enemy, new BattleActor[0], Vector3.left, 0f));
     }
+
+    [Fact]
+    public void AreaDamageSparesEnemySummons()
+    {
+        // the Royal Flare (radius 7 around the caster) with an enemy's doll 3 away
+        var (battle, _, enemy, _) = Field(new CharID(CharType.Patchouli, 1), new Vector3(0f, 0f, 8f));
+        var doll = new GameObject("Doll").AddComponent<MedicineDollBehaviour>();
+        Inspector.Fill(doll);
+        doll.HP = 100;
+        doll.transform.position = new Vector3(0f, 0f, 3f);
+        doll.Initialize(enemy, 0, 60f);
+        var hp = enemy.currentHP;
+        Play.Key("SpellCard");
+        Assert.True(CutIn(battle));
+        Assert.True(enemy.currentHP < hp);
+        Assert.Equal(100, doll.currentHP);
+    }
+
+    [Fact]
+    public void OnmyoDamaDamagesTheEnemyAndTheCutInShowsTheFieldAgain()
+    {
+        // the orb 捲土重来: every enemy party that is not down loses 10% of its max HP
+        var battle = Play.Battle(d => d.onmyoDama[0] = new OnmyoDama(-1, 0));
+        var enemies = battle.AllParties(1).ToArray();
+        var hp = enemies.Select(p => p.currentHP).ToArray();
+        var cutin = battle.hud.onmyoCutin;
+        Play.Key("OnmyoDama");
+        Assert.True(Play.Until(() => cutin.gameObject.activeSelf, 1f));
+        Assert.True(Play.Until(() => !cutin.gameObject.activeSelf, 20f));
+        for (int i = 0; i < enemies.Length; i++)
+            Assert.Equal(hp[i] - Mathf.CeilToInt(enemies[i].maxHP * 0.1f), enemies[i].currentHP);
+        Assert.True(cutin.baseRenderer.enabled && cutin.shadowRenderer.enabled);
+    }
 }
