@@ -141,7 +141,7 @@ public class AIManager : MonoBehaviour
 
 		foreach (PartyBehaviour party in batman.AllParties(teamID))
 		{
-			party.onDead += CleanupStates;
+			party.onDead += attacker => CleanupStates(party);
 			if (EventManager.exists)
 			{
 				// A negative delay means no scripted spell card for this party; otherwise it fires
@@ -171,7 +171,7 @@ public class AIManager : MonoBehaviour
 			float HPState = (batman.GetTeamHP(teamID) - batman.GetTeamHP(1 - teamID)) * (batman.timeRemain / batman.time);
 			int orderableCount = allies.Count(p => !p.isDead && !IsDanger(p));
 			int holdableCount = enemies.Count(p => p.isInBase && p.isExiting || p.isAlive && !IsDanger(p));
-			bool isPowerSpotOpen = powerSpot ? powerSpot.isOpen && Mathf.Abs(powerSpot.balance * Mathf.Sign(-teamID)) > 0.5f : false;
+			bool isPowerSpotOpen = powerSpot ? powerSpot.isOpen && powerSpot.balance * Mathf.Sign(-teamID) > 0.5f : false;
 			// Offense if outnumbering, or equal with the spot contested beyond 0.5 toward us, or
 			// HP lead above -difficulty; the strategy is only recreated on a change.
 			if (orderableCount > holdableCount ||
@@ -188,9 +188,9 @@ public class AIManager : MonoBehaviour
 		}
 	}
 
-	void CleanupStates(BattleActor attacker)
+	void CleanupStates(PartyBehaviour party)
 	{
-		foreach (AIState state in GetComponents<AIState>().Where(s =>
+		foreach (AIState state in party.GetComponents<AIState>().Where(s =>
 			!(s is AIStateSpeca) || !(s as AIStateSpeca).isEventSpeca))
 			Destroy(state);
 	}

@@ -431,8 +431,8 @@ public abstract class BattleActor : NetworkActor {
     }
 
     public void DismissBuff<T>(T buff) where T : BuffEffect {
-        var casterCharIndex = buff.caster.GetCharIndex(buff.casterChar);
-        var packet = buff.caster.actorID << 1 | casterCharIndex;
+        var casterCharIndex = buff.caster ? buff.caster.GetCharIndex(buff.casterChar) : 0;
+        var packet = buff.caster ? buff.caster.actorID << 1 | casterCharIndex : InvalidActorID << 1;
         NetworkUtility.RPC(this, RPCMode.All, DismissBuffRP, typeof(T).Name, packet);
     }
 
@@ -444,7 +444,7 @@ public abstract class BattleActor : NetworkActor {
         var casterID = packet >> 1;
         var charIndex = packet & 1;
         var caster = batman.GetBattleActorByID(casterID) as PartyBehaviour;
-        var casterChar = caster.GetCharByIndex(charIndex);
+        var casterChar = caster ? caster.GetCharByIndex(charIndex) : null;
         foreach (var buff in gameObject.GetComponents(buffType).Cast<BuffEffect>().Where(b => b.caster == caster && b.casterChar == casterChar)) {
             buff.Dismiss();
         }

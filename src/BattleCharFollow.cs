@@ -29,6 +29,7 @@ public sealed class BattleCharFollow : BattleCharState
     {
         if (!target || !party)
         {
+            DestroyImmediate(this);
             return;
         }
 

@@ -563,10 +563,10 @@ public sealed class BattleManager : NetworkActor
 	public void FireSpellCard(PartyBehaviour caster, int charIndex, BattleActor[] targets, Vector3 direction, float distance)
 	{
 		if (!caster.isAlive || caster.isFreezing || isCastingSpellCard) return;
-		isCastingSpellCard = true;
 		var cchar = caster.GetCharByIndex(charIndex);
 		var speca = cchar.speca;
 		if (speca == null || string.IsNullOrEmpty(speca.specaEffect)) return;
+		isCastingSpellCard = true;
 
 		if (targets == null) targets = new BattleActor[0];
 		var packet = caster.actorID << 1 | charIndex;

@@ -680,6 +680,7 @@ public sealed partial class PartyBehaviour : BattleActor {
 					// A dead side outpost moves the party to outpost 1; a dead outpost 1 ends the
 					// exit.
 					JALDADOR.NetworkUtility.RPC(this, RPCMode.All, JumpToBase, 1);
+					outpostID = 1;
 				}
 			}
 

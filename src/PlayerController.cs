@@ -346,10 +346,7 @@ public sealed class PlayerController : ControllerBase
 
       // A dead party skips only the attack mode toggle here; the same check below also clears the
       // ability previews.
-      if (!currentParty.isAlive)
-        return;
-
-      if (Input.GetButtonDown("Attack Mode"))
+      if (currentParty.isAlive && Input.GetButtonDown("Attack Mode"))
         currentParty.autoAttack.isActive = !currentParty.autoAttack.isActive;
     }
 

@@ -72,8 +72,8 @@ public sealed class SkillDash : ActiveSkill
 			Vector3 fcdest = party.fellowCharRoot.transform.position + each_distance;
 			party.fellowCharRoot.transform.rotation = dir;
 			party.fellowCharRoot.AddComponent<BattleCharDash>().Initialize(fcdest, speed, false);
-			party.leaderCharRoot.transform.rotation = dir;
 		}
+		party.leaderCharRoot.transform.rotation = dir;
 		state = party.leaderCharRoot.AddComponent<BattleCharDash>();
 		state.Initialize(destination, speed, true);
 	}

@@ -175,6 +175,12 @@ public class BattleTests : System.IDisposable
         var hurt = ai.First(p => !p.isInBase);
         hurt.Damage(null, hurt.currentHP - 50);
         Assert.True(Live(() => hurt.GetComponent<AITacticsHeal>(), 3f));
+        // a party that goes down drops the spell card it was waiting to cast
+        var card = AIState.Execute<AIStateSpeca>(Object.FindObjectOfType<AIManager>(), hurt);
+        card.speca = hurt.leaderChar.speca;
+        hurt.Damage(null, hurt.currentHP);
+        Engine.Step();
+        Assert.False(card);
     }
 
     [Fact]
@@ -302,6 +308,11 @@ public class BattleTests : System.IDisposable
         Engine.Step();
         Assert.Equal(atk, party.status.ATK);
         Assert.Empty(party.GetComponents<BuffATK>());
+        // one given with no caster (an orb's or a talk's) is dismissed as well
+        party.AddBuff<BuffATK>(null, 5, -1f);
+        party.DismissBuff(party.GetComponent<BuffATK>());
+        Engine.Step();
+        Assert.Equal(atk, party.status.ATK);
     }
 
     [Fact]
