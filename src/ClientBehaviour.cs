@@ -46,12 +46,15 @@ public sealed class ClientBehaviour : NetworkBehaviour {
       port = SaveData.listenPort;
     }
 
-    // When NAT is used, ip and port are overwritten with the facilitator's values. The later
-    // Network.Connect then receives the facilitator address, not the one parsed from addr.
+    // When NAT is used, the facilitator is set from its own address; Network.Connect still gets
+    // the ip and port parsed from addr.
     if (useNAT) {
-      NetworkManager.ParseIPAddress(SaveData.natFacilitatorIP, out ip, out port);
-      Network.natFacilitatorIP = ip;
-      Network.natFacilitatorPort = port;
+      string natIP;
+      int natPort;
+
+      NetworkManager.ParseIPAddress(SaveData.natFacilitatorIP, out natIP, out natPort);
+      Network.natFacilitatorIP = natIP;
+      Network.natFacilitatorPort = natPort;
     }
     else {
       // Clears any facilitator left over from an earlier NAT connection.
@@ -285,7 +288,7 @@ public sealed class ClientBehaviour : NetworkBehaviour {
 
   /// <summary>
   /// Polls every frame until ImReady clears isWaiting. With elapsed time over timeOut, Disconnect
-  /// is called on every frame until the loop ends. The notice appears only after 2 seconds; past
+  /// is called once and the wait ends. The notice appears only after 2 seconds; past
   /// cancelTime it also offers Disconnect as the cancel action.
   /// </summary>
   private IEnumerator WaitCoroutine(float cancelTime, float timeOut) {
@@ -295,6 +298,7 @@ public sealed class ClientBehaviour : NetworkBehaviour {
       var elapsedTime = Network.time - startTime;
       if (elapsedTime > timeOut) {
         this.Disconnect();
+        isWaiting = false;
       }
       else if (elapsedTime > 2.0) {
         if (elapsedTime > cancelTime) {

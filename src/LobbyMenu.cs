@@ -182,10 +182,13 @@ public class LobbyMenu : MonoBehaviour
 				if (!item.roomData.isConnectable && roomData.isConnectable)
 					imcoming = true;
 
+				// The row keeps its RoomData (ping result, last password) and takes the new host data.
+				item.roomData.hostData = data;
+				roomData = item.roomData;
 				item.UpdateData(roomData);
 			}
 
-			// The click handler is set again on every refresh so it captures the newest RoomData
+			// The click handler is set again on every refresh so it captures the row's RoomData
 			// and current password flag.
 			if (data.passwordProtected)
 				EventDelegate.Set(item.connectButton.onClick, () => { SoundManager.PlaySE(connectingSE); AskPassword(roomData); });

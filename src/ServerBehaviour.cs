@@ -234,8 +234,8 @@ public sealed class ServerBehaviour : NetworkBehaviour
 			BroadcastRPC ("PlayerDisconnected", playerID);
 
 			//対戦時にプレイヤーが抜けたらキャンセル
-			// While waiting, WaitCoroutine does this once the wait ends (cancelling here would clear
-			// the waiting list and leave that wait running).
+			// While waiting, WaitCoroutine does this once the wait ends, when it also knows who is
+			// ready.
 			if (isInBattle && !isWaiting) {
 				// A battle only survives a leaver if the remaining players are still ready;
 				// otherwise everyone goes back to the room.
@@ -391,6 +391,8 @@ public sealed class ServerBehaviour : NetworkBehaviour
 	{
 		ClearBattlePlayer ();
 		waitingPlayers.Clear ();
+		// A running WaitCoroutine ends on its next frame.
+		isWaiting = false;
 
 		UpdateMasterServer (true);
 		NetworkManager.LoadLevel ("Room", (int)LevelPrefix.Room);
@@ -452,6 +454,12 @@ public sealed class ServerBehaviour : NetworkBehaviour
 
 		var startTime = Network.time;
 		while (true) {
+			// The battle was cancelled or ended meanwhile (EndBattle).
+			if (!isWaiting) {
+				netman.ClearNotice ();
+				yield break;
+			}
+
 			var time = Network.time - startTime;
 
 			// Past timeOut, unready players are dropped on every frame until the loop can finish.

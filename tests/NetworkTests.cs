@@ -184,6 +184,29 @@ public class NetworkTests : IDisposable
     }
 
     [Fact]
+    public void ARefreshKeepsTheRowsPingAndLastPassword()
+    {
+        Host("Alice", "pw");
+        Play.Start("Lobby");
+        Assert.True(Live(() => Play.Shows("Alice軍*")));
+        var alice = Play.Find("Room List").GetComponentsInChildren<LobbyListItem>().Single();
+        Assert.True(Live(() => alice.roomData.pingTime >= 0, 15f));
+        var ping = alice.roomData.pingTime;
+        Play.Find("Auto Refresh").GetComponent<UIToggle>().value = false;
+        Engine.Step();
+        Play.Click("Connect");
+        Type("Password", "bad");
+        Submit("Password");
+        Assert.True(Live(() => Play.Shows("パスワードが正しくありません。")));
+        Play.Click("OK");
+        Play.Click("Refresh");
+        Assert.True(Live(() => Play.Find("Refresh").GetComponent<UIButton>().isEnabled));
+        Assert.Equal(ping, alice.roomData.pingTime);
+        Play.Click("Connect");
+        Assert.Equal("bad", Play.Find("Password").GetComponent<UIInput>().value);
+    }
+
+    [Fact]
     public void HostChecksTheSettingsThenOpensTheRoom()
     {
         Play.Start("Lobby");
@@ -244,6 +267,15 @@ public class NetworkTests : IDisposable
         manager.gameObject.AddComponent<ClientBehaviour>();
         manager.netview.RPC("VerifyVersion", RPCMode.Server, "4.0.0", SaveData.playerGUID, "Old", 1);
         Assert.True(Live(() => Play.Shows("サーバーとバージョンが違います。") && !Network.isClient));
+    }
+
+    [Fact]
+    public void ConnectingToATypedAddressWithNatReachesThatServer()
+    {
+        Host("Alice");
+        Play.Start("Lobby");
+        Assert.True(NetworkManager.ConnectTo("127.0.0.1:" + (port + 1), "", true, null, () => StageDB.GotoScene("Room"), null));
+        Assert.True(Live(() => Play.Scene == "Room" && Row("Alice軍*") && Row("Me軍*"), 20f));
     }
 
     [Fact]
@@ -378,6 +410,18 @@ public class NetworkTests : IDisposable
         Assert.True(Live(() => Engine.PressGuiButton("中断"), 5f));
         bob.Saw("同期待ち中にタイムアウトしました。");
         Assert.True(Live(() => Play.Scene == "Room" && !NetworkManager.isBusy && Row("Bob軍*") == null));
+    }
+
+    [Fact]
+    public void ACancelDuringTheWaitEndsItAndTheRoomKeepsThePlayers()
+    {
+        Match();
+        Assert.True(Live(() => Play.Find("Decide") != null && !NetworkManager.isBusy));
+        NetworkManager.WaitForOtherPlayers(0f, 2f);
+        NetworkManager.CancelBattle();
+        Assert.True(Live(() => Play.Scene == "Room" && !NetworkManager.isBusy, 20f));
+        Play.Until(() => false, 4f, true);
+        Assert.True(Row("Bob軍*") && Row("Me軍*"));
     }
 
     [Fact]
