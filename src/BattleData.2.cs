@@ -184,7 +184,9 @@ public class CharStatus {
 		RNG = src.RNG;
 		SPD = src.SPD;
 		skill = src.skill;
+		detailFlavorText = src.detailFlavorText;
 		specaPrefab = src.specaPrefab;
+		specaPrefabAlt = src.specaPrefabAlt;
 		faceIcon = src.faceIcon;
 	}
 

@@ -244,7 +244,9 @@ public sealed class BattleData
 
 	public IEnumerator GetOnmyoAction(int teamID)
 	{
-		var data = onmyoDB.dbYan[onmyoDama[teamID].yan];
+		// An out-of-range yan index, which GetOnmyoData answers with null, gives no action.
+		var data = GetOnmyoData(teamID);
+		if (data == null) return null;
 		var methodName = data.effect;
 		var method = string.IsNullOrEmpty(methodName) ? null : typeof(OnmyoEffects).GetMethod(methodName, BindingFlags.Public | BindingFlags.Static);
 		// Yan effects take the team ID and data and must return IEnumerator to give a coroutine;

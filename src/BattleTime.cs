@@ -25,6 +25,7 @@ public static class BattleTime {
 	private static double oldTime = 0f;
 	private static double nowTime = 0f;
 	private static double syncTime = 0f;
+	private static double watchTime = 0f;
 
 	/// <summary>
 	/// Battle time is the local elapsed time plus the forward offset set by Sync.
@@ -51,7 +52,7 @@ public static class BattleTime {
 	public static void Reset() {
 		watch.Reset();
 		Time.timeScale = 1f;
-		syncTime = nowTime = oldTime = 0f;
+		syncTime = nowTime = oldTime = watchTime = 0f;
 	}
 	
 	public static void Start() {
@@ -66,10 +67,12 @@ public static class BattleTime {
 	public static void Update() {
 		if (watch.IsRunning) {
 			oldTime = nowTime;
-			// Elapsed real time is multiplied by the current timeScale, so changing the scale
-			// mid-battle rescales all elapsed time, not just time from now on. Example: 10 s
-			// elapsed at scale 0.5 reads 5 s.
-			nowTime = watch.Elapsed.TotalSeconds * Time.timeScale;
+			// Only the real time since the last sample is multiplied by the current timeScale, so
+			// changing the scale mid-battle changes the pace from now on, not the time already
+			// elapsed.
+			var elapsed = watch.Elapsed.TotalSeconds;
+			nowTime += (elapsed - watchTime) * Time.timeScale;
+			watchTime = elapsed;
 		}
 	}
 
@@ -108,11 +111,11 @@ public static class BattleTime {
 
 	/// <summary>
 	/// Freezes objects spawned during a pause; outside a pause it does nothing. The root's own
-	/// components are added without passing the filter.
+	/// components are among those of its children and pass the same filter.
 	/// </summary>
 	public static void FreezeGameObject(GameObject root) {
 		if (!isPaused) return;
-		freezed.AddRange(root.GetComponents<Component>().Concat(root.GetComponentsInChildren<Component>().Where(FreezeComponent)));
+		freezed.AddRange(root.GetComponentsInChildren<Component>().Where(FreezeComponent));
 	}
 
 	private static void FreezeAllComponent() {

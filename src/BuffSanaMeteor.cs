@@ -25,7 +25,7 @@ public class BuffSanaMeteor : BuffEffect
 		float inc = batman.GetSpecaPowerGain(caster.teamID) * 2;
 		gained += inc;
 		// Keep charging while there is enough spell power
-		if (batman.GetSpecaPower(caster.teamID) > inc) {
+		if (batman.GetSpecaPower(caster.teamID) > inc * 1.5f) {
 			// The pool pays 1.5 times what the area grows: a gain of 2 per frame costs 3.
 			batman.AddSpecaPower(caster.teamID, -(inc * 1.5f));
 			// Expanding both impact at the same pace

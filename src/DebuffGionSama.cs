@@ -7,6 +7,13 @@ public sealed class DebuffGionSama : DebuffFreeze
 	GameObject fx;
 	float nextAttackTime;
 
+	protected override void OnInitialize()
+	{
+		base.OnInitialize();
+		// Only the caster's controlling side deals the damage, so each tick is applied once.
+		if(caster.isUnderControl) onUpdate += OnUpdate;
+	}
+
 	protected override void OnDestroy()
 	{
 		if(!BattleManager.exists) return;

@@ -39,7 +39,6 @@ public sealed class DebuffModoribashi : DebuffDontEnterBase
 		{
 			target = BattleManager.instance.outposts[victim.teamID, 1];
 			victimParty.MoveTo(target.position + (victim.teamID == 0 ? Vector3.right : Vector3.left));
-			onUpdate -= OnUpdate;
 		}
 		else Dismiss();
 	}

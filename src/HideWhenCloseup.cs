@@ -8,9 +8,11 @@ public class HideWhenCloseup : MonoBehaviour
 
 	void Start()
 	{
-	    // Removes only this component when it is not set up, so Update never dereferences null.
+	    // Removes only this component when it is not set up; it is disabled first, since Destroy waits
+	    // for the end of the frame, so Update never dereferences null.
 	    if ((hideTarget == null) || (battleCamera == null))
 	    {
+	        enabled = false;
 	        Destroy(this);
 	    }
     }

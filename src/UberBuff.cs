@@ -1,3 +1,5 @@
+using System.Linq;
+
 public abstract class UberBuff : BuffBase
 {
 	protected override void OnInitialize()
@@ -13,8 +15,9 @@ public abstract class UberBuff : BuffBase
 		if(!BattleManager.exists) return;
 		if(this is BuffInvoluntaryBullet) return;
 		BattleManager.instance.EndUberFx();
-		// The party effect stops only after the last such buff ends.
-		if(!IsExistOther<UberBuff>())
+		// The party effect stops only after the last such buff ends; BuffInvoluntaryBullet, which
+		// never started it, does not count.
+		if(!GetComponents<UberBuff>().Any(b => b && b != this && !(b is BuffInvoluntaryBullet)))
 			victimParty.uberFx.Stop();
 	}
 }

@@ -322,4 +322,56 @@ public class BattleTests : System.IDisposable
         Assert.Equal(710, battle.GetTeamHP(1));
         Assert.True(Play.Until(() => Play.Shows("拠点陥落"), 3f));
     }
+
+    [Fact]
+    public void GionSamaFreezeDealsItsDamage()
+    {
+        var (battle, party) = Field();
+        var enemy = battle.parties[1, 0];
+        var hp = enemy.currentHP;
+        enemy.AddBuff<DebuffGionSama>(party, 0, 7f);
+        Assert.True(enemy.isFreezing);
+        Assert.True(Live(() => enemy.currentHP <= hp - 60, 2f));
+    }
+
+    [Fact]
+    public void UberFxStopsWhenOnlyTheInvoluntaryBulletRemains()
+    {
+        var (battle, party) = Field();
+        party.leaderChar.specaFx[0] = Assets.Prefab("Test Strike", p => { });
+        party.AddBuff<BuffInvoluntaryBullet>(party);
+        party.AddBuff<BuffFuyajouRed>(party, 1, 0.3f);
+        Assert.True(party.uberFx.isPlaying);
+        Assert.True(Live(() => !party.GetComponent<BuffFuyajouRed>(), 2f));
+        Assert.False(party.uberFx.isPlaying);
+    }
+
+    [Fact]
+    public void BattleClockAndPause()
+    {
+        Play.Battle();
+        // a new time scale changes the pace from now on, not the time already run
+        Play.Until(() => false, 0.3f, realTime: true);
+        var t = BattleTime.time;
+        Time.timeScale = 0.5f;
+        Play.Until(() => false, 0.1f, realTime: true);
+        Assert.True(BattleTime.time > t && BattleTime.deltaTime >= 0f);
+        Time.timeScale = 1f;
+        // what is spawned during a pause is frozen once and restored as it was
+        Play.Key("Menu");
+        var trail = new GameObject("Trail").AddComponent<TrailRenderer>();
+        trail.time = 2f;
+        BattleTime.FreezeGameObject(trail.gameObject);
+        Play.Click("Resume");
+        Assert.True(Play.Until(() => !BattleTime.isPaused));
+        Assert.Equal(2f, trail.time);
+    }
+
+    [Fact]
+    public void NoOrbGivesNoOnmyoAction()
+    {
+        var battle = Play.Battle();
+        Assert.Null(battle.battleData.GetOnmyoData(0));
+        Assert.Null(battle.battleData.GetOnmyoAction(0));
+    }
 }
