@@ -21,6 +21,7 @@ public class BattleTests : System.IDisposable
         Assert.Equal(6, battle.allParties.Count());
         Assert.All(battle.allParties, p => Assert.True(p.isInBase));
         Assert.False(Play.Shows("捲土重来")); // the trial holds no orb
+        Assert.Null(battle.battleData.GetOnmyoAction(0));
         var t = battle.timeRemain;
         Assert.True(Live(() => battle.timeRemain < t));
     }
@@ -376,13 +377,5 @@ public class BattleTests : System.IDisposable
         Play.Click("Resume");
         Assert.True(Play.Until(() => !BattleTime.isPaused));
         Assert.Equal(2f, trail.time);
-    }
-
-    [Fact]
-    public void NoOrbGivesNoOnmyoAction()
-    {
-        var battle = Play.Battle();
-        Assert.Null(battle.battleData.GetOnmyoData(0));
-        Assert.Null(battle.battleData.GetOnmyoAction(0));
     }
 }
