@@ -191,6 +191,8 @@ public class EventManager : MonoBehaviour
         int[] eventCharIndex = eventChars.Except(battleData.member).ToArray();
 
         eventMember_ = new BattleChar[eventCharIndex.Length];
+        // A load that ends after UnloadEvent writes to this battle's array, not to the next one.
+        var members = eventMember_;
         for (int i = 0; i < eventCharIndex.Length; i++)
         {
             // Copies the loop index so each asynchronous load callback writes to its own slot.
@@ -199,8 +201,8 @@ public class EventManager : MonoBehaviour
             StartCoroutine(AssetBundleLoader.Load(status.assetName,
                 o =>
                 {
-                    eventMember_[mid] = o.GetComponent<BattleChar>();
-                    eventMember_[mid].SetCharStatus(status);
+                    members[mid] = o.GetComponent<BattleChar>();
+                    members[mid].SetCharStatus(status);
                 }));
         }
 
