@@ -181,20 +181,11 @@ public class NetworkTests : IDisposable
         Assert.True(Y("Alice軍*") > Y("Bob軍*"));
         Play.Click("Sort Name");
         Assert.True(Y("Alice軍*") < Y("Bob軍*"));
-    }
 
-    [Fact]
-    public void ARefreshKeepsTheRowsPingAndLastPassword()
-    {
-        Host("Alice", "pw");
-        Play.Start("Lobby");
-        Assert.True(Live(() => Play.Shows("Alice軍*")));
-        var alice = Play.Find("Room List").GetComponentsInChildren<LobbyListItem>().Single();
-        Assert.True(Live(() => alice.roomData.pingTime >= 0, 15f));
+        // Alice's row keeps through a refresh what it has learnt: its ping and the password last typed.
         var ping = alice.roomData.pingTime;
-        Play.Find("Auto Refresh").GetComponent<UIToggle>().value = false;
+        alice.connectButton.gameObject.SendMessage("OnClick");
         Engine.Step();
-        Play.Click("Connect");
         Type("Password", "bad");
         Submit("Password");
         Assert.True(Live(() => Play.Shows("パスワードが正しくありません。")));
@@ -202,7 +193,8 @@ public class NetworkTests : IDisposable
         Play.Click("Refresh");
         Assert.True(Live(() => Play.Find("Refresh").GetComponent<UIButton>().isEnabled));
         Assert.Equal(ping, alice.roomData.pingTime);
-        Play.Click("Connect");
+        alice.connectButton.gameObject.SendMessage("OnClick");
+        Engine.Step();
         Assert.Equal("bad", Play.Find("Password").GetComponent<UIInput>().value);
     }
 
