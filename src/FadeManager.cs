@@ -18,7 +18,7 @@ public sealed class FadeManager : MonoBehaviour {
     }
     
     static public void Fade(Color color) {
-        Fade(color, 0.5f);
+        Fade(color, defaultFadeTime);
     }
     
     static public void Fade(Color color, float time) {
