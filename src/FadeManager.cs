@@ -27,8 +27,7 @@ public sealed class FadeManager : MonoBehaviour {
         instance.startColor = instance.endColor;
         instance.endColor = color;
         instance.startTime = Time.realtimeSinceStartup;
-        // endTime holds the fade duration, not an absolute time.
-        instance.endTime = time;
+        instance.fadeTime = time;
     }
     
     static public void SetTexture(Texture2D texture) {
@@ -37,7 +36,7 @@ public sealed class FadeManager : MonoBehaviour {
     
     static public bool isFading {
         get {
-            return Time.realtimeSinceStartup - instance.startTime <= instance.endTime;
+            return Time.realtimeSinceStartup - instance.startTime <= instance.fadeTime;
         }
     }
     
@@ -59,7 +58,7 @@ public sealed class FadeManager : MonoBehaviour {
     Color startColor = Color.clear;
     Color endColor = Color.clear;
     float startTime = 0.0f;
-    float endTime = 0.0f;
+    float fadeTime = 0.0f;
     
     void Awake() {
         if (instance_ == null) {
@@ -80,11 +79,11 @@ public sealed class FadeManager : MonoBehaviour {
         var dt = Time.realtimeSinceStartup - startTime;
         // A duration of 0 takes this branch, so the division below never runs with a zero
         // denominator.
-        if (dt >= endTime) {
+        if (dt >= fadeTime) {
             GUI.color = endColor;
         }
         else {
-            GUI.color = Color.Lerp(startColor, endColor, dt / endTime);
+            GUI.color = Color.Lerp(startColor, endColor, dt / fadeTime);
         }
         if (GUI.color.a > 0.0f) {
             if (texture == null) {
