@@ -211,7 +211,7 @@ public class PartyMenu : MonoBehaviour {
 			return (status != null) ? status.cost : 0;
 		});
 		totalCost.text = totalCostValue.ToString();
-		if (totalCostValue > 120) {
+		if (totalCostValue > DeckData.TotalCostLimit) {
 			totalCost.color = OverCostColor;
 		} else {
 			totalCost.color = totalCostColor;
@@ -365,8 +365,8 @@ public class PartyMenu : MonoBehaviour {
 	public void ExecuteSaveDeck() {
 		string partyName = partyNameInput.value;
 		// The name is cut to 10 characters whatever the input field allows.
-		if (partyName.Length > 10) {
-			partyName = partyName.Substring(0, 10);
+		if (partyName.Length > DeckData.DeckNameLength) {
+			partyName = partyName.Substring(0, DeckData.DeckNameLength);
 		}
 		partyNameInput.value = "";
 		currentDeck.name = partyName;
