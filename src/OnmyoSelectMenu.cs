@@ -36,7 +36,7 @@ public class OnmyoSelectMenu : MonoBehaviour
 
 		// Checks the 10 save slots, the same count Start walks through, and refuses to save a
 		// yin/yang pair that is already stored. Empty slots return null and are skipped.
-		var anyMatch = Enumerable.Range(0, 10).Select(i => SaveData.GetOnmyoDama(i)).Any(od =>
+		var anyMatch = Enumerable.Range(0, SaveData.OnmyoDamaCount).Select(i => SaveData.GetOnmyoDama(i)).Any(od =>
 		{
 			return od != null && od.yin == selectedYin && od.yan == selectedYan;
 		});
@@ -193,7 +193,7 @@ public class OnmyoSelectMenu : MonoBehaviour
 		FadeManager.Fade(Color.clear);
 		SystemMenu.SetNotificationBaseLine(-360);
 
-		for (int i = 0; i < 10; i++)
+		for (int i = 0; i < SaveData.OnmyoDamaCount; i++)
 		{
 			var onmyoDama = SaveData.GetOnmyoDama(i);
 			if (onmyoDama != null)
