@@ -182,7 +182,7 @@ internal class SaveFile {
 			}
 		}
 		// スロットナンバーにズレがあるので注意
-		for(int i=0;i< 10; i++) {
+		for(int i=0;i< ONMYO_SLOT_SIZE; i++) {
 			var data = oldSaveData.onmyoSaveData[i+1];
 			if(data == null)
 				continue;
@@ -231,7 +231,7 @@ internal class SaveFile {
 		chapterFlags = new DictionaryBit32<Int16>();
 		hasOnmyoPartsYIN = new BitArray(ONMYO_PARTS_LENGTH);
 		hasOnmyoPartsYAN = new BitArray(ONMYO_PARTS_LENGTH);
-		partyData = Enumerable.Repeat(new DeckSaveData(),10).ToArray();
+		partyData = Enumerable.Repeat(new DeckSaveData(),DECK_SAVESLOT_SIZE).ToArray();
 		onmyoSaveData = Enumerable.Repeat(new OnmyoDama.Settings(),ONMYO_SLOT_SIZE+1).ToArray();
 	}
 }
