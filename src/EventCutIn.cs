@@ -183,8 +183,8 @@ public class EventCutIn : MonoBehaviour
                     {
                         // A slot index packs team, row and column: team = slot / 6, row = (slot %
                         // 6) / 2, col = slot % 2. Example: slot 9 gives team 1, row 1, col 1.
-                        var teamPos = target / 6;
-                        var row = (target - teamPos * 6) / 2;
+                        var teamPos = target / TeamMemberSize;
+                        var row = (target - teamPos * TeamMemberSize) / 2;
                         var col = target % 2;
 
                         party = BattleManager.instance.parties[teamPos, row];
