@@ -72,7 +72,7 @@ public class EventManager : MonoBehaviour
         else if (scenarioID == 1 && chapterID < 3)
             return EventTrigger.Target.EnemyParty1;
         else
-            return (EventTrigger.Target)(EventTrigger.Target.EnemyParty1 + party.partyID);
+            return EventTrigger.Target.EnemyParty1 + party.partyID;
 
     }
 
@@ -80,7 +80,7 @@ public class EventManager : MonoBehaviour
     {
         // The offset arithmetic depends on the target enum keeping the enemy outposts in partyID
         // order after EnemyOutpost1.
-        return (EventTrigger.Target)(EventTrigger.Target.EnemyOutpost1 + outpost.partyID);
+        return EventTrigger.Target.EnemyOutpost1 + outpost.partyID;
 
     }
 
