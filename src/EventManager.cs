@@ -427,10 +427,10 @@ public class EventManager : MonoBehaviour
 
     public class EventSequence : BattleManager.IEventSequence
     {
-        private EventTrigger[] triggters;
+        private EventTrigger[] triggers;
         public EventSequence(EventTrigger[] triggers)
         {
-            this.triggters = triggers;
+            this.triggers = triggers;
         }
 
         public bool isDone { get; private set; }
@@ -520,7 +520,7 @@ public class EventManager : MonoBehaviour
             while (FadeManager.isFaded || FadeManager.isFading)
                 yield return null;
 
-            var ts = this.triggters;
+            var ts = this.triggers;
             for (int i = 0; i < ts.Length; i++)
             {
                 var trigger = ts[i];
