@@ -520,10 +520,9 @@ public class EventManager : MonoBehaviour
             while (FadeManager.isFaded || FadeManager.isFading)
                 yield return null;
 
-            var ts = this.triggers;
-            for (int i = 0; i < ts.Length; i++)
+            for (int i = 0; i < triggers.Length; i++)
             {
-                var trigger = ts[i];
+                var trigger = triggers[i];
                 JALDADOR.Utils.Log($"Start Event {manager.scenarioID}-{manager.chapterID}:{trigger.id.index + 1}");
 
                 var plot = manager.eventDB.GetPlotData(trigger);
