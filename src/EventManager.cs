@@ -288,8 +288,6 @@ public class EventManager : MonoBehaviour
         foreach (var outpost in enemyOutposts)
         {
 
-            var _outpost = outpost;
-
             // add initial buffs
             if (scenarioID == 1)
             {
@@ -297,11 +295,11 @@ public class EventManager : MonoBehaviour
                 // -300 before chapter 3 and -150 in chapter 3.
                 if (chapterID < 3)
                 {
-                    _outpost.AddBuff<BuffAbsorb>(null, -300, 0f);
+                    outpost.AddBuff<BuffAbsorb>(null, -300, 0f);
                 }
                 else if (chapterID == 3)
                 {
-                    _outpost.AddBuff<BuffAbsorb>(null, -150, 0f);
+                    outpost.AddBuff<BuffAbsorb>(null, -150, 0f);
                 }
             }
 
@@ -310,28 +308,28 @@ public class EventManager : MonoBehaviour
             outpost.onDamage += (attacker, damage, actualDamage, isCritical) =>
             {
                 // filter avoiding self-change
-                if (attacker != null && (attacker.teamID == _outpost.teamID))
+                if (attacker != null && (attacker.teamID == outpost.teamID))
                     return;
 
                 var att = attacker as PartyBehaviour;
                 if (att == null)
                     return;
 
-                QueueEventIfMatch(BattleTime.time, att, OutpostToTriggerTarget(_outpost), false, true);
+                QueueEventIfMatch(BattleTime.time, att, OutpostToTriggerTarget(outpost), false, true);
             };
 
             // when outpost dead
             outpost.onDead += attacker =>
             {
                 // filter avoiding self-change
-                if (attacker != null && (attacker.teamID == _outpost.teamID))
+                if (attacker != null && (attacker.teamID == outpost.teamID))
                     return;
 
                 var att = attacker as PartyBehaviour;
                 if (att == null)
                     return;
 
-                QueueEventIfMatch(BattleTime.time, att, OutpostToTriggerTarget(_outpost), true, true);
+                QueueEventIfMatch(BattleTime.time, att, OutpostToTriggerTarget(outpost), true, true);
             };
         }
     }
