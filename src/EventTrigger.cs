@@ -118,7 +118,7 @@ public class EventTrigger
         this.id = new EventID(scenario, chapter, category, index);
         // Converts each permanent ID to its CharDB ID once, so later matching compares CharID
         // values.
-        this.eventMembers = memberList.Select(pcid => {CharID id = pcid.ToCharDBID(); return id;}).ToArray();
+        this.eventMembers = memberList.Select(pcid => pcid.ToCharDBID()).ToArray();
         this.timingMin = timingMin;
         this.timingMax = timingMax;
         this.conditions = conditions;
