@@ -419,7 +419,7 @@ public class PartyMenu : MonoBehaviour {
 		
 		SoundManager.PlaySE(slotSE);
 		// Every slot is emptied first so members not in the loaded deck go back to the grid.
-		foreach (var slot in memberSlot.Select(slot => slot.GetComponentInChildren<PartyMemberPanel>()).Where(member => (UnityEngine.Object) member != null)) {
+		foreach (var slot in memberSlot.Select(slot => slot.GetComponentInChildren<PartyMemberPanel>()).Where(member => member != null)) {
 			SetMember(-1, slot);
 		}
 		for (int i = 0; i < data.member.Length; i++) {
