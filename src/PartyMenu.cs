@@ -419,8 +419,8 @@ public class PartyMenu : MonoBehaviour {
 		
 		SoundManager.PlaySE(slotSE);
 		// Every slot is emptied first so members not in the loaded deck go back to the grid.
-		foreach (var slot in memberSlot.Select(slot => slot.GetComponentInChildren<PartyMemberPanel>()).Where(member => member != null)) {
-			SetMember(-1, slot);
+		foreach (var member in memberSlot.Select(slot => slot.GetComponentInChildren<PartyMemberPanel>()).Where(member => member != null)) {
+			SetMember(-1, member);
 		}
 		for (int i = 0; i < data.member.Length; i++) {
 			var member = memberGrid.FindChild(data.member[i]);
