@@ -133,7 +133,7 @@ public class ChallengeMenu : MonoBehaviour
             // first, and the remainder carries forward.
             var cost = costCap / i;
             JALDADOR.Utils.Log("Select : cost cap " + cost);
-            var cs = GetRandomCharIndex(cost, except);
+            var cs = GetRandomChar(cost, except);
             battleData.member[slot[i]] = battleData.charDB.GetCharIndex(cs.charID);
             // A fallback Zako is subtracted and added to except like any other pick.
             costCap -= cs.cost;
@@ -141,7 +141,7 @@ public class ChallengeMenu : MonoBehaviour
         }
     }
 
-    CharStatus GetRandomCharIndex(int costCap, List<CharStatus> except)
+    CharStatus GetRandomChar(int costCap, List<CharStatus> except)
     {
         // 重複除外し+コスト制限。なければノンネ。
         // 重複除外はキャラストをそのまま使うのでコスト重複した他キャラは除外されないけど、まあいいか。
