@@ -25,12 +25,12 @@ public class UIViewport : MonoBehaviour
 			if (topLeft.gameObject.activeInHierarchy)
 			{
 				// Since the target's scale may be animated, we must first calculate the dimensions
-				Vector3 a = sourceCamera.WorldToScreenPoint(topLeft.position);
-				Vector3 b = sourceCamera.WorldToScreenPoint(bottomRight.position);
+				Vector3 tl = sourceCamera.WorldToScreenPoint(topLeft.position);
+				Vector3 br = sourceCamera.WorldToScreenPoint(bottomRight.position);
 				// Viewport rect runs from the top-left marker's x to the bottom-right marker's y,
 				// as screen fractions (0..1).
-				Rect rect = new Rect(a.x / Screen.width, b.y / Screen.height,
-					(b.x - a.x) / Screen.width, (a.y - b.y) / Screen.height);
+				Rect rect = new Rect(tl.x / Screen.width, br.y / Screen.height,
+					(br.x - tl.x) / Screen.width, (tl.y - br.y) / Screen.height);
 				// Ortho size scales with the viewport's height fraction, so world scale matches
 				// the source camera; e.g. fullSize 1 and a half-height rect gives 0.5.
 				float size = fullSize * rect.height;
