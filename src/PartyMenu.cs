@@ -63,12 +63,12 @@ public class PartyMenu : MonoBehaviour {
 		memberStatusFaceIcon.mainTexture = member.status.faceIcon;
 		memberStatusCharName.text = member.status.charName;
 		if (member.status.specaPrefab) {
-			const char EMPTY_CHAR = (char) 12301;
+			const char CLOSING_BRACKET = (char) 12301;
 			string specaName = member.status.specaPrefab.specaName;
 			memberStatusSpecaName.text = specaName;
 			if (!string.IsNullOrEmpty(specaName)) {
 				memberStatusSpecaName.transform.localPosition
-					= (specaName[specaName.Length - 1] == EMPTY_CHAR) ? Vector3.right * 4 : Vector3.zero;
+					= (specaName[specaName.Length - 1] == CLOSING_BRACKET) ? Vector3.right * 4 : Vector3.zero;
 			}
 			JALDADOR.Utils.AdjustLabelWidth(memberStatusSpecaName, memberStatusSpecaNameWidth);
 			memberStatusSpecaCost.text = member.status.specaPrefab.cost.ToString();
@@ -270,11 +270,11 @@ public class PartyMenu : MonoBehaviour {
 		if (detailSpecaNameWidth == 0) {
 			detailSpecaNameWidth = detailSpecaName.width;
 		}
-		const char EMPTY_CHAR = (char) 12301;
+		const char CLOSING_BRACKET = (char) 12301;
 		string specaName = speca ? speca.specaName : "なし";
 		detailSpecaName.text = specaName;
 		detailSpecaName.transform.localPosition
-			= (specaName[specaName.Length - 1] == EMPTY_CHAR) ? Vector3.right * 4 : Vector3.zero;
+			= (specaName[specaName.Length - 1] == CLOSING_BRACKET) ? Vector3.right * 4 : Vector3.zero;
 		JALDADOR.Utils.AdjustLabelWidth(detailSpecaName, detailSpecaNameWidth);
 		detailSpecaDesc.text = speca ? speca.specaDesc : "";
 		detailSpecaCost.text = speca ? speca.cost.ToString() : "";

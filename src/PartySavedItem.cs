@@ -28,12 +28,12 @@ public class PartySavedItem : MonoBehaviour {
 				stars[i * 3 + (status.charID.rank - 1)].SetActive(true);
 			}
 
-			const char EMPTY_CHAR = (char) 12301;
+			const char CLOSING_BRACKET = (char) 12301;
 			var specaNameWidth = specaName[i].width;
 			var specaNameText = status.specaPrefab.specaName;
 			specaName[i].text = specaNameText;
 			specaName[i].transform.localPosition
-				= (specaNameText[specaNameText.Length - 1] == EMPTY_CHAR) ? Vector3.right * 4 : Vector3.zero;
+				= (specaNameText[specaNameText.Length - 1] == CLOSING_BRACKET) ? Vector3.right * 4 : Vector3.zero;
 			JALDADOR.Utils.AdjustLabelWidth(specaName[i], specaNameWidth);
 		}
 	}
