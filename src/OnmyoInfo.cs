@@ -19,21 +19,19 @@ public class OnmyoData
 
 	public string simpleText {
 		get {
-			var text = desc
+			return desc
 				.Replace("[p1]", param1.ToString ())
 				.Replace("[p2]", param2.ToString ());
-			return text;
 		}
 	}
 
 	public string descriptionText {
 		get {
-			var text = desc
+			return desc
 				.Replace("[p1]", param1.ToString ())
 				.Replace("[p2]", param2.ToString ())
 				.Replace("。", "\n")
 				.TrimEnd ('\n');
-			return text;
 		}
 	}
 }
@@ -50,8 +48,7 @@ public class OnmyoDama
 	}
 
 	public OnmyoDama Clone() {
-		var new_one = new OnmyoDama (yin, yan);
-		return new_one;
+		return new OnmyoDama (yin, yan);
 	}
 
 	/// <summary>
