@@ -214,7 +214,7 @@ public class EventManager : MonoBehaviour
         var sb = new StringBuilder();
         sb.AppendLine("Selected Triggers...");
         foreach (var trigger in battleTriggers)
-            sb.AppendLine($"{trigger.id.scenario + 1}-{trigger.id.chapter + 1}:{trigger.id.index + 1}"); ;
+            sb.AppendLine($"{trigger.id.scenario + 1}-{trigger.id.chapter + 1}:{trigger.id.index + 1}");
         JALDADOR.Utils.Log(sb.ToString());
     }
 
