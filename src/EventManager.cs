@@ -617,17 +617,17 @@ public class EventManager : MonoBehaviour
     public EventSequence GetAutoTrigger(float time)
     {
         var allyStatus = new List<CharStatus>(6);
-        foreach (var a in allies.Where(a => a.isAlive))
+        foreach (var ally in allies.Where(a => a.isAlive))
         {
-            allyStatus.Add(a.leaderChar.status);
-            allyStatus.Add(a.fellowChar.status);
+            allyStatus.Add(ally.leaderChar.status);
+            allyStatus.Add(ally.fellowChar.status);
         }
 
         var targeted = new List<EventTrigger.Target>(6);
-        foreach(var b in enemies.Where(a => a.isAlive))
-            targeted.Add(PartyToTriggerTarget(b));
-        foreach (var o in enemyOutposts.Where(a => a.isAlive))
-            targeted.Add(OutpostToTriggerTarget(o));
+        foreach(var enemy in enemies.Where(a => a.isAlive))
+            targeted.Add(PartyToTriggerTarget(enemy));
+        foreach (var outpost in enemyOutposts.Where(a => a.isAlive))
+            targeted.Add(OutpostToTriggerTarget(outpost));
 
         var triggerList = new List<EventTrigger>();
         foreach(var t in battleTriggers)
