@@ -215,8 +215,7 @@ public static class SaveData {
     public static string filePath {
         get {
             string myDocuments = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments);
-            string path = myDocuments.Replace(@"\", "/") + "/UTG/" + FileName;
-            return path;
+            return myDocuments.Replace(@"\", "/") + "/UTG/" + FileName;
         }
     }
 

@@ -202,8 +202,7 @@ internal class SaveFile {
 		}
 		for(int i = 0; i < oldCharList.Length; i++) {
 			if(oldSaveData.charUnlock.Get(i)) {
-				var old = oldCharList[i];
-				newSaveData.charList.Add(old.ToCharDBID());
+				newSaveData.charList.Add(oldCharList[i].ToCharDBID());
 			}
 		}
 		newSaveData.hasOnmyoPartsYIN = oldSaveData.hasOnmyoPartsYIN;
