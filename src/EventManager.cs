@@ -72,7 +72,7 @@ public class EventManager : MonoBehaviour
         else if (scenarioID == 1 && chapterID < 3)
             return EventTrigger.Target.EnemyParty1;
         else
-            return (EventTrigger.Target)(EventTrigger.Target.EnemyParty1 + party.partyID);
+            return EventTrigger.Target.EnemyParty1 + party.partyID;
 
     }
 
@@ -80,7 +80,7 @@ public class EventManager : MonoBehaviour
     {
         // The offset arithmetic depends on the target enum keeping the enemy outposts in partyID
         // order after EnemyOutpost1.
-        return (EventTrigger.Target)(EventTrigger.Target.EnemyOutpost1 + outpost.partyID);
+        return EventTrigger.Target.EnemyOutpost1 + outpost.partyID;
 
     }
 
@@ -214,7 +214,7 @@ public class EventManager : MonoBehaviour
         var sb = new StringBuilder();
         sb.AppendLine("Selected Triggers...");
         foreach (var trigger in battleTriggers)
-            sb.AppendLine($"{trigger.id.scenario + 1}-{trigger.id.chapter + 1}:{trigger.id.index + 1}"); ;
+            sb.AppendLine($"{trigger.id.scenario + 1}-{trigger.id.chapter + 1}:{trigger.id.index + 1}");
         JALDADOR.Utils.Log(sb.ToString());
     }
 
@@ -288,8 +288,6 @@ public class EventManager : MonoBehaviour
         foreach (var outpost in enemyOutposts)
         {
 
-            var _outpost = outpost;
-
             // add initial buffs
             if (scenarioID == 1)
             {
@@ -297,11 +295,11 @@ public class EventManager : MonoBehaviour
                 // -300 before chapter 3 and -150 in chapter 3.
                 if (chapterID < 3)
                 {
-                    _outpost.AddBuff<BuffAbsorb>(null, -300, 0f);
+                    outpost.AddBuff<BuffAbsorb>(null, -300, 0f);
                 }
                 else if (chapterID == 3)
                 {
-                    _outpost.AddBuff<BuffAbsorb>(null, -150, 0f);
+                    outpost.AddBuff<BuffAbsorb>(null, -150, 0f);
                 }
             }
 
@@ -310,28 +308,28 @@ public class EventManager : MonoBehaviour
             outpost.onDamage += (attacker, damage, actualDamage, isCritical) =>
             {
                 // filter avoiding self-change
-                if (attacker != null && (attacker.teamID == _outpost.teamID))
+                if (attacker != null && (attacker.teamID == outpost.teamID))
                     return;
 
                 var att = attacker as PartyBehaviour;
                 if (att == null)
                     return;
 
-                QueueEventIfMatch(BattleTime.time, att, OutpostToTriggerTarget(_outpost), false, true);
+                QueueEventIfMatch(BattleTime.time, att, OutpostToTriggerTarget(outpost), false, true);
             };
 
             // when outpost dead
             outpost.onDead += attacker =>
             {
                 // filter avoiding self-change
-                if (attacker != null && (attacker.teamID == _outpost.teamID))
+                if (attacker != null && (attacker.teamID == outpost.teamID))
                     return;
 
                 var att = attacker as PartyBehaviour;
                 if (att == null)
                     return;
 
-                QueueEventIfMatch(BattleTime.time, att, OutpostToTriggerTarget(_outpost), true, true);
+                QueueEventIfMatch(BattleTime.time, att, OutpostToTriggerTarget(outpost), true, true);
             };
         }
     }
@@ -427,10 +425,10 @@ public class EventManager : MonoBehaviour
 
     public class EventSequence : BattleManager.IEventSequence
     {
-        private EventTrigger[] triggters;
+        private EventTrigger[] triggers;
         public EventSequence(EventTrigger[] triggers)
         {
-            this.triggters = triggers;
+            this.triggers = triggers;
         }
 
         public bool isDone { get; private set; }
@@ -520,10 +518,9 @@ public class EventManager : MonoBehaviour
             while (FadeManager.isFaded || FadeManager.isFading)
                 yield return null;
 
-            var ts = this.triggters;
-            for (int i = 0; i < ts.Length; i++)
+            for (int i = 0; i < triggers.Length; i++)
             {
-                var trigger = ts[i];
+                var trigger = triggers[i];
                 JALDADOR.Utils.Log($"Start Event {manager.scenarioID}-{manager.chapterID}:{trigger.id.index + 1}");
 
                 var plot = manager.eventDB.GetPlotData(trigger);
@@ -620,17 +617,17 @@ public class EventManager : MonoBehaviour
     public EventSequence GetAutoTrigger(float time)
     {
         var allyStatus = new List<CharStatus>(6);
-        foreach (var a in allies.Where(a => a.isAlive))
+        foreach (var ally in allies.Where(a => a.isAlive))
         {
-            allyStatus.Add(a.leaderChar.status);
-            allyStatus.Add(a.fellowChar.status);
+            allyStatus.Add(ally.leaderChar.status);
+            allyStatus.Add(ally.fellowChar.status);
         }
 
         var targeted = new List<EventTrigger.Target>(6);
-        foreach(var b in enemies.Where(a => a.isAlive))
-            targeted.Add(PartyToTriggerTarget(b));
-        foreach (var o in enemyOutposts.Where(a => a.isAlive))
-            targeted.Add(OutpostToTriggerTarget(o));
+        foreach(var enemy in enemies.Where(a => a.isAlive))
+            targeted.Add(PartyToTriggerTarget(enemy));
+        foreach (var outpost in enemyOutposts.Where(a => a.isAlive))
+            targeted.Add(OutpostToTriggerTarget(outpost));
 
         var triggerList = new List<EventTrigger>();
         foreach(var t in battleTriggers)

@@ -63,12 +63,12 @@ public class PartyMenu : MonoBehaviour {
 		memberStatusFaceIcon.mainTexture = member.status.faceIcon;
 		memberStatusCharName.text = member.status.charName;
 		if (member.status.specaPrefab) {
-			const char EMPTY_CHAR = (char) 12301;
+			const char CLOSING_BRACKET = (char) 12301;
 			string specaName = member.status.specaPrefab.specaName;
 			memberStatusSpecaName.text = specaName;
 			if (!string.IsNullOrEmpty(specaName)) {
 				memberStatusSpecaName.transform.localPosition
-					= (specaName[specaName.Length - 1] == EMPTY_CHAR) ? Vector3.right * 4 : Vector3.zero;
+					= (specaName[specaName.Length - 1] == CLOSING_BRACKET) ? Vector3.right * 4 : Vector3.zero;
 			}
 			JALDADOR.Utils.AdjustLabelWidth(memberStatusSpecaName, memberStatusSpecaNameWidth);
 			memberStatusSpecaCost.text = member.status.specaPrefab.cost.ToString();
@@ -211,7 +211,7 @@ public class PartyMenu : MonoBehaviour {
 			return (status != null) ? status.cost : 0;
 		});
 		totalCost.text = totalCostValue.ToString();
-		if (totalCostValue > 120) {
+		if (totalCostValue > DeckData.TotalCostLimit) {
 			totalCost.color = OverCostColor;
 		} else {
 			totalCost.color = totalCostColor;
@@ -270,11 +270,11 @@ public class PartyMenu : MonoBehaviour {
 		if (detailSpecaNameWidth == 0) {
 			detailSpecaNameWidth = detailSpecaName.width;
 		}
-		const char EMPTY_CHAR = (char) 12301;
+		const char CLOSING_BRACKET = (char) 12301;
 		string specaName = speca ? speca.specaName : "なし";
 		detailSpecaName.text = specaName;
 		detailSpecaName.transform.localPosition
-			= (specaName[specaName.Length - 1] == EMPTY_CHAR) ? Vector3.right * 4 : Vector3.zero;
+			= (specaName[specaName.Length - 1] == CLOSING_BRACKET) ? Vector3.right * 4 : Vector3.zero;
 		JALDADOR.Utils.AdjustLabelWidth(detailSpecaName, detailSpecaNameWidth);
 		detailSpecaDesc.text = speca ? speca.specaDesc : "";
 		detailSpecaCost.text = speca ? speca.cost.ToString() : "";
@@ -365,8 +365,8 @@ public class PartyMenu : MonoBehaviour {
 	public void ExecuteSaveDeck() {
 		string partyName = partyNameInput.value;
 		// The name is cut to 10 characters whatever the input field allows.
-		if (partyName.Length > 10) {
-			partyName = partyName.Substring(0, 10);
+		if (partyName.Length > DeckData.DeckNameLength) {
+			partyName = partyName.Substring(0, DeckData.DeckNameLength);
 		}
 		partyNameInput.value = "";
 		currentDeck.name = partyName;
@@ -419,8 +419,8 @@ public class PartyMenu : MonoBehaviour {
 		
 		SoundManager.PlaySE(slotSE);
 		// Every slot is emptied first so members not in the loaded deck go back to the grid.
-		foreach (var slot in memberSlot.Select(slot => slot.GetComponentInChildren<PartyMemberPanel>()).Where(member => (UnityEngine.Object) member != null)) {
-			SetMember(-1, slot);
+		foreach (var member in memberSlot.Select(slot => slot.GetComponentInChildren<PartyMemberPanel>()).Where(member => member != null)) {
+			SetMember(-1, member);
 		}
 		for (int i = 0; i < data.member.Length; i++) {
 			var member = memberGrid.FindChild(data.member[i]);
