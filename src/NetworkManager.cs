@@ -29,10 +29,10 @@ public class NetworkManager : MonoBehaviour
 #endregion
 #region Fields
     [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-    private NetworkView abi;
+    private NetworkView _netview;
     public NetworkView netview
     {
-        get { return abi; } private set { abi = value; }
+        get { return _netview; } private set { _netview = value; }
     }
     public const int NetworkGroupID = 0;            // common group id
 #endregion
