@@ -28,7 +28,6 @@ public class NetworkManager : MonoBehaviour
     public AudioClip resignBattlePlayerSE;
 #endregion
 #region Fields
-    [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
     private NetworkView _netview;
     public NetworkView netview
     {
