@@ -185,7 +185,7 @@ public class NetworkManager : MonoBehaviour
         obj.onDisconnect += onDisconnect;   // " OnDisconnect
 
         instance.activeBehaviour = obj;     // remember to invoke Disconnect later
-        return (instance.activeBehaviour as ClientBehaviour).Initialize(addr, password, useNAT);
+        return obj.Initialize(addr, password, useNAT);
     }
 
     public static bool ConnectTo(HostData hostData, string password,
@@ -201,7 +201,7 @@ public class NetworkManager : MonoBehaviour
         obj.onDisconnect += onDisconnect;   // " OnDisconnect
 
         instance.activeBehaviour = obj;     // remember to invoke Disconnect later
-        return (instance.activeBehaviour as ClientBehaviour).Initialize(hostData, password);
+        return obj.Initialize(hostData, password);
     }
 
     public static void Disconnect()
