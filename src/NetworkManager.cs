@@ -141,10 +141,10 @@ public class NetworkManager : MonoBehaviour
         if (instance == null || instance.GetComponent<HostListObserver>())
             return;
 
-        var obj = instance.gameObject.AddComponent<HostListObserver>();
-        obj.gameTypeName = gameTypeName;
-        obj.interval = interval;
-        obj.callback += callback;       // XXX I don't know whether multi-cast works or not when NetworkManager.Connect is re-begun
+        var observer = instance.gameObject.AddComponent<HostListObserver>();
+        observer.gameTypeName = gameTypeName;
+        observer.interval = interval;
+        observer.callback += callback;       // XXX I don't know whether multi-cast works or not when NetworkManager.Connect is re-begun
     }
 
     public static void StopHostListObserver()
@@ -152,8 +152,8 @@ public class NetworkManager : MonoBehaviour
         if (instance == null)
             return;
 
-        foreach (var obj in instance.GetComponents<HostListObserver>())
-            Destroy(obj);               // destroy at end of frame
+        foreach (var observer in instance.GetComponents<HostListObserver>())
+            Destroy(observer);               // destroy at end of frame
     }
 
     public static bool BeginServer(int maxConnection, string password, bool useNAT,
@@ -163,13 +163,13 @@ public class NetworkManager : MonoBehaviour
             return false;
 
         // create server behaviour and set callback functions
-        var obj = instance.gameObject.AddComponent<ServerBehaviour>();
-        obj.onFailed += onFailed;       // this results i.e. event listener to OnFailure event
-        obj.onConnect += onConnect;     // " OnConnect
-        obj.onDisconnect += onDisconnect;   // " OnDisconnect
+        var server = instance.gameObject.AddComponent<ServerBehaviour>();
+        server.onFailed += onFailed;       // this results i.e. event listener to OnFailure event
+        server.onConnect += onConnect;     // " OnConnect
+        server.onDisconnect += onDisconnect;   // " OnDisconnect
 
-        instance.activeBehaviour = obj;     // remember to invoke Disconnect later
-        return obj.Initialize(maxConnection, password, useNAT);
+        instance.activeBehaviour = server;     // remember to invoke Disconnect later
+        return server.Initialize(maxConnection, password, useNAT);
     }
 
     public static bool ConnectTo(string addr, string password, bool useNAT,
@@ -179,13 +179,13 @@ public class NetworkManager : MonoBehaviour
             return false;
 
         // create client behaviour and set callback functions
-        var obj = instance.gameObject.AddComponent<ClientBehaviour>();
-        obj.onFailed += onFailed;       // this results i.e. event listener to OnFailure event
-        obj.onConnect += onConnect;     // " OnConnect
-        obj.onDisconnect += onDisconnect;   // " OnDisconnect
+        var client = instance.gameObject.AddComponent<ClientBehaviour>();
+        client.onFailed += onFailed;       // this results i.e. event listener to OnFailure event
+        client.onConnect += onConnect;     // " OnConnect
+        client.onDisconnect += onDisconnect;   // " OnDisconnect
 
-        instance.activeBehaviour = obj;     // remember to invoke Disconnect later
-        return obj.Initialize(addr, password, useNAT);
+        instance.activeBehaviour = client;     // remember to invoke Disconnect later
+        return client.Initialize(addr, password, useNAT);
     }
 
     public static bool ConnectTo(HostData hostData, string password,
@@ -195,13 +195,13 @@ public class NetworkManager : MonoBehaviour
             return false;
 
         // create client behaviour and set callback functions
-        var obj = instance.gameObject.AddComponent<ClientBehaviour>();
-        obj.onFailed += onFailed;       // this results i.e. event listener to OnFailure event
-        obj.onConnect += onConnect;     // " OnConnect
-        obj.onDisconnect += onDisconnect;   // " OnDisconnect
+        var client = instance.gameObject.AddComponent<ClientBehaviour>();
+        client.onFailed += onFailed;       // this results i.e. event listener to OnFailure event
+        client.onConnect += onConnect;     // " OnConnect
+        client.onDisconnect += onDisconnect;   // " OnDisconnect
 
-        instance.activeBehaviour = obj;     // remember to invoke Disconnect later
-        return obj.Initialize(hostData, password);
+        instance.activeBehaviour = client;     // remember to invoke Disconnect later
+        return client.Initialize(hostData, password);
     }
 
     public static void Disconnect()
