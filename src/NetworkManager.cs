@@ -491,12 +491,12 @@ public class NetworkManager : MonoBehaviour
 
         // Disable all RPCs
         Network.isMessageQueueRunning = false;
-        Network.RemoveRPCsInGroup(1);
+        Network.RemoveRPCsInGroup((int)NetworkGroup.Basic);
 
         // Disable network interface
-        Network.SetSendingEnabled(1, false);
+        Network.SetSendingEnabled((int)NetworkGroup.Basic, false);
         foreach (var p in Network.connections) {
-            Network.SetReceivingEnabled(p, 1, false);
+            Network.SetReceivingEnabled(p, (int)NetworkGroup.Basic, false);
         }
 
         // Fade out
@@ -516,9 +516,9 @@ public class NetworkManager : MonoBehaviour
 
         // Enable network interface
         foreach (var p in Network.connections) {
-            Network.SetReceivingEnabled(p, 1, true);
+            Network.SetReceivingEnabled(p, (int)NetworkGroup.Basic, true);
         }
-        Network.SetSendingEnabled(1, true);
+        Network.SetSendingEnabled((int)NetworkGroup.Basic, true);
 
         // Enable RPCs
         Network.isMessageQueueRunning = true;
