@@ -213,7 +213,7 @@ public sealed class ServerBehaviour : NetworkBehaviour
 		if (isInBattle) {
 			// Error code 1 tells the client it joined after the battle started; the connection is
 			// then closed at once.
-			netman.netview.RPC ("NotifyConnectionError", playerID, 1);
+			netman.netview.RPC ("NotifyConnectionError", playerID, (int)ConnectionError.AlreadyInBattle);
 			Network.CloseConnection (playerID, true);
 		}
 
@@ -259,7 +259,7 @@ public sealed class ServerBehaviour : NetworkBehaviour
 
 		// バージョンチェック
 		if (string.Compare (version, "5.0.0") != 0) {
-			netman.netview.RPC ("NotifyConnectionError", player, 0);
+			netman.netview.RPC ("NotifyConnectionError", player, (int)ConnectionError.VersionMismatch);
 			Network.CloseConnection (player, true);
 			return;
 		}
@@ -439,7 +439,7 @@ public sealed class ServerBehaviour : NetworkBehaviour
 	{
 		// 未受信のプレイヤーにError通知を送り切断する
 		foreach (var player in activePlayerIDs.Except(waitingPlayers)) {
-			netman.netview.RPC ("NotifyConnectionError", player, 2);
+			netman.netview.RPC ("NotifyConnectionError", player, (int)ConnectionError.WaitingTimeOut);
 			Network.CloseConnection (player, true);
 		}
 	}
@@ -466,7 +466,7 @@ public sealed class ServerBehaviour : NetworkBehaviour
 			if (time > timeOut) {
 				// 未受信のプレイヤーにError通知を送り切断する
 				foreach (var player in activePlayerIDs.Except(waitingPlayers)) {
-					netman.netview.RPC ("NotifyConnectionError", player, 2);
+					netman.netview.RPC ("NotifyConnectionError", player, (int)ConnectionError.WaitingTimeOut);
 					Network.CloseConnection (player, true);
 				}
 			} else if (time > 2f) {
