@@ -87,7 +87,7 @@ public class LobbyMenu : MonoBehaviour
 	public void RefreshList()
 	{
 		refreshButton.isEnabled = false;
-		NetworkManager.StartHostListObserver("GSTL5.0.0", 0f, UpdateList);
+		NetworkManager.StartHostListObserver(NetworkManager.LobbyMatchGameType, 0f, UpdateList);
 	}
 
 	public void AutoRefreshList()
@@ -97,7 +97,7 @@ public class LobbyMenu : MonoBehaviour
 		if (autoRefreshButton.value)
 		{
 			refreshButton.isEnabled = false;
-			NetworkManager.StartHostListObserver("GSTL5.0.0", 10f, UpdateList);
+			NetworkManager.StartHostListObserver(NetworkManager.LobbyMatchGameType, 10f, UpdateList);
 		}
 		else
 		{

@@ -145,10 +145,10 @@ public sealed class ServerBehaviour : NetworkBehaviour
 			// Lobby and random match use different game type strings, so the two kinds of room are
 			// listed apart; "close" in the comment field marks a room that is not accepting
 			// players.
-			MasterServer.RegisterHost ("GSTL5.0.0", SaveData.teamName, isOpen ? "" : "close");
+			MasterServer.RegisterHost (NetworkManager.LobbyMatchGameType, SaveData.teamName, isOpen ? "" : "close");
 			break;
 		case BattleData.GameMode.MultiRandomMatch:
-			MasterServer.RegisterHost ("GSTR5.0.0", SaveData.teamName, isOpen ? "" : "close");
+			MasterServer.RegisterHost (NetworkManager.RandomMatchGameType, SaveData.teamName, isOpen ? "" : "close");
 			break;
 		}
 	}
