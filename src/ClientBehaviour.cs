@@ -167,7 +167,7 @@ public sealed class ClientBehaviour : NetworkBehaviour {
     netman.battleData.controllerType = BattleData.ControllerType.Spectator;
     // The version string and demo flag (1 or 0) let the server refuse mismatched clients through
     // NotifyConnectionError.
-    netman.netview.RPC("VerifyVersion", RPCMode.Server, "5.0.0", SaveData.playerGUID, SaveData.playerName,
+    netman.netview.RPC("VerifyVersion", RPCMode.Server, Version.current, SaveData.playerGUID, SaveData.playerName,
         Version.isDemo ? 1 : 0);
   }
 

@@ -258,7 +258,7 @@ public sealed class ServerBehaviour : NetworkBehaviour
 		Utils.Log ("VerifyVersion from " + player.guid + " (" + name + ":v" + version + ")");
 
 		// バージョンチェック
-		if (string.Compare (version, "5.0.0") != 0) {
+		if (string.Compare (version, Version.current) != 0) {
 			netman.netview.RPC ("NotifyConnectionError", player, (int)ConnectionError.VersionMismatch);
 			Network.CloseConnection (player, true);
 			return;
