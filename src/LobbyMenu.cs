@@ -446,7 +446,7 @@ public class LobbyMenu : MonoBehaviour
 
 		public override int GetHashCode()
 		{
-			return ((string)hostData.guid).GetHashCode();
+			return hostData.guid.GetHashCode();
 		}
 	}
 
