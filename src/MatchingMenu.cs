@@ -37,11 +37,11 @@ public class MatchingMenu : MonoBehaviour
   {
     // The designed label width is read before the text changes, then used as the adjustment width
     // for both names.
-    int labelOffsetX = teamName[0].width;
+    int labelWidth = teamName[0].width;
     teamName[0].text = battleData.teamName[0];
     teamName[1].text = battleData.teamName[1];
-    Utils.AdjustLabelWidth(teamName[0], labelOffsetX);
-    Utils.AdjustLabelWidth(teamName[1], labelOffsetX);
+    Utils.AdjustLabelWidth(teamName[0], labelWidth);
+    Utils.AdjustLabelWidth(teamName[1], labelWidth);
     partyFrame1[0].Setup(battleData.GetCharStatus(0), battleData.GetCharStatus(1));
     partyFrame1[1].Setup(battleData.GetCharStatus(2), battleData.GetCharStatus(3));
     partyFrame1[2].Setup(battleData.GetCharStatus(4), battleData.GetCharStatus(5));
