@@ -103,7 +103,7 @@ public class MatchingMenu : MonoBehaviour
         int counter = 0;
         // Saved charms sit in slots 0-9 and empty slots return null; filled ones are packed into
         // the first buttons, and the rest are hidden.
-        for (int i = 0; i < 10; i++)
+        for (int i = 0; i < SaveData.OnmyoDamaCount; i++)
         {
           dama = SaveData.GetOnmyoDama(i);
           if (dama != null)
@@ -120,7 +120,7 @@ public class MatchingMenu : MonoBehaviour
             counter++;
           }
         }
-        for (int i = counter; i < 10; i++)
+        for (int i = counter; i < SaveData.OnmyoDamaCount; i++)
         {
           savedOnmyoDama[i].gameObject.SetActive(false);
         }
