@@ -176,26 +176,22 @@ public class MatchingMenu : MonoBehaviour
     UITweener[] tweeners = vsMark.GetComponents<UITweener>();
     for (int i = 0; i < tweeners.Length; i++)
     {
-      UITweener tweener = tweeners[i];
-      tweener.PlayForward();
+      tweeners[i].PlayForward();
     }
     tweeners = vsFx.GetComponents<UITweener>();
     for (int i = 0; i < tweeners.Length; i++)
     {
-      UITweener tweener = tweeners[i];
-      tweener.PlayForward();
+      tweeners[i].PlayForward();
     }
     var frames = partyFrame1;
     for (int i = 0; i < frames.Length; i++)
     {
-      var frame = frames[i];
-      frame.tweener.PlayForward();
+      frames[i].tweener.PlayForward();
     }
     frames = partyFrame2;
     for (int i = 0; i < frames.Length; i++)
     {
-      var frame = frames[i];
-      frame.tweener.PlayForward();
+      frames[i].tweener.PlayForward();
     }
     yield return new WaitForSeconds(1);
     // The first and third frame sounds only play if those frames are shown.
@@ -317,14 +313,12 @@ public class MatchingMenu : MonoBehaviour
     UITweener[] tweeners = vsMark.GetComponents<UITweener>();
     for (int i = 0; i < tweeners.Length; i++)
     {
-      UITweener tweener = tweeners[i];
-      tweener.PlayReverse();
+      tweeners[i].PlayReverse();
     }
     tweeners = uiCamera.GetComponents<UITweener>();
     for (int i = 0; i < tweeners.Length; i++)
     {
-      UITweener tweener = tweeners[i];
-      tweener.PlayForward();
+      tweeners[i].PlayForward();
     }
     time = Time.time + 1;
     while (Time.time < time)
