@@ -58,7 +58,7 @@ public class MatchingMenu : MonoBehaviour
         partyFrame2[2].charName[1].text = "？？？";
       }
     }
-    // Values below VsCPU mean a human controls one team; otherwise both charm buttons are display
+    // Values below Spectator mean a human controls one team; otherwise both charm buttons are display
     // only.
     if (battleData.controllerType < BattleData.ControllerType.Spectator)
     {
