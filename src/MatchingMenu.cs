@@ -37,11 +37,11 @@ public class MatchingMenu : MonoBehaviour
   {
     // The designed label width is read before the text changes, then used as the adjustment width
     // for both names.
-    int labelOffsetX = teamName[0].width;
+    int labelWidth = teamName[0].width;
     teamName[0].text = battleData.teamName[0];
     teamName[1].text = battleData.teamName[1];
-    Utils.AdjustLabelWidth(teamName[0], labelOffsetX);
-    Utils.AdjustLabelWidth(teamName[1], labelOffsetX);
+    Utils.AdjustLabelWidth(teamName[0], labelWidth);
+    Utils.AdjustLabelWidth(teamName[1], labelWidth);
     partyFrame1[0].Setup(battleData.GetCharStatus(0), battleData.GetCharStatus(1));
     partyFrame1[1].Setup(battleData.GetCharStatus(2), battleData.GetCharStatus(3));
     partyFrame1[2].Setup(battleData.GetCharStatus(4), battleData.GetCharStatus(5));
@@ -58,7 +58,7 @@ public class MatchingMenu : MonoBehaviour
         partyFrame2[2].charName[1].text = "？？？";
       }
     }
-    // Values below VsCPU mean a human controls one team; otherwise both charm buttons are display
+    // Values below Spectator mean a human controls one team; otherwise both charm buttons are display
     // only.
     if (battleData.controllerType < BattleData.ControllerType.Spectator)
     {
@@ -103,7 +103,7 @@ public class MatchingMenu : MonoBehaviour
         int counter = 0;
         // Saved charms sit in slots 0-9 and empty slots return null; filled ones are packed into
         // the first buttons, and the rest are hidden.
-        for (int i = 0; i < 10; i++)
+        for (int i = 0; i < SaveData.OnmyoDamaCount; i++)
         {
           dama = SaveData.GetOnmyoDama(i);
           if (dama != null)
@@ -120,7 +120,7 @@ public class MatchingMenu : MonoBehaviour
             counter++;
           }
         }
-        for (int i = counter; i < 10; i++)
+        for (int i = counter; i < SaveData.OnmyoDamaCount; i++)
         {
           savedOnmyoDama[i].gameObject.SetActive(false);
         }
@@ -176,26 +176,22 @@ public class MatchingMenu : MonoBehaviour
     UITweener[] tweeners = vsMark.GetComponents<UITweener>();
     for (int i = 0; i < tweeners.Length; i++)
     {
-      UITweener tweener = tweeners[i];
-      tweener.PlayForward();
+      tweeners[i].PlayForward();
     }
     tweeners = vsFx.GetComponents<UITweener>();
     for (int i = 0; i < tweeners.Length; i++)
     {
-      UITweener tweener = tweeners[i];
-      tweener.PlayForward();
+      tweeners[i].PlayForward();
     }
     var frames = partyFrame1;
     for (int i = 0; i < frames.Length; i++)
     {
-      var frame = frames[i];
-      frame.tweener.PlayForward();
+      frames[i].tweener.PlayForward();
     }
     frames = partyFrame2;
     for (int i = 0; i < frames.Length; i++)
     {
-      var frame = frames[i];
-      frame.tweener.PlayForward();
+      frames[i].tweener.PlayForward();
     }
     yield return new WaitForSeconds(1);
     // The first and third frame sounds only play if those frames are shown.
@@ -317,14 +313,12 @@ public class MatchingMenu : MonoBehaviour
     UITweener[] tweeners = vsMark.GetComponents<UITweener>();
     for (int i = 0; i < tweeners.Length; i++)
     {
-      UITweener tweener = tweeners[i];
-      tweener.PlayReverse();
+      tweeners[i].PlayReverse();
     }
     tweeners = uiCamera.GetComponents<UITweener>();
     for (int i = 0; i < tweeners.Length; i++)
     {
-      UITweener tweener = tweeners[i];
-      tweener.PlayForward();
+      tweeners[i].PlayForward();
     }
     time = Time.time + 1;
     while (Time.time < time)

@@ -145,10 +145,10 @@ public sealed class ServerBehaviour : NetworkBehaviour
 			// Lobby and random match use different game type strings, so the two kinds of room are
 			// listed apart; "close" in the comment field marks a room that is not accepting
 			// players.
-			MasterServer.RegisterHost ("GSTL5.0.0", SaveData.teamName, isOpen ? "" : "close");
+			MasterServer.RegisterHost (NetworkManager.LobbyMatchGameType, SaveData.teamName, isOpen ? "" : "close");
 			break;
 		case BattleData.GameMode.MultiRandomMatch:
-			MasterServer.RegisterHost ("GSTR5.0.0", SaveData.teamName, isOpen ? "" : "close");
+			MasterServer.RegisterHost (NetworkManager.RandomMatchGameType, SaveData.teamName, isOpen ? "" : "close");
 			break;
 		}
 	}
@@ -213,7 +213,7 @@ public sealed class ServerBehaviour : NetworkBehaviour
 		if (isInBattle) {
 			// Error code 1 tells the client it joined after the battle started; the connection is
 			// then closed at once.
-			netman.netview.RPC ("NotifyConnectionError", playerID, 1);
+			netman.netview.RPC ("NotifyConnectionError", playerID, (int)ConnectionError.AlreadyInBattle);
 			Network.CloseConnection (playerID, true);
 		}
 
@@ -258,8 +258,8 @@ public sealed class ServerBehaviour : NetworkBehaviour
 		Utils.Log ("VerifyVersion from " + player.guid + " (" + name + ":v" + version + ")");
 
 		// バージョンチェック
-		if (string.Compare (version, "5.0.0") != 0) {
-			netman.netview.RPC ("NotifyConnectionError", player, 0);
+		if (string.Compare (version, Version.current) != 0) {
+			netman.netview.RPC ("NotifyConnectionError", player, (int)ConnectionError.VersionMismatch);
 			Network.CloseConnection (player, true);
 			return;
 		}
@@ -439,7 +439,7 @@ public sealed class ServerBehaviour : NetworkBehaviour
 	{
 		// 未受信のプレイヤーにError通知を送り切断する
 		foreach (var player in activePlayerIDs.Except(waitingPlayers)) {
-			netman.netview.RPC ("NotifyConnectionError", player, 2);
+			netman.netview.RPC ("NotifyConnectionError", player, (int)ConnectionError.WaitingTimeOut);
 			Network.CloseConnection (player, true);
 		}
 	}
@@ -466,7 +466,7 @@ public sealed class ServerBehaviour : NetworkBehaviour
 			if (time > timeOut) {
 				// 未受信のプレイヤーにError通知を送り切断する
 				foreach (var player in activePlayerIDs.Except(waitingPlayers)) {
-					netman.netview.RPC ("NotifyConnectionError", player, 2);
+					netman.netview.RPC ("NotifyConnectionError", player, (int)ConnectionError.WaitingTimeOut);
 					Network.CloseConnection (player, true);
 				}
 			} else if (time > 2f) {
