@@ -11,7 +11,7 @@ public static partial class SpecaEffects
 	//--------------------------------------------------------------------------------
 	// 単体ターゲットにデバフを付与する必殺技エフェクト生成
 	//--------------------------------------------------------------------------------
-	public static IEnumerator MakeSpecaDrop( Params param, SpecaBehaviour speca )
+	public static IEnumerator MakeSpecaGionSama( Params param, SpecaBehaviour speca )
 	{
 		BattleCamera bc = BattleManager.instance.battleCamera;
 
@@ -41,7 +41,7 @@ public static partial class SpecaEffects
 	//--------------------------------------------------------------------------------
 	// 結界バフを付与する必殺技エフェクト生成
 	//--------------------------------------------------------------------------------
-	public static IEnumerator MakeSpecaMero( Params param, SpecaBehaviour speca )
+	public static IEnumerator MakeSpecaSizuha( Params param, SpecaBehaviour speca )
 	{
 		int intervalFrame;
 		int fieldAreaSqrSize;
@@ -98,7 +98,7 @@ public static partial class SpecaEffects
 	//--------------------------------------------------------------------------------
 	// ターゲットにデバフを付与する必殺技エフェクト生成
 	//--------------------------------------------------------------------------------
-	public static IEnumerator MakeSpecaOio( Params param, SpecaBehaviour speca )
+	public static IEnumerator MakeSpecaYakujinSama( Params param, SpecaBehaviour speca )
 	{
 		float range1 = 1f;
 
@@ -135,7 +135,7 @@ public static partial class SpecaEffects
 	//--------------------------------------------------------------------------------
 	// ターゲットにデバフを付与する必殺技エフェクト生成
 	//--------------------------------------------------------------------------------
-	public static IEnumerator MakeSpecaMyWall( Params param, SpecaBehaviour speca )
+	public static IEnumerator MakeSpecaMishagujiSama( Params param, SpecaBehaviour speca )
 	{
 		float range1 = 1f;
 

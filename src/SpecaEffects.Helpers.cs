@@ -127,7 +127,7 @@ public static partial class SpecaEffects
 	}
 
 	/// <summary>
-	/// 範囲内の敵に T をかける弱体スペカ. 効果時間は MakeSpecaOio と同じく baseTime に INT の差の半分を足し (最短 5 秒)、
+	/// 範囲内の敵に T をかける弱体スペカ. 効果時間は MakeSpecaYakujinSama と同じく baseTime に INT の差の半分を足し (最短 5 秒)、
 	/// 再詠唱はいちばん長い効果時間のあと.
 	/// </summary>
 	static IEnumerator AreaDebuff<T>(SpecaBehaviour speca, Params param, int baseTime) where T : BuffEffect

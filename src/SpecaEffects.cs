@@ -326,7 +326,7 @@ public static partial class SpecaEffects
 
 	public static IEnumerator 祇園様の力(SpecaBehaviour speca, Params param)
 	{
-		return MakeSpecaDrop(param, speca);
+		return MakeSpecaGionSama(param, speca);
 	}
 
 	public static IEnumerator 天宇受売命(SpecaBehaviour speca, Params param)
@@ -346,7 +346,7 @@ public static partial class SpecaEffects
 
 	public static IEnumerator 狂いの落葉(SpecaBehaviour speca, Params param)
 	{
-		return MakeSpecaMero(param, speca);
+		return MakeSpecaSizuha(param, speca);
 	}
 
 	public static IEnumerator 秋の空と乙女の心(SpecaBehaviour speca, Params param)
@@ -359,7 +359,7 @@ public static partial class SpecaEffects
 	/// </summary>
 	public static IEnumerator 厄神様のバイオリズム(SpecaBehaviour speca, Params param)
 	{
-		return MakeSpecaOio(param, speca);
+		return MakeSpecaYakujinSama(param, speca);
 	}
 
 	public static IEnumerator 河童のポロロッカ(SpecaBehaviour speca, Params param)
@@ -403,7 +403,7 @@ public static partial class SpecaEffects
 	/// </summary>
 	public static IEnumerator ミシャグジさま(SpecaBehaviour speca, Params param)
 	{
-		return MakeSpecaMyWall(param, speca);
+		return MakeSpecaMishagujiSama(param, speca);
 	}
 
 	public static IEnumerator 洩矢の鉄の輪(SpecaBehaviour speca, Params param)
