@@ -43,12 +43,12 @@ public static partial class SpecaEffects
 	//--------------------------------------------------------------------------------
 	public static IEnumerator MakeSpecaSizuha( Params param, SpecaBehaviour speca )
 	{
-		int intervalFrame;
+		int duration;
 		int fieldAreaSqrSize;
 
 		// INT is divided with integer division, so INT 25 gives 15 + 12 = 27. The same value is
 		// both the buff's last argument and the cooldown.
-		intervalFrame = 15 + param.caster.status.INT / 2;
+		duration = 15 + param.caster.status.INT / 2;
 
 		var bc = BattleManager.instance.battleCamera;
 
@@ -59,13 +59,13 @@ public static partial class SpecaEffects
 			{
 				// The radius is squared and then floored, so radius 2.5 passes 6.
 				fieldAreaSqrSize = Mathf.FloorToInt( Mathf.Pow( speca.area.width_radius, 2f ) );
-				param.caster.AddBuff<BuffSizuhaBoundary>( param.caster, fieldAreaSqrSize, intervalFrame );
+				param.caster.AddBuff<BuffSizuhaBoundary>( param.caster, fieldAreaSqrSize, duration );
 			}
 
 			yield return new WaitForSeconds( DefaultEffectTime );
 		}
 
-		speca.SetCooldownTime( intervalFrame );
+		speca.SetCooldownTime( duration );
 	}
 
 
@@ -74,7 +74,7 @@ public static partial class SpecaEffects
 	//--------------------------------------------------------------------------------
 	public static IEnumerator MakeSpecaMinori( Params param, SpecaBehaviour speca )
 	{
-		int intervalFrame;
+		int duration;
 		int fieldAreaSqrSize;
 
 		BattleCamera bc = BattleManager.instance.battleCamera;
@@ -82,17 +82,17 @@ public static partial class SpecaEffects
 		bc.SetDistance( CamDistWide, true );
 
 		{
-			intervalFrame = 15 + param.caster.status.INT / 2;
+			duration = 15 + param.caster.status.INT / 2;
 			if( param.caster.isUnderControl )
 			{
 				fieldAreaSqrSize = Mathf.FloorToInt( Mathf.Pow( speca.area.width_radius, 2f ) );
-				param.caster.AddBuff<BuffMinoriBoundary>( param.caster, fieldAreaSqrSize, intervalFrame );
+				param.caster.AddBuff<BuffMinoriBoundary>( param.caster, fieldAreaSqrSize, duration );
 			}
 
 			yield return new WaitForSeconds( DefaultEffectTime );
 		}
 
-		speca.SetCooldownTime( intervalFrame );
+		speca.SetCooldownTime( duration );
 	}
 
 	//--------------------------------------------------------------------------------
@@ -100,7 +100,7 @@ public static partial class SpecaEffects
 	//--------------------------------------------------------------------------------
 	public static IEnumerator MakeSpecaYakujinSama( Params param, SpecaBehaviour speca )
 	{
-		float range1 = 1f;
+		float cooldown = 1f;
 
 		BattleCamera bc = BattleManager.instance.battleCamera;
 		bc.SetDistance( CamDistSelf, true );
@@ -113,14 +113,14 @@ public static partial class SpecaEffects
 				// Duration is 12 plus half the INT lead over this target, never below 5. For
 				// example, caster INT 30 against target INT 10 gives 12 + 10 = 22, and target INT
 				// 40 gives 12 - 5 = 7.
-				int stan1 = Mathf.Max( 5, 12 + ( param.caster.status.INT - target.status.INT ) / 2 );
+				int duration = Mathf.Max( 5, 12 + ( param.caster.status.INT - target.status.INT ) / 2 );
 				// The cooldown becomes the longest debuff applied here, or stays 1 when every
 				// debuff is shorter. The cooldown is worked out on every client, while the debuff
 				// is added only by the controlling one.
-				if( range1 < stan1 )
-					range1 = stan1;
+				if( cooldown < duration )
+					cooldown = duration;
 				if( param.caster.isUnderControl )
-					target.AddBuff<DebuffYakujinSama>( param.caster, 0, stan1 );
+					target.AddBuff<DebuffYakujinSama>( param.caster, 0, duration );
 			}
 
 			// The sound plays only when at least one target exists, and it plays on every client.
@@ -129,7 +129,7 @@ public static partial class SpecaEffects
 		}
 		yield return new WaitForSeconds( DefaultEffectTime );
 
-		speca.SetCooldownTime( range1 );
+		speca.SetCooldownTime( cooldown );
 	}
 
 	//--------------------------------------------------------------------------------
@@ -137,7 +137,7 @@ public static partial class SpecaEffects
 	//--------------------------------------------------------------------------------
 	public static IEnumerator MakeSpecaMishagujiSama( Params param, SpecaBehaviour speca )
 	{
-		float range1 = 1f;
+		float cooldown = 1f;
 
 		BattleCamera bc = BattleManager.instance.battleCamera;
 		bc.SetDistance( CamDistWide, true );
@@ -147,11 +147,11 @@ public static partial class SpecaEffects
 		{
 			foreach( BattleActor target in param.targets )
 			{
-				int stan1 = Mathf.Max( 5, 12 + ( param.caster.status.INT - target.status.INT ) / 2 );
-				if( range1 < stan1 )
-					range1 = stan1;
+				int duration = Mathf.Max( 5, 12 + ( param.caster.status.INT - target.status.INT ) / 2 );
+				if( cooldown < duration )
+					cooldown = duration;
 				if( param.caster.isUnderControl )
-					target.AddBuff<DebuffMishagujiSama>( param.caster, 0, stan1 );
+					target.AddBuff<DebuffMishagujiSama>( param.caster, 0, duration );
 			}
 
 			SoundManager.PlaySE( param.casterChar.specaFx[0].GetComponent<AudioSource>().clip );
@@ -159,7 +159,7 @@ public static partial class SpecaEffects
 
 		yield return new WaitForSeconds( DefaultEffectTime );
 
-		speca.SetCooldownTime( range1 );
+		speca.SetCooldownTime( cooldown );
 	}
 
 	//--------------------------------------------------------------------------------

@@ -10,18 +10,18 @@ using UnityEngine;
 public static partial class SpecaEffects {
 
   public static IEnumerator NightBirdSpeca(SpecaEffects.Params param, SpecaBehaviour speca) {
-    // Turn count uses integer division, so odd INT rounds down: INT 15 gives 20 + 7 = 27 turns.
-    // The same count sets the buff length and the cooldown.
-    int specaTurnCount = 20 + param.caster.status.INT / 2;
+    // The duration uses integer division, so odd INT rounds down: INT 15 gives 20 + 7 = 27 seconds.
+    // The same value sets the buff length and the cooldown.
+    int duration = 20 + param.caster.status.INT / 2;
     var camera = BattleManager.instance.battleCamera;
     camera.SetDistance(CamDistSelf, true);
     if (param.caster.isUnderControl) {
-      param.caster.AddBuff<BuffNightBird>(param.caster, 0, specaTurnCount);
+      param.caster.AddBuff<BuffNightBird>(param.caster, 0, duration);
     }
     yield return new WaitForSeconds(DefaultEffectTime);
     
     // The cooldown is set only after the effect pause, and it is set even when the caster is not
     // under control and got no buff.
-    speca.SetCooldownTime(specaTurnCount);
+    speca.SetCooldownTime(duration);
   }
 }

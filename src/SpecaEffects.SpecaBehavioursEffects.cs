@@ -118,8 +118,8 @@ public static partial class SpecaEffects
 		{
 			// The buff value is the squared area radius, floored to an int; a radius of 3.5 gives
 			// 12.
-			int radius = Mathf.FloorToInt(Mathf.Pow(speca.area.width_radius, 2));
-			param.caster.AddBuff<BuffColdsnapBoundary>(param.caster, radius, time);
+			int sqrRadius = Mathf.FloorToInt(Mathf.Pow(speca.area.width_radius, 2));
+			param.caster.AddBuff<BuffColdsnapBoundary>(param.caster, sqrRadius, time);
 		}
 
 		yield return new WaitForSeconds(DefaultEffectTime);
