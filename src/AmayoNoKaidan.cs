@@ -23,7 +23,7 @@ public sealed class AmayoNoKaidan : BuffSneak {
 			return;
 		}
 		caster.RemoveSkill<SkillMelee>();
-		if(caster.isUnderControl && (bool)caster.meleeSkill) {
+		if(caster.isUnderControl && caster.meleeSkill) {
 			caster.meleeSkill.onAttack -= OnAttack;
 		}
 		base.OnDestroy();

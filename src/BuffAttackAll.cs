@@ -36,7 +36,7 @@ public abstract class BuffAttackAll : UberBuff {
 		}
 		// Skipped when no effect object was ever set. While the holder lives, the particles are
 		// left to finish on their own. Otherwise the effect is destroyed at once.
-		if((bool)fx) {
+		if(fx) {
 			victimParty.RemoveFx(fx);
 			if(this.victim.isAlive) {
 				fx.AddComponent<AutoDestroyParticle>();

@@ -32,7 +32,7 @@ public sealed class BuffNightBird : BuffDontAttack {
 			return;
 		}
 		victim.status.damageAbsorb -= 100;
-		if((bool)fx && (bool)fx.gameObject) {
+		if(fx && fx.gameObject) {
 			victimParty.RemoveFx(fx.gameObject);
 			UnityEngine.Object.Destroy(fx.gameObject);
 		}
