@@ -38,8 +38,8 @@ public sealed class AmayoNoKaidan : BuffSneak {
 			return;
 		}
 		caster.meleeSkill.onAttack -= OnAttack;
-		float num = BattleTime.time-startTime;
-		target.AddBuff<DebuffStun>(caster,0,5+Mathf.FloorToInt(num/2));
+		float hiddenTime = BattleTime.time-startTime;
+		target.AddBuff<DebuffStun>(caster,0,5+Mathf.FloorToInt(hiddenTime/2));
 		caster.DismissBuff<AmayoNoKaidan>(this);
 	}
 }

@@ -16,8 +16,8 @@ public abstract class BuffAttackAll : UberBuff {
 	}
 	
 	protected virtual void AttackParty(PartyBehaviour target,bool isCritical) {
-		int num = target.CalcDamage(victimParty,ref isCritical);
-		victimParty.Attack(target,num,isCritical);
+		int damage = target.CalcDamage(victimParty,ref isCritical);
+		victimParty.Attack(target,damage,isCritical);
 	}
 	
 	protected virtual void AttackOutpost(OutpostBehaviour target) {
@@ -53,8 +53,8 @@ public abstract class BuffAttackAll : UberBuff {
 	/// </summary>
 	public IEnumerator AttackCoroutine(bool isCritical) {
 		JALDADOR.NetworkUtility.RPC(this,RPCMode.All,new Action(AttackAll));
-		float num = BattleTime.time+1.25f;
-		while(BattleTime.time < num || victimParty.isFreezing) {
+		float strikeTime = BattleTime.time+1.25f;
+		while(BattleTime.time < strikeTime || victimParty.isFreezing) {
 			if(!victim || !victim.isAlive) {
 				yield break;
 			}
@@ -65,7 +65,7 @@ public abstract class BuffAttackAll : UberBuff {
 		float sqrAttackRange = Mathf.Pow(victim.status.attackRange,2);
 		// Creatures, allies and actors not selectable by the holder's team are left out. The query
 		// is lazy and runs once, in the foreach below.
-		IEnumerable<BattleActor> enumerable = BattleManager.instance.allActors.Where((Func<BattleActor,bool>)delegate(BattleActor a) {
+		IEnumerable<BattleActor> targets = BattleManager.instance.allActors.Where((Func<BattleActor,bool>)delegate(BattleActor a) {
 			if(a is CreatureBehaviour) {
 				return false;
 			}
@@ -77,7 +77,7 @@ public abstract class BuffAttackAll : UberBuff {
 			}
 			return (a.position-this.victim.position).sqrMagnitude < sqrAttackRange;
 		});
-		foreach(BattleActor actor in enumerable) {
+		foreach(BattleActor actor in targets) {
 			if(actor is PartyBehaviour) {
 				AttackParty(actor as PartyBehaviour,isCritical);
 			}else if(actor is OutpostBehaviour) {
@@ -88,23 +88,23 @@ public abstract class BuffAttackAll : UberBuff {
 	
 	[RPC]
 	private void AttackAll() {
-		float num = 0f;
-		ParticleSystem[] componentsInChildren = fx.GetComponentsInChildren<ParticleSystem>();
+		float startDelay = 0f;
+		ParticleSystem[] particleSystems = fx.GetComponentsInChildren<ParticleSystem>();
 		// Only the last particle system's start delay is kept, so the sound timing follows that
 		// one.
-		foreach(ParticleSystem particleSystem in componentsInChildren) {
-			num = particleSystem.startDelay;
+		foreach(ParticleSystem particleSystem in particleSystems) {
+			startDelay = particleSystem.startDelay;
 			particleSystem.Play();
 		}
-		StartCoroutine(SECoroutine(num));
+		StartCoroutine(SECoroutine(startDelay));
 	}
 	
 	/// <summary>
 	/// Plays the effect's sound once its start delay has passed, with frozen time not counted.
 	/// </summary>
 	private IEnumerator SECoroutine(float fxStartTime) {
-		float num = BattleTime.time+fxStartTime;
-		while(BattleTime.time < num || victimParty.isFreezing) {
+		float seTime = BattleTime.time+fxStartTime;
+		while(BattleTime.time < seTime || victimParty.isFreezing) {
 			if(!victim || !victim.isAlive) {
 				yield break;
 			}

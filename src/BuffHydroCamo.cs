@@ -46,9 +46,9 @@ public sealed class BuffHydroCamo : BuffSneak {
 			// a follow-up level. The level is one per 20 bonus above the start, and it lasts 20
 			// seconds and sets the special's cooldown to 20. For example, bonus 160 gives level 3.
 			if(!victim.isDead && (!isDispeled || this.endByMySelf)) {
-				int num = BoostParSec;
-				caster.AddBuff<BuffHydroCamoUp>(caster,(bonus-BoostStart)/20,num);
-				this.casterChar.speca.SetCooldownTime(num);
+				int duration = BoostParSec;
+				caster.AddBuff<BuffHydroCamoUp>(caster,(bonus-BoostStart)/20,duration);
+				this.casterChar.speca.SetCooldownTime(duration);
 			}
 		}
 	}
@@ -73,10 +73,10 @@ public sealed class BuffHydroCamo : BuffSneak {
 		float time = BattleTime.deltaTime;
 		// The fraction is kept in fValue, so the whole bonus only goes up in integer steps.
 		fValue += time*20f;
-		int num = Mathf.FloorToInt(fValue);
-		if(num > bonus) {
-			caster.meleeDamageBonus += num-bonus;
-			bonus = num;
+		int wholeBonus = Mathf.FloorToInt(fValue);
+		if(wholeBonus > bonus) {
+			caster.meleeDamageBonus += wholeBonus-bonus;
+			bonus = wholeBonus;
 		}
 	}
 }

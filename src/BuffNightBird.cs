@@ -44,18 +44,18 @@ public sealed class BuffNightBird : BuffDontAttack {
 		if(BattleTime.time < nextAttackTime) {
 			return;
 		}
-		int num = 0;
+		int hitCount = 0;
 		// Hits every selectable enemy within a squared distance of 2, meaning a range of about
 		// 1.41, for 20 each.
 		foreach(PartyBehaviour item in victimParty.otherParties.Where(o => o.party.teamID != victim.teamID && o.party.IsSelectable(victim.teamID) && o.sqrDistance <= 2f).Select(o => o.party)) {
-			num++;
+			hitCount++;
 			item.Damage(victim,20,false);
 		}
 		// When nothing is in reach, the timer is not reset, so the check runs again next frame.
 		// The heal is 20 for each enemy hit.
-		if(num > 0) {
+		if(hitCount > 0) {
 			nextAttackTime = BattleTime.time+AttackInterval;
-			victim.Heal(victim,20*num,false);
+			victim.Heal(victim,20*hitCount,false);
 			JALDADOR.NetworkUtility.RPC(this,RPCMode.All,new Action(NightBirdAttack));
 		}
 	}

@@ -28,12 +28,12 @@ public sealed class ImakaraDenwa : BuffSneak {
 	private void OnUpdate() {
 		// Takes the first enemy within a squared distance of 2.25, meaning a range of 1.5. Only 5
 		// s of unbroken contact with the same party counts.
-		PartyBehaviour partyBehaviour = victimParty.otherParties.Where(o => o.party.teamID != caster.teamID && o.sqrDistance <= 2.25f).Select(o => o.party).FirstOrDefault();
-		if(partyBehaviour && lastTarget == partyBehaviour) {
+		PartyBehaviour target = victimParty.otherParties.Where(o => o.party.teamID != caster.teamID && o.sqrDistance <= 2.25f).Select(o => o.party).FirstOrDefault();
+		if(target && lastTarget == target) {
 			time += BattleTime.deltaTime;
 			if(time >= 5f) {
 				onUpdate -= OnUpdate;
-				partyBehaviour.AddBuff<DenwaDead>(caster,caster.GetCharIndex(casterChar),0f);
+				target.AddBuff<DenwaDead>(caster,caster.GetCharIndex(casterChar),0f);
 				victimParty.DismissBuff<ImakaraDenwa>(this);
 				this.caster.partyHP.SetRepopCount(0);
 			}else {
@@ -43,7 +43,7 @@ public sealed class ImakaraDenwa : BuffSneak {
 		}else {
 			// When the target changes or is lost, the timer restarts and the countdown is cleared.
 			time = 0f;
-			lastTarget = partyBehaviour;
+			lastTarget = target;
 			this.caster.partyHP.SetRepopCount(0);
 		}
 	}
