@@ -72,7 +72,7 @@ public sealed class BuffHydroCamo : BuffSneak {
 	private void OnUpdate() {
 		float time = BattleTime.deltaTime;
 		// The fraction is kept in fValue, so the whole bonus only goes up in integer steps.
-		fValue += time*20f;
+		fValue += time*BoostParSec;
 		int wholeBonus = Mathf.FloorToInt(fValue);
 		if(wholeBonus > bonus) {
 			caster.meleeDamageBonus += wholeBonus-bonus;
