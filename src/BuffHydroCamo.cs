@@ -2,7 +2,7 @@ using UnityEngine;
 
 
 public sealed class BuffHydroCamo : BuffSneak {
-	private float fValue;
+	private float exactBonus;
 	private int bonus;
 	private bool endByMySelf;
 	/// <summary>
@@ -16,7 +16,7 @@ public sealed class BuffHydroCamo : BuffSneak {
 	
 	protected override void OnInitialize() {
 		base.OnInitialize();
-		fValue = bonus = BoostStart;
+		exactBonus = bonus = BoostStart;
 		caster.meleeDamageBonus += bonus;
 		if(caster.meleeSkill) {
 			if(caster.isUnderControl) {
@@ -71,9 +71,9 @@ public sealed class BuffHydroCamo : BuffSneak {
 	
 	private void OnUpdate() {
 		float time = BattleTime.deltaTime;
-		// The fraction is kept in fValue, so the whole bonus only goes up in integer steps.
-		fValue += time*BoostParSec;
-		int wholeBonus = Mathf.FloorToInt(fValue);
+		// The fraction is kept in exactBonus, so the whole bonus only goes up in integer steps.
+		exactBonus += time*BoostParSec;
+		int wholeBonus = Mathf.FloorToInt(exactBonus);
 		if(wholeBonus > bonus) {
 			caster.meleeDamageBonus += wholeBonus-bonus;
 			bonus = wholeBonus;
