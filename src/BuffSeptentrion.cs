@@ -9,10 +9,10 @@ public class BuffSeptentrion : BuffEffect
 	private SpecaEffects.Params param;
 	private Quaternion rot;
 	/// <summary>Time to create a trap</summary>
-	private float nextMeteorTime;
+	private float nextTrapTime;
 
 	/// <summary>Trap generation interval (sec)</summary>
-	private const float meteorInterval = 1.5f;
+	private const float trapInterval = 1.5f;
 
 	protected override void OnInitialize()
 	{
@@ -25,7 +25,7 @@ public class BuffSeptentrion : BuffEffect
 			};
 			// Traps face sideways along the field: +90° for team 0, −90° for the other team.
 			rot = Quaternion.Euler(0f, caster.teamID == 0 ? 90 : -90, 0f);
-			nextMeteorTime = BattleTime.time + meteorInterval;
+			nextTrapTime = BattleTime.time + trapInterval;
 
 			onUpdate += OnUpdate;
 		}
@@ -37,8 +37,8 @@ public class BuffSeptentrion : BuffEffect
 
 	private void OnUpdate()
 	{
-		if (nextMeteorTime <= BattleTime.time) {
-			nextMeteorTime = BattleTime.time + meteorInterval;
+		if (nextTrapTime <= BattleTime.time) {
+			nextTrapTime = BattleTime.time + trapInterval;
 			spawned++;
 
 			Quaternion rotation = caster.rotation;
