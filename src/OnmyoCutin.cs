@@ -35,10 +35,10 @@ public class OnmyoCutin : MonoBehaviour
 		Color teamColor = BattleManager.GetTeamColor(teamID, 0.5f);
 		// MainModule is a struct that writes through to the particle system, so setting startColor
 		// on the copy changes the clouds.
-		ParticleSystem.MainModule psmL = this.cloudTop.main;
-		psmL.startColor = teamColor;
-		ParticleSystem.MainModule psmU = this.cloudBtm.main;
-		psmU.startColor = teamColor;
+		ParticleSystem.MainModule cloudTopMain = this.cloudTop.main;
+		cloudTopMain.startColor = teamColor;
+		ParticleSystem.MainModule cloudBtmMain = this.cloudBtm.main;
+		cloudBtmMain.startColor = teamColor;
 		this.overlay.color = teamColor * 0.25f;
 		this.flash.color = Color.white;
 		TweenColor.Begin(this.flash.gameObject, 0.2f, Color.black);
