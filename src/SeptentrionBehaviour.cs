@@ -7,7 +7,7 @@ using System.Linq;
 /// </summary>
 public class SeptentrionBehaviour : TrapObjectBehaviour
 {
-    const float areaSize = 9.0f;
+    const float sqrAreaSize = 9.0f;
 
     public UnityEngine.GameObject	explosionFx;
     public UnityEngine.AudioClip	popSE;
@@ -31,8 +31,8 @@ public class SeptentrionBehaviour : TrapObjectBehaviour
         PartyBehaviour[] targets = batman.allParties.ToArray();
         foreach (PartyBehaviour o in targets)
         {
-            // areaSize is compared against a squared distance, so the radius is 3 units.
-            if (o.isAlive && (pos - o.position).sqrMagnitude <= areaSize)
+            // sqrAreaSize is the square of the radius, so the radius is 3 units.
+            if (o.isAlive && (pos - o.position).sqrMagnitude <= sqrAreaSize)
             {
                 bool critical = false;
                 // Damage is calculated with the victim as its own attacker.
