@@ -15,7 +15,7 @@ public class ParseeShadowBehaviour : CreatureBehaviour
     public UnityEngine.GameObject		counterFx;
     public UnityEngine.AudioClip		shotSE;
 
-    const float MoveRange = 25.0f;
+    const float SqrMoveRange = 25.0f;
     const float SearchInterval = 2.0f;
 
     private BattleActor target;
@@ -73,9 +73,9 @@ public class ParseeShadowBehaviour : CreatureBehaviour
             float sqrDistance = toTarget.sqrMagnitude;
 
             // With a target, stops 1 unit inside attack range, e.g. range 10 stops within 9.
-            // Without one, MoveRange is compared against a squared distance, so it stops within
+            // Without one, SqrMoveRange is compared against a squared distance, so it stops within
             // about 5 units of the summoner.
-            if (sqrDistance < (target ? UnityEngine.Mathf.Pow(summoner.status.attackRange - 1.0f, 2.0f) : MoveRange))
+            if (sqrDistance < (target ? UnityEngine.Mathf.Pow(summoner.status.attackRange - 1.0f, 2.0f) : SqrMoveRange))
             {
                 mainAnimator.SetBool("moving", false);
             }
