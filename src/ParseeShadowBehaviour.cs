@@ -200,7 +200,7 @@ public class ParseeShadowBehaviour : CreatureBehaviour
                     UnityEngine.Vector3 velocity = (target.position - previousPosition) / BattleTime.deltaTime * projection;
                     transform.rotation = UnityEngine.Quaternion.RotateTowards(transform.rotation,
                                                                               UnityEngine.Quaternion.LookRotation(toDest + velocity),
-                                                                              BattleTime.deltaTime * TurnSpeed * 3); ;
+                                                                              BattleTime.deltaTime * TurnSpeed * 3);
                 }
 
                 previousPosition = target.position;
