@@ -98,8 +98,8 @@ public class ParseeShadowBehaviour : CreatureBehaviour
                 // Lerp fraction is the smaller of a speed step and the fraction that leaves 0.5
                 // units short. At distance 10 and speed 5 over 0.1 s that is min(0.95, 0.05) =
                 // 0.05, a move of 0.5 units.
-                float moveDistance = UnityEngine.Mathf.Min(1.0f - 0.5f / distance, (summoner.status.moveSpeed / distance) * BattleTime.deltaTime);
-                transform.position = UnityEngine.Vector3.Lerp(myPosition, targetPosition, moveDistance);
+                float moveFraction = UnityEngine.Mathf.Min(1.0f - 0.5f / distance, (summoner.status.moveSpeed / distance) * BattleTime.deltaTime);
+                transform.position = UnityEngine.Vector3.Lerp(myPosition, targetPosition, moveFraction);
                 transform.rotation = UnityEngine.Quaternion.RotateTowards(transform.rotation,
                                                                           UnityEngine.Quaternion.LookRotation(toTarget),
                                                                           BattleTime.deltaTime * TurnSpeed);
