@@ -16,7 +16,7 @@ public sealed class AliceDollTurretBehaviour : CreatureBehaviour
 	private float nextAttackTime;
 
 	private float sqrAttackRange;
-	private float bulletSpeed;
+	private float invBulletSpeed;
 	private Vector3 lastTargetPos;
 	private float sqrDistance;
 
@@ -39,7 +39,7 @@ public sealed class AliceDollTurretBehaviour : CreatureBehaviour
 		sqrAttackRange = Mathf.Pow(status.attackRange, 2);
 
 		// Holds seconds per unit distance, the inverse of the particle speed, not a speed.
-		bulletSpeed = 1f / turret.startSpeed;
+		invBulletSpeed = 1f / turret.startSpeed;
 		turret.startColor = teamColor;
 
 		exists[teamID]++;
@@ -122,7 +122,7 @@ public sealed class AliceDollTurretBehaviour : CreatureBehaviour
 		var time = BattleTime.time;
 
 		// Waits for the particle start delay plus the bullet's flight time to the target.
-		while (BattleTime.time - time < delay + bulletSpeed * (target.position - transform.position).magnitude)
+		while (BattleTime.time - time < delay + invBulletSpeed * (target.position - transform.position).magnitude)
 		{
 			yield return null;
 		}
