@@ -74,8 +74,8 @@ public sealed class AliceDollTurretBehaviour : CreatureBehaviour
 			{
 				// Lead scales with squared distance: at 10 units, lead is velocity times one
 				// second.
-				var distance = sqrDistance * 0.01f;
-				var predict = (target.position - lastTargetPos) / BattleTime.deltaTime * distance;
+				var projection = sqrDistance * 0.01f;
+				var predict = (target.position - lastTargetPos) / BattleTime.deltaTime * projection;
 				transform.rotation = Quaternion.RotateTowards(transform.rotation, Quaternion.LookRotation(towardVector + predict), BattleTime.deltaTime * TurnSpeed);
 			}
 
