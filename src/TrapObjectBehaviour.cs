@@ -55,7 +55,7 @@ public abstract class TrapObjectBehaviour : NetworkActor
         batman = BattleManager.instance;
     }
 
-    public void Initialize(PartyBehaviour summoner, int charID, float time)
+    public void Initialize(PartyBehaviour summoner, int charIndex, float time)
     {
         // Must be called before use. It parents the object under the summoner's team root and sets
         // the lifetime that isAlive depends on.
@@ -64,7 +64,7 @@ public abstract class TrapObjectBehaviour : NetworkActor
         timeRemain_ = time;
 
         this.summoner = summoner;
-        this.summonerChar = summoner.GetCharByIndex(charID);
+        this.summonerChar = summoner.GetCharByIndex(charIndex);
 
         OnInitialize();
     }
