@@ -4,9 +4,6 @@ using UnityEngine;
 public sealed class AmayoNoKaidan : BuffSneak {
 	private float startTime;
 	
-	public AmayoNoKaidan() {
-	}
-	
 	protected override void OnInitialize() {
 		base.OnInitialize();
 		// A melee skill is granted for the whole buff and removed in OnDestroy.

@@ -12,9 +12,6 @@ using System.Collections.Generic;
 public abstract class BuffAttackAll : UberBuff {
 	private GameObject fx;
 	
-	protected BuffAttackAll() {
-	}
-	
 	protected virtual void AttackParty(PartyBehaviour target,bool isCritical) {
 		int damage = target.CalcDamage(victimParty,ref isCritical);
 		victimParty.Attack(target,damage,isCritical);

@@ -1,8 +1,5 @@
 public abstract class BuffCloak : BuffBase {
 	
-	protected BuffCloak() {
-	}
-	
 	protected override void OnInitialize() {
 		victimParty.BeginCloak();
 	}

@@ -1,8 +1,5 @@
 public abstract class BuffDontAttack : BuffBase {
 	
-	protected BuffDontAttack() {
-	}
-	
 	/// <summary>
 	/// Attacking stays off until no buff that disables it is left.
 	/// </summary>

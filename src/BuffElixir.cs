@@ -2,9 +2,6 @@
 /// Adds attack, INT and range while it lasts, and its area strike deals a flat 20 to outposts.
 /// </summary>
 public sealed class BuffElixir : BuffAttackAll {
-	public BuffElixir() {
-	}
-	
 	protected override void OnInitialize() {
 		base.OnInitialize();
 		base.victim.status.extraATK += 15;

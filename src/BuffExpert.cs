@@ -1,7 +1,4 @@
 public sealed class BuffExpert : BuffAttackAll {
-	public BuffExpert() {
-	}
-	
 	/// <summary>
 	/// The added values must match the ones taken away in OnDestroy, or the stats drift each time.
 	/// </summary>

@@ -11,9 +11,6 @@ public sealed class BuffHydroCamo : BuffSneak {
 	private const int BoostStart = 100;
 	private const int BoostParSec = 20;
 	
-	public BuffHydroCamo() {
-	}
-	
 	protected override void OnInitialize() {
 		base.OnInitialize();
 		exactBonus = bonus = BoostStart;

@@ -1,8 +1,5 @@
 public sealed class BuffInfraredMoon : BuffAttackAll {
 	
-	public BuffInfraredMoon() {
-	}
-
 	/// <summary>
 	/// Every hit the holder lands binds the target for 1 second.
 	/// </summary>

@@ -7,9 +7,6 @@ public sealed class BuffInvoluntaryBullet : BuffAttackAll {
 	private const float UpdateInterval = 3.0f;
 	private float nextUpdateTime = 0.0f;
 	
-	public BuffInvoluntaryBullet() {
-	}
-	
 	protected override void OnInitialize() {
 		base.OnInitialize();
 		// The auto-attack target is saved so it can be put back when the buff ends.

@@ -1,7 +1,4 @@
 public sealed class BuffMinori : BuffRegene {
-	public BuffMinori() {
-	}
-	
 	protected override void OnInitialize() {
 		base.OnInitialize();
 		// This adds 35 on top of the base amount, and both are removed in OnDestroy.

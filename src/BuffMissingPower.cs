@@ -5,9 +5,6 @@ public sealed class BuffMissingPower : UberBuff {
 	private GameObject[] specaFx;
 	private const float Size = 8f;
 	
-	public BuffMissingPower() {
-	}
-	
 	/// <summary>
 	/// dontAttack is set before the base initialization. BuffDontAttack and BuffSneak both check
 	/// for this buff before clearing the flag.

@@ -8,9 +8,6 @@ public sealed class BuffNightBird : BuffDontAttack {
 	private SpecaFxNightBird fx;
 	private float nextAttackTime;
 	
-	public BuffNightBird() {
-	}
-	
 	protected override void OnInitialize() {
 		base.OnInitialize();
 		victim.status.damageAbsorb += 100;

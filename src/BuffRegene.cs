@@ -1,7 +1,4 @@
 public class BuffRegene : BuffBase {
-	public BuffRegene() {
-	}
-	
 	protected override void OnInitialize() {
 		// Adds the buff's amount to the regeneration and removes the same amount on destroy.
 		victimParty.regeneration += amount;

@@ -1,7 +1,4 @@
 public sealed class BuffSensensange : BuffCloak {
-	public BuffSensensange() {
-	}
-	
 	protected override void OnInitialize() {
 		base.OnInitialize();
 		// A 0.75 factor shortens the fire interval by a quarter. Dividing by the same factor in

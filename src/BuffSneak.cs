@@ -3,9 +3,6 @@
 /// </summary>
 public abstract class BuffSneak : BuffCloak {
 	
-	protected BuffSneak() {
-	}
-
 	protected override void OnInitialize() {
 		base.OnInitialize();
 		caster.dontAttack = true;

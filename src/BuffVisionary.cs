@@ -1,7 +1,4 @@
 public sealed class BuffVisionary : BuffCloak {
-	public BuffVisionary() {
-	}
-	
 	protected override void OnInitialize() {
 		base.OnInitialize();
 		// These are never given back before BattleManager is gone, and no status update is sent.

@@ -1,8 +1,5 @@
 public sealed class DenwaDead : BuffEffect {
 	
-	public DenwaDead() {
-	}
-	
 	/// <summary>
 	/// The knock-out happens when this effect ends, and only on the caster's controlling client.
 	/// </summary>

@@ -6,9 +6,6 @@ public sealed class ImakaraDenwa : BuffSneak {
 	private float time;
 	private PartyBehaviour lastTarget;
 	
-	public ImakaraDenwa() {
-	}
-	
 	protected override void OnInitialize() {
 		base.OnInitialize();
 		victim.status.extraSPD -= 4;

@@ -584,8 +584,6 @@ public sealed class BuffKairiki : UberBuff
 /// 古明地　心「さとり妖怪の恐怖」の効果。
 /// </summary>
 public sealed class BuffKoishiHeart : UberBuff {
-    public BuffKoishiHeart() { }
-    
     protected override void OnDestroy() {
         if (!BattleManager.exists) return; // ゲーム終了時エラー回避用
         // The amount-based values are removed here. Whatever applies the buff must have added
