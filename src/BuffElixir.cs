@@ -4,10 +4,10 @@
 public sealed class BuffElixir : BuffAttackAll {
 	protected override void OnInitialize() {
 		base.OnInitialize();
-		base.victim.status.extraATK += 15;
-		base.victim.status.extraINT += 15;
-		base.victim.status.extraRNG += 5;
-		base.victim.NotifyStatusUpdate();
+		victim.status.extraATK += 15;
+		victim.status.extraINT += 15;
+		victim.status.extraRNG += 5;
+		victim.NotifyStatusUpdate();
 	}
 	
 	protected override void OnDestroy() {
@@ -15,14 +15,14 @@ public sealed class BuffElixir : BuffAttackAll {
 			return;
 		}
 		// These must equal the amounts added in OnInitialize.
-		base.victim.status.extraATK -= 15;
-		base.victim.status.extraINT -= 15;
-		base.victim.status.extraRNG -= 5;
-		base.victim.NotifyStatusUpdate();
+		victim.status.extraATK -= 15;
+		victim.status.extraINT -= 15;
+		victim.status.extraRNG -= 5;
+		victim.NotifyStatusUpdate();
 		base.OnDestroy();
 	}
 	
 	protected override void AttackOutpost(OutpostBehaviour target) {
-		target.Damage(base.victim,20,false);
+		target.Damage(victim,20,false);
 	}
 }

@@ -4,18 +4,18 @@ public sealed class BuffExpert : BuffAttackAll {
 	/// </summary>
 	protected override void OnInitialize() {
 		base.OnInitialize();
-		base.victim.status.extraATK += 10;
-		base.victim.status.extraGrazeChance += 25;
-		base.victim.NotifyStatusUpdate();
+		victim.status.extraATK += 10;
+		victim.status.extraGrazeChance += 25;
+		victim.NotifyStatusUpdate();
 	}
 	
 	protected override void OnDestroy() {
 		if(!BattleManager.exists) {
 			return;
 		}
-		base.victim.status.extraATK -= 10;
-		base.victim.status.extraGrazeChance -= 25;
-		base.victim.NotifyStatusUpdate();
+		victim.status.extraATK -= 10;
+		victim.status.extraGrazeChance -= 25;
+		victim.NotifyStatusUpdate();
 		base.OnDestroy();
 	}
 }
