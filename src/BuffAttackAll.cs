@@ -62,7 +62,7 @@ public abstract class BuffAttackAll : UberBuff {
 		float sqrAttackRange = Mathf.Pow(victim.status.attackRange,2);
 		// Creatures, allies and actors not selectable by the holder's team are left out. The query
 		// is lazy and runs once, in the foreach below.
-		IEnumerable<BattleActor> targets = BattleManager.instance.allActors.Where((Func<BattleActor,bool>)delegate(BattleActor a) {
+		IEnumerable<BattleActor> targets = BattleManager.instance.allActors.Where(delegate(BattleActor a) {
 			if(a is CreatureBehaviour) {
 				return false;
 			}
