@@ -279,7 +279,7 @@ public static partial class SpecaEffects
         // スペカ再詠唱開始
         yield return new WaitForSeconds(DefaultEffectTime);
         // Cooldown is set only after the default effect time has passed.
-        speca.SetCooldownTime(1.0f);
+        speca.SetCooldownTime(InstantCoolDown);
         yield break;
     }
     #endregion

@@ -100,7 +100,7 @@ public static partial class SpecaEffects
 	//--------------------------------------------------------------------------------
 	public static IEnumerator MakeSpecaYakujinSama( Params param, SpecaBehaviour speca )
 	{
-		float cooldown = 1f;
+		float cooldown = InstantCoolDown;
 
 		BattleCamera bc = BattleManager.instance.battleCamera;
 		bc.SetDistance( CamDistSelf, true );
@@ -137,7 +137,7 @@ public static partial class SpecaEffects
 	//--------------------------------------------------------------------------------
 	public static IEnumerator MakeSpecaMishagujiSama( Params param, SpecaBehaviour speca )
 	{
-		float cooldown = 1f;
+		float cooldown = InstantCoolDown;
 
 		BattleCamera bc = BattleManager.instance.battleCamera;
 		bc.SetDistance( CamDistWide, true );
@@ -199,6 +199,6 @@ public static partial class SpecaEffects
 		else
 			yield return new WaitForSeconds( DefaultEffectTime );
 
-		speca.SetCooldownTime( 1f );
+		speca.SetCooldownTime( InstantCoolDown );
 	}
 }

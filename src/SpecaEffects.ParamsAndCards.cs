@@ -45,7 +45,7 @@ public static partial class SpecaEffects
 		
 		// A plain factor of 1 with no shrink. Compare the finisher effects further down, which
 		// pass smaller factors.
-		speca.SetCooldownTime(1f);
+		speca.SetCooldownTime(InstantCoolDown);
 	}
 	
 	public static IEnumerator メイドのたしなみ(SpecaBehaviour speca, Params param) //メイド秘技
@@ -114,7 +114,7 @@ public static partial class SpecaEffects
 			yield return new WaitForSeconds(LongEffectTime);
 		}
 		
-		speca.SetCooldownTime(1f);
+		speca.SetCooldownTime(InstantCoolDown);
 	}
 	
 	public static IEnumerator 不夜城レッド(SpecaBehaviour speca, Params param)
@@ -202,7 +202,7 @@ public static partial class SpecaEffects
 			yield return new WaitForSeconds(LongEffectTime);
 		}
 		
-		speca.SetCooldownTime(1f );
+		speca.SetCooldownTime(InstantCoolDown );
 	}
 	
 	public static IEnumerator 小さな小さな賢将(SpecaBehaviour speca, Params param)
@@ -217,7 +217,7 @@ public static partial class SpecaEffects
 			yield return new WaitForSeconds(LongEffectTime);
 		}
 		
-		speca.SetCooldownTime(1f );
+		speca.SetCooldownTime(InstantCoolDown );
 	}
 	
 	
@@ -234,7 +234,7 @@ public static partial class SpecaEffects
 			yield return new WaitForSeconds(LongEffectTime);
 		}
 		
-		speca.SetCooldownTime(1f );
+		speca.SetCooldownTime(InstantCoolDown );
 	}
 	
 	public static IEnumerator 天上天下連続フック(SpecaBehaviour speca, Params param)
@@ -249,7 +249,7 @@ public static partial class SpecaEffects
 			yield return new WaitForSeconds(LongEffectTime);
 		}
 		
-		speca.SetCooldownTime(1f);
+		speca.SetCooldownTime(InstantCoolDown);
 	}
 	
 	public static IEnumerator 華麗なる親父時代(SpecaBehaviour speca, Params param)
@@ -264,7 +264,7 @@ public static partial class SpecaEffects
 			yield return new WaitForSeconds(LongEffectTime);
 		}
 		
-		speca.SetCooldownTime(1f);
+		speca.SetCooldownTime(InstantCoolDown);
 	}
 	
 	public static IEnumerator 撃沈アンカー(SpecaBehaviour speca, Params param)
@@ -279,7 +279,7 @@ public static partial class SpecaEffects
 			yield return new WaitForSeconds(LongEffectTime);
 		}
 		
-		speca.SetCooldownTime(1f);
+		speca.SetCooldownTime(InstantCoolDown);
 	}
 	
 	public static IEnumerator 幽霊船永久停泊(SpecaBehaviour speca, Params param)
@@ -388,7 +388,7 @@ public static partial class SpecaEffects
 			yield return new WaitForSeconds(LongEffectTime);
 		}
 		
-		speca.SetCooldownTime(1f);
+		speca.SetCooldownTime(InstantCoolDown);
 	}
 	
 	public static IEnumerator 平安京の悪夢(SpecaBehaviour speca, Params param)
@@ -409,7 +409,7 @@ public static partial class SpecaEffects
 			yield return new WaitForSeconds(LongEffectTime);
 		}
 		
-		speca.SetCooldownTime(1f);
+		speca.SetCooldownTime(InstantCoolDown);
 	}
 	
 	
@@ -509,7 +509,7 @@ public static partial class SpecaEffects
 			yield return new WaitForSeconds(LongEffectTime);
 		}
 		
-		speca.SetCooldownTime(1f);
+		speca.SetCooldownTime(InstantCoolDown);
 	}
 	
 	public static IEnumerator アーティフルサクリファイス(SpecaBehaviour speca, Params param)
@@ -742,7 +742,7 @@ public static partial class SpecaEffects
 			yield return new WaitForSeconds(LongEffectTime);
 		}
 		
-		speca.SetCooldownTime(1f );
+		speca.SetCooldownTime(InstantCoolDown );
 	}
 	
 	public static IEnumerator 八千万枚護摩(SpecaBehaviour speca, Params param)
@@ -757,7 +757,7 @@ public static partial class SpecaEffects
 			yield return new WaitForSeconds(LongEffectTime);
 		}
 		
-		speca.SetCooldownTime(1f );
+		speca.SetCooldownTime(InstantCoolDown );
 	}
 	
 	public static IEnumerator プリンセス天狐(SpecaBehaviour speca, Params param)
@@ -784,7 +784,7 @@ public static partial class SpecaEffects
 			yield return new WaitForSeconds(LongEffectTime);
 		}
 		
-		speca.SetCooldownTime(1f);
+		speca.SetCooldownTime(InstantCoolDown);
 	}
 	
 	public static IEnumerator 弾幕結界(SpecaBehaviour speca, Params param)
