@@ -114,7 +114,7 @@ public sealed class AliceDollBombBehaviour : CreatureBehaviour
 			if (nearestTarget == null)
 			{
 				// With no selectable party, the doll targets the enemy team's middle outpost.
-				nearestTarget = batman.outposts[1 - teamID, 1];
+				nearestTarget = batman.outposts[1 - teamID, OutpostBehaviour.HomebaseID];
 			}
 
 			if (nearestTarget != target)

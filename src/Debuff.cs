@@ -474,7 +474,7 @@ public sealed class DebuffOsekkyou : Debuff
 		// If the victim dies while affected, its team's outpost takes the same damage as entering
 		// base.
 		if (caster.isUnderControl && victim.isDead) {
-			BattleManager.instance.outposts[victim.teamID, 1].Damage(caster, 40 + victim.status.COST, false);
+			BattleManager.instance.outposts[victim.teamID, OutpostBehaviour.HomebaseID].Damage(caster, 40 + victim.status.COST, false);
 		}
 
 		base.OnDestroy();
@@ -495,7 +495,7 @@ public sealed class DebuffOsekkyou : Debuff
 	{
 		if (caster.isUnderControl) {
 			// Damage the victim's own base when it enters the base
-			BattleManager.instance.outposts[victim.teamID, 1].Damage(caster, 40 + victim.status.COST, false);
+			BattleManager.instance.outposts[victim.teamID, OutpostBehaviour.HomebaseID].Damage(caster, 40 + victim.status.COST, false);
 		}
 		// Dismiss runs on every client; only the controlling client deals the damage.
 		Dismiss();

@@ -35,9 +35,9 @@ public sealed class DebuffModoribashi : DebuffDontEnterBase
 		if(target.isAlive) return;
 		// If the chosen outpost falls, retreat to outpost 1 instead; if outpost 1 itself falls,
 		// the effect ends.
-		if(target.partyID != 1)
+		if(target.partyID != OutpostBehaviour.HomebaseID)
 		{
-			target = BattleManager.instance.outposts[victim.teamID, 1];
+			target = BattleManager.instance.outposts[victim.teamID, OutpostBehaviour.HomebaseID];
 			victimParty.MoveTo(target.position + (victim.teamID == 0 ? Vector3.right : Vector3.left));
 		}
 		else Dismiss();

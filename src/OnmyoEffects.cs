@@ -206,7 +206,7 @@ public static class OnmyoEffects
     public static IEnumerator 金城(int teamID, OnmyoData data)
     {
         // Index 1 is the only party slot this effect ever looks at.
-        OutpostBehaviour outpost = BattleManager.instance.outposts[teamID, 1];
+        OutpostBehaviour outpost = BattleManager.instance.outposts[teamID, OutpostBehaviour.HomebaseID];
         // At full HP there is neither healing nor sound, yet the wait below still takes place.
         if (outpost.currentHP < outpost.maxHP)
         {

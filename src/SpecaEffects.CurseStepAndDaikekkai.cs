@@ -37,7 +37,7 @@ public static partial class SpecaEffects
 		var battleCamera = battleManager.battleCamera;
 
 		battleCamera.SetDistance (CamDistWide, true);
-		battleCamera.SetPos (battleManager.outposts [param.caster.teamID, 1].position);
+		battleCamera.SetPos (battleManager.outposts [param.caster.teamID, OutpostBehaviour.HomebaseID].position);
 
 		if (param.caster.isUnderControl) {
 			// Dead outposts are skipped, so none gets a buff.

@@ -236,7 +236,7 @@ public static partial class SpecaEffects
 				if (mgr.battleData.IsOwnerTeam(param.caster.teamID))
 				{
 					battleCamera.SetDistance(CamDistHigh, true);
-					battleCamera.SetPos(mgr.outposts[param.caster.teamID, 1].position);
+					battleCamera.SetPos(mgr.outposts[param.caster.teamID, OutpostBehaviour.HomebaseID].position);
 				}
 				break;
 			}
