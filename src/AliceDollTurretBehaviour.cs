@@ -24,7 +24,7 @@ public sealed class AliceDollTurretBehaviour : CreatureBehaviour
 	/// Live turrets per team, static so it is shared across instances; ResetCount clears it between
 	/// battles.
 	/// </summary>
-	private static int[] exists = new int[2];
+	private static int[] exists = new int[BattleManager.TeamSize];
 
 	public static void ResetCount() => exists[0] = exists[1] = 0;
 

@@ -9,13 +9,13 @@ public class SpecaFxOugimaiBarrier : MonoBehaviour
 	{
 		var battleManager = BattleManager.instance;
 
-		for (var t = 0; t < 2; t++)
+		for (var t = 0; t < BattleManager.TeamSize; t++)
 		{
-			for (var i = 0; i < 3; i++)
+			for (var i = 0; i < BattleManager.PartySize; i++)
 			{
 				// Index 0 is a shared barrier that is never repositioned; indices 1 to 6 map to
 				// team t, outpost i, so t=1,i=2 uses barrier[6].
-				var renderer = barrier[1 + t * 3 + i];
+				var renderer = barrier[1 + t * BattleManager.PartySize + i];
 				var outpost = battleManager.outposts[t, i] as OutpostBehaviour;
 
 				if (outpost && outpost.isAlive)
