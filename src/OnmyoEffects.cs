@@ -65,8 +65,8 @@ public static class OnmyoEffects
             {
                 // param1 is a percentage of max HP, rounded up, so with maxHP 850 and param1 5 the
                 // damage is 43.
-                int damege = Mathf.CeilToInt(p.maxHP * 0.01f * data.param1);
-                p.Damage(p, damege, false);
+                int damage = Mathf.CeilToInt(p.maxHP * 0.01f * data.param1);
+                p.Damage(p, damage, false);
             }
         }
 
@@ -88,8 +88,8 @@ public static class OnmyoEffects
             Object.Instantiate(data.fxPrefab, p.position, Quaternion.identity);
             if (p.isUnderControl)
             {
-                int damege = Mathf.CeilToInt(p.maxHP * 0.01f * data.param1);
-                p.Damage(p, damege, false);
+                int damage = Mathf.CeilToInt(p.maxHP * 0.01f * data.param1);
+                p.Damage(p, damage, false);
             }
         }
 

@@ -325,13 +325,13 @@ public class SpecaAreaRenderer : MonoBehaviour {
 				Quaternion rotation = Quaternion.Euler(0, (caster.teamID == 0 ? 90 : -90), 0);
 				m = Matrix4x4.TRS(position, rotation, Vector3.one);
 			} else {
-				Vector3 postion = caster.position;
-				postion.y = RenderHeight;
+				Vector3 position = caster.position;
+				position.y = RenderHeight;
 				// A torus is centred on the caster; other forms are pushed forward by distance
 				// along direction.
 				if(speca.area.form != SpecaBehaviour.SpecaArea.Form.Torus)
-					postion += direction * Vector3.forward * distance;
-				m = Matrix4x4.TRS(postion, direction, Vector3.one);
+					position += direction * Vector3.forward * distance;
+				m = Matrix4x4.TRS(position, direction, Vector3.one);
 			}
 		} else {
 			// Preview mode without a caster: the shape follows root's transform and scale instead
