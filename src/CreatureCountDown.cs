@@ -40,8 +40,8 @@ public class CreatureCountDown : MonoBehaviour
 			if (timeRemain <= 3) {
 				// Toggles between 0 and 1 every 0.1 s, so the last three seconds flash white and
 				// red.
-				int a = Mathf.FloorToInt(Time.time * 10.0f) % 2;
-				label.color = new Color(1.0f, a, a, 1.0f);
+				int blink = Mathf.FloorToInt(Time.time * 10.0f) % 2;
+				label.color = new Color(1.0f, blink, blink, 1.0f);
 			}
 			else {
 				label.color = defaultColor;
