@@ -24,9 +24,9 @@ public sealed class AliceDollTurretBehaviour : CreatureBehaviour
 	/// Live turrets per team, static so it is shared across instances; ResetCount clears it between
 	/// battles.
 	/// </summary>
-	private static int[] exists = new int[BattleManager.TeamSize];
+	private static int[] liveCount = new int[BattleManager.TeamSize];
 
-	public static void ResetCount() => exists[0] = exists[1] = 0;
+	public static void ResetCount() => liveCount[0] = liveCount[1] = 0;
 
 	protected override void OnInitialize()
 	{
@@ -42,22 +42,22 @@ public sealed class AliceDollTurretBehaviour : CreatureBehaviour
 		invBulletSpeed = 1f / turret.startSpeed;
 		turret.startColor = teamColor;
 
-		exists[teamID]++;
+		liveCount[teamID]++;
 
 		// While under capacity the special comes back after one second; at the cap it stays on
 		// cooldown for this turret's remaining lifetime.
-		var cooldown = (exists[teamID] < capacity) ? 1f : timeRemain;
+		var cooldown = (liveCount[teamID] < capacity) ? 1f : timeRemain;
 		summonerChar.speca.SetCooldownTime(cooldown);
 
 		onDead += (attacker) =>
 		{
-			exists[teamID]--;
+			liveCount[teamID]--;
 
 			// Clamped at zero so the count can't go negative; the cooldown clears when a team has
 			// no turrets left.
-			if (exists[teamID] <= 0)
+			if (liveCount[teamID] <= 0)
 			{
-				exists[teamID] = 0;
+				liveCount[teamID] = 0;
 				summonerChar.speca.SetCooldownTime(0f);
 			}
 		};
