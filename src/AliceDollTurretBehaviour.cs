@@ -16,7 +16,7 @@ public sealed class AliceDollTurretBehaviour : CreatureBehaviour
 	private float nextAttackTime;
 
 	private float sqrAttackRange;
-	private float bulletSpeed;
+	private float invBulletSpeed;
 	private Vector3 lastTargetPos;
 	private float sqrDistance;
 
@@ -24,9 +24,9 @@ public sealed class AliceDollTurretBehaviour : CreatureBehaviour
 	/// Live turrets per team, static so it is shared across instances; ResetCount clears it between
 	/// battles.
 	/// </summary>
-	private static int[] exists = new int[2];
+	private static int[] liveCount = new int[BattleManager.TeamSize];
 
-	public static void ResetCount() => exists[0] = exists[1] = 0;
+	public static void ResetCount() => liveCount[0] = liveCount[1] = 0;
 
 	protected override void OnInitialize()
 	{
@@ -39,25 +39,25 @@ public sealed class AliceDollTurretBehaviour : CreatureBehaviour
 		sqrAttackRange = Mathf.Pow(status.attackRange, 2);
 
 		// Holds seconds per unit distance, the inverse of the particle speed, not a speed.
-		bulletSpeed = 1f / turret.startSpeed;
+		invBulletSpeed = 1f / turret.startSpeed;
 		turret.startColor = teamColor;
 
-		exists[teamID]++;
+		liveCount[teamID]++;
 
 		// While under capacity the special comes back after one second; at the cap it stays on
 		// cooldown for this turret's remaining lifetime.
-		var cooldown = (exists[teamID] < capacity) ? 1f : timeRemain;
+		var cooldown = (liveCount[teamID] < capacity) ? 1f : timeRemain;
 		summonerChar.speca.SetCooldownTime(cooldown);
 
 		onDead += (attacker) =>
 		{
-			exists[teamID]--;
+			liveCount[teamID]--;
 
 			// Clamped at zero so the count can't go negative; the cooldown clears when a team has
 			// no turrets left.
-			if (exists[teamID] <= 0)
+			if (liveCount[teamID] <= 0)
 			{
-				exists[teamID] = 0;
+				liveCount[teamID] = 0;
 				summonerChar.speca.SetCooldownTime(0f);
 			}
 		};
@@ -74,8 +74,8 @@ public sealed class AliceDollTurretBehaviour : CreatureBehaviour
 			{
 				// Lead scales with squared distance: at 10 units, lead is velocity times one
 				// second.
-				var distance = sqrDistance * 0.01f;
-				var predict = (target.position - lastTargetPos) / BattleTime.deltaTime * distance;
+				var projection = sqrDistance * 0.01f;
+				var predict = (target.position - lastTargetPos) / BattleTime.deltaTime * projection;
 				transform.rotation = Quaternion.RotateTowards(transform.rotation, Quaternion.LookRotation(towardVector + predict), BattleTime.deltaTime * TurnSpeed);
 			}
 
@@ -122,7 +122,7 @@ public sealed class AliceDollTurretBehaviour : CreatureBehaviour
 		var time = BattleTime.time;
 
 		// Waits for the particle start delay plus the bullet's flight time to the target.
-		while (BattleTime.time - time < delay + bulletSpeed * (target.position - transform.position).magnitude)
+		while (BattleTime.time - time < delay + invBulletSpeed * (target.position - transform.position).magnitude)
 		{
 			yield return null;
 		}

@@ -4,9 +4,6 @@ using UnityEngine;
 public sealed class AmayoNoKaidan : BuffSneak {
 	private float startTime;
 	
-	public AmayoNoKaidan() {
-	}
-	
 	protected override void OnInitialize() {
 		base.OnInitialize();
 		// A melee skill is granted for the whole buff and removed in OnDestroy.
@@ -23,7 +20,7 @@ public sealed class AmayoNoKaidan : BuffSneak {
 			return;
 		}
 		caster.RemoveSkill<SkillMelee>();
-		if(caster.isUnderControl && (bool)caster.meleeSkill) {
+		if(caster.isUnderControl && caster.meleeSkill) {
 			caster.meleeSkill.onAttack -= OnAttack;
 		}
 		base.OnDestroy();
@@ -38,8 +35,8 @@ public sealed class AmayoNoKaidan : BuffSneak {
 			return;
 		}
 		caster.meleeSkill.onAttack -= OnAttack;
-		float num = BattleTime.time-startTime;
-		target.AddBuff<DebuffStun>(caster,0,5+Mathf.FloorToInt(num/2));
+		float hiddenTime = BattleTime.time-startTime;
+		target.AddBuff<DebuffStun>(caster,0,5+Mathf.FloorToInt(hiddenTime/2));
 		caster.DismissBuff<AmayoNoKaidan>(this);
 	}
 }

@@ -12,12 +12,9 @@ using System.Collections.Generic;
 public abstract class BuffAttackAll : UberBuff {
 	private GameObject fx;
 	
-	protected BuffAttackAll() {
-	}
-	
 	protected virtual void AttackParty(PartyBehaviour target,bool isCritical) {
-		int num = target.CalcDamage(victimParty,ref isCritical);
-		victimParty.Attack(target,num,isCritical);
+		int damage = target.CalcDamage(victimParty,ref isCritical);
+		victimParty.Attack(target,damage,isCritical);
 	}
 	
 	protected virtual void AttackOutpost(OutpostBehaviour target) {
@@ -36,7 +33,7 @@ public abstract class BuffAttackAll : UberBuff {
 		}
 		// Skipped when no effect object was ever set. While the holder lives, the particles are
 		// left to finish on their own. Otherwise the effect is destroyed at once.
-		if((bool)fx) {
+		if(fx) {
 			victimParty.RemoveFx(fx);
 			if(this.victim.isAlive) {
 				fx.AddComponent<AutoDestroyParticle>();
@@ -53,8 +50,8 @@ public abstract class BuffAttackAll : UberBuff {
 	/// </summary>
 	public IEnumerator AttackCoroutine(bool isCritical) {
 		JALDADOR.NetworkUtility.RPC(this,RPCMode.All,new Action(AttackAll));
-		float num = BattleTime.time+1.25f;
-		while(BattleTime.time < num || victimParty.isFreezing) {
+		float strikeTime = BattleTime.time+1.25f;
+		while(BattleTime.time < strikeTime || victimParty.isFreezing) {
 			if(!victim || !victim.isAlive) {
 				yield break;
 			}
@@ -65,7 +62,7 @@ public abstract class BuffAttackAll : UberBuff {
 		float sqrAttackRange = Mathf.Pow(victim.status.attackRange,2);
 		// Creatures, allies and actors not selectable by the holder's team are left out. The query
 		// is lazy and runs once, in the foreach below.
-		IEnumerable<BattleActor> enumerable = BattleManager.instance.allActors.Where((Func<BattleActor,bool>)delegate(BattleActor a) {
+		IEnumerable<BattleActor> targets = BattleManager.instance.allActors.Where(delegate(BattleActor a) {
 			if(a is CreatureBehaviour) {
 				return false;
 			}
@@ -77,7 +74,7 @@ public abstract class BuffAttackAll : UberBuff {
 			}
 			return (a.position-this.victim.position).sqrMagnitude < sqrAttackRange;
 		});
-		foreach(BattleActor actor in enumerable) {
+		foreach(BattleActor actor in targets) {
 			if(actor is PartyBehaviour) {
 				AttackParty(actor as PartyBehaviour,isCritical);
 			}else if(actor is OutpostBehaviour) {
@@ -88,23 +85,23 @@ public abstract class BuffAttackAll : UberBuff {
 	
 	[RPC]
 	private void AttackAll() {
-		float num = 0f;
-		ParticleSystem[] componentsInChildren = fx.GetComponentsInChildren<ParticleSystem>();
+		float startDelay = 0f;
+		ParticleSystem[] particleSystems = fx.GetComponentsInChildren<ParticleSystem>();
 		// Only the last particle system's start delay is kept, so the sound timing follows that
 		// one.
-		foreach(ParticleSystem particleSystem in componentsInChildren) {
-			num = particleSystem.startDelay;
+		foreach(ParticleSystem particleSystem in particleSystems) {
+			startDelay = particleSystem.startDelay;
 			particleSystem.Play();
 		}
-		StartCoroutine(SECoroutine(num));
+		StartCoroutine(SECoroutine(startDelay));
 	}
 	
 	/// <summary>
 	/// Plays the effect's sound once its start delay has passed, with frozen time not counted.
 	/// </summary>
 	private IEnumerator SECoroutine(float fxStartTime) {
-		float num = BattleTime.time+fxStartTime;
-		while(BattleTime.time < num || victimParty.isFreezing) {
+		float seTime = BattleTime.time+fxStartTime;
+		while(BattleTime.time < seTime || victimParty.isFreezing) {
 			if(!victim || !victim.isAlive) {
 				yield break;
 			}

@@ -2,7 +2,7 @@ using UnityEngine;
 
 
 public sealed class BuffHydroCamo : BuffSneak {
-	private float fValue;
+	private float exactBonus;
 	private int bonus;
 	private bool endByMySelf;
 	/// <summary>
@@ -11,12 +11,9 @@ public sealed class BuffHydroCamo : BuffSneak {
 	private const int BoostStart = 100;
 	private const int BoostParSec = 20;
 	
-	public BuffHydroCamo() {
-	}
-	
 	protected override void OnInitialize() {
 		base.OnInitialize();
-		fValue = bonus = BoostStart;
+		exactBonus = bonus = BoostStart;
 		caster.meleeDamageBonus += bonus;
 		if(caster.meleeSkill) {
 			if(caster.isUnderControl) {
@@ -46,9 +43,9 @@ public sealed class BuffHydroCamo : BuffSneak {
 			// a follow-up level. The level is one per 20 bonus above the start, and it lasts 20
 			// seconds and sets the special's cooldown to 20. For example, bonus 160 gives level 3.
 			if(!victim.isDead && (!isDispeled || this.endByMySelf)) {
-				int num = BoostParSec;
-				caster.AddBuff<BuffHydroCamoUp>(caster,(bonus-BoostStart)/20,num);
-				this.casterChar.speca.SetCooldownTime(num);
+				int duration = BoostParSec;
+				caster.AddBuff<BuffHydroCamoUp>(caster,(bonus-BoostStart)/20,duration);
+				this.casterChar.speca.SetCooldownTime(duration);
 			}
 		}
 	}
@@ -71,12 +68,12 @@ public sealed class BuffHydroCamo : BuffSneak {
 	
 	private void OnUpdate() {
 		float time = BattleTime.deltaTime;
-		// The fraction is kept in fValue, so the whole bonus only goes up in integer steps.
-		fValue += time*20f;
-		int num = Mathf.FloorToInt(fValue);
-		if(num > bonus) {
-			caster.meleeDamageBonus += num-bonus;
-			bonus = num;
+		// The fraction is kept in exactBonus, so the whole bonus only goes up in integer steps.
+		exactBonus += time*BoostParSec;
+		int wholeBonus = Mathf.FloorToInt(exactBonus);
+		if(wholeBonus > bonus) {
+			caster.meleeDamageBonus += wholeBonus-bonus;
+			bonus = wholeBonus;
 		}
 	}
 }

@@ -15,7 +15,7 @@ public class ParseeShadowBehaviour : CreatureBehaviour
     public UnityEngine.GameObject		counterFx;
     public UnityEngine.AudioClip		shotSE;
 
-    const float MoveRange = 25.0f;
+    const float SqrMoveRange = 25.0f;
     const float SearchInterval = 2.0f;
 
     private BattleActor target;
@@ -73,9 +73,9 @@ public class ParseeShadowBehaviour : CreatureBehaviour
             float sqrDistance = toTarget.sqrMagnitude;
 
             // With a target, stops 1 unit inside attack range, e.g. range 10 stops within 9.
-            // Without one, MoveRange is compared against a squared distance, so it stops within
+            // Without one, SqrMoveRange is compared against a squared distance, so it stops within
             // about 5 units of the summoner.
-            if (sqrDistance < (target ? UnityEngine.Mathf.Pow(summoner.status.attackRange - 1.0f, 2.0f) : MoveRange))
+            if (sqrDistance < (target ? UnityEngine.Mathf.Pow(summoner.status.attackRange - 1.0f, 2.0f) : SqrMoveRange))
             {
                 mainAnimator.SetBool("moving", false);
             }
@@ -98,8 +98,8 @@ public class ParseeShadowBehaviour : CreatureBehaviour
                 // Lerp fraction is the smaller of a speed step and the fraction that leaves 0.5
                 // units short. At distance 10 and speed 5 over 0.1 s that is min(0.95, 0.05) =
                 // 0.05, a move of 0.5 units.
-                float moveDistance = UnityEngine.Mathf.Min(1.0f - 0.5f / distance, (summoner.status.moveSpeed / distance) * BattleTime.deltaTime);
-                transform.position = UnityEngine.Vector3.Lerp(myPosition, targetPosition, moveDistance);
+                float moveFraction = UnityEngine.Mathf.Min(1.0f - 0.5f / distance, (summoner.status.moveSpeed / distance) * BattleTime.deltaTime);
+                transform.position = UnityEngine.Vector3.Lerp(myPosition, targetPosition, moveFraction);
                 transform.rotation = UnityEngine.Quaternion.RotateTowards(transform.rotation,
                                                                           UnityEngine.Quaternion.LookRotation(toTarget),
                                                                           BattleTime.deltaTime * TurnSpeed);
@@ -200,7 +200,7 @@ public class ParseeShadowBehaviour : CreatureBehaviour
                     UnityEngine.Vector3 velocity = (target.position - previousPosition) / BattleTime.deltaTime * projection;
                     transform.rotation = UnityEngine.Quaternion.RotateTowards(transform.rotation,
                                                                               UnityEngine.Quaternion.LookRotation(toDest + velocity),
-                                                                              BattleTime.deltaTime * TurnSpeed * 3); ;
+                                                                              BattleTime.deltaTime * TurnSpeed * 3);
                 }
 
                 previousPosition = target.position;
