@@ -25,11 +25,11 @@ public sealed class BattleCharKnockBack : ExclusiveBattleCharState
         // Height is ignored; with no horizontal move there is no tween, only a timer.
         if (transform.position.x != destination.x || transform.position.z != destination.z)
         {
-            tween = iTween.MoveTo(gameObject, iTween.Hash("position", destination, "easetype", iTween.EaseType.easeOutQuart, "time", 0.5f));
+            tween = iTween.MoveTo(gameObject, iTween.Hash("position", destination, "easetype", iTween.EaseType.easeOutQuart, "time", Duration));
         }
         else
         {
-            endTime = BattleTime.time + 0.5f;
+            endTime = BattleTime.time + Duration;
         }
     }
 
