@@ -110,7 +110,7 @@ public sealed class BattleCharAttack : ExclusiveBattleCharState
                     // Target velocity is estimated from its movement since the last frame, so a
                     // moving target is aimed ahead of.
                     var velocity = (target.position - destination) / BattleTime.deltaTime * coefficient;
-                    transform.rotation = Quaternion.RotateTowards(transform.rotation, Quaternion.LookRotation(offset + velocity), BattleTime.deltaTime * 1080f);
+                    transform.rotation = Quaternion.RotateTowards(transform.rotation, Quaternion.LookRotation(offset + velocity), BattleTime.deltaTime * TurnSpeed);
                 }
                 destination = target.position;
             }

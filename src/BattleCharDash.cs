@@ -149,7 +149,7 @@ public sealed class BattleCharDash : ExclusiveBattleCharState
             }
 
             transform.position = Vector3.Lerp(source, destination, ratio);
-            transform.rotation = Quaternion.RotateTowards(transform.rotation, Quaternion.LookRotation(offset), BattleTime.deltaTime * 1080f);
+            transform.rotation = Quaternion.RotateTowards(transform.rotation, Quaternion.LookRotation(offset), BattleTime.deltaTime * TurnSpeed);
             yield return null;
 
             if (party.isDead)
