@@ -147,8 +147,8 @@ public class DamageDisplay : MonoBehaviour {
 		var pos = batcam.mainCamera.WorldToViewportPoint(victim.position + Vector3.up * 2.6f);
 		// Viewport coordinates are turned into a 1024x768 centered space, e.g. viewport 0.75 gives
 		// x = 256.
-		pos.x = Mathf.Floor((pos.x - 0.5f)*1024);
-		pos.y = Mathf.Floor((pos.y - 0.5f)*768);
+		pos.x = Mathf.Floor((pos.x - 0.5f)*BattleHUD.Width);
+		pos.y = Mathf.Floor((pos.y - 0.5f)*BattleHUD.Height);
 		pos.z = 0f;
 
 		// Destroyed Unity objects compare as false, so dead entries at the head are dropped; the

@@ -236,8 +236,8 @@ public class PartyHP : MonoBehaviour
 		} else {
 			var pos = camera.mainCamera.WorldToViewportPoint(party.position + Vector3.up * 2.5f);
 			// Viewport 0..1 is mapped to a 1024x768 UI space centered on zero.
-			pos.x = (pos.x - 0.5f) * 1024f;
-			pos.y = (pos.y - 0.5f) * 768f;
+			pos.x = (pos.x - 0.5f) * BattleHUD.Width;
+			pos.y = (pos.y - 0.5f) * BattleHUD.Height;
 			pos.z = 0;
 			root.transform.localPosition = pos + shake;
 		}
