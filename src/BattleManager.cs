@@ -194,7 +194,7 @@ public sealed class BattleManager : NetworkActor
 
 	public BattleActor GetBattleActorByID(int actorID)
 	{
-		return actorID == -1 ? null : actorTable[actorID];
+		return actorID == BattleActor.InvalidActorID ? null : actorTable[actorID];
 	}
 
 	private int extraID = 0x20;
