@@ -189,7 +189,7 @@ public sealed partial class OutpostBehaviour : BattleActor
 	void UpdateTeamGauge()
 	{
 		if (partyID == HomebaseID)
-			batman.hud.SetGaugeValue(teamID, (float)currentHP / (float)maxHP);		// Homebase life gauge
+			batman.hud.SetGaugeValue(teamID, (float)currentHP / maxHP);		// Homebase life gauge
 		else if (partyID == 0)
 			batman.hud.SetSubGauge1Value(teamID, (float)currentHP / maxHP);
 		else
