@@ -161,10 +161,10 @@ public sealed partial class PartyBehaviour : BattleActor {
 			damage = status.ApplyDamageAbsorb(damage);
 		} else if (attacker is OutpostBehaviour) {
 			// Outpost ATK is a percentage of the target's maximum HP, e.g. ATK 20 on 1000 max HP
-			// deals 200. With the enemy BuffDaikekkai it is multiplied by RevealTime, 1.5, giving
+			// deals 200. With the enemy BuffDaikekkai it is multiplied by 1.5, giving
 			// 300.
 			damage = maxHP * (attacker.status.ATK*0.01f);
-			if (attacker.teamID != teamID && attacker.GetComponent<BuffDaikekkai>()) damage *= RevealTime;
+			if (attacker.teamID != teamID && attacker.GetComponent<BuffDaikekkai>()) damage *= 1.5f;
 		}
 		// Negative results become 0 and fractions round up, so any positive damage deals at least
 		// 1.
