@@ -11,19 +11,16 @@ public class AIStrategyDiffense : AIStrategy
 	/// </summary>
 	IEnumerator Start()
 	{
-		OutpostBehaviour o;
-		PartyBehaviour t2;
-		IEnumerator<PartyBehaviour> it2;
 		while (true){
-			o = FindDangerOutpost();
+			var dangerOutpost = FindDangerOutpost();
 
-			if (o != null){
-				var t = o.otherParties.FirstOrDefault(op => {
+			if (dangerOutpost != null){
+				var t = dangerOutpost.otherParties.FirstOrDefault(op => {
 					return !op.party.isDead && op.party.teamID == aiman.teamID && !(tactics[op.party] is AITacticsDefense);
 				});
 				if (t.party != null){
 					var td = AITactics.Execute<AITacticsDefense>(aiman, t.party);
-					td.target = o;
+					td.target = dangerOutpost;
 					tactics[t.party] = td;
 				}
 			}
@@ -50,32 +47,26 @@ public class AIStrategyDiffense : AIStrategy
 					}
 				}
 
-				it2 = aiman.allies.Where(p => {
+				foreach (var ally in aiman.allies.Where(p => {
 					return !p.isDead;
-				}).GetEnumerator();
-				try{
-				while (it2.MoveNext()){
-					t2 = it2.Current;
-					var t = tactics[t2];
+				})){
+					var t = tactics[ally];
 					if (t is AITacticsKill){
 						// Attackers beyond offense line 1 are pulled back.
-						if(AIManager.GetOffenseLine(t2.teamID, t2.position.x) > 1f){
+						if(AIManager.GetOffenseLine(ally.teamID, ally.position.x) > 1f){
 							Destroy(t);
 						}
 					}
 					if (!t || t is AITacticsKeepPowerSpot){
-						if (aiman.difficulty > 2 && aiman.IsDanger(t2)){
-							var th = AITactics.Execute<AITacticsHeal>(aiman, t2);
-							tactics[t2] = th;
+						if (aiman.difficulty > 2 && aiman.IsDanger(ally)){
+							var th = AITactics.Execute<AITacticsHeal>(aiman, ally);
+							tactics[ally] = th;
 						}
 						else if (!(t is AITacticsKeepPowerSpot)){
-							var tk = AITactics.Execute<AITacticsKeepPowerSpot>(aiman, t2);
-							tactics[t2] = tk;
+							var tk = AITactics.Execute<AITacticsKeepPowerSpot>(aiman, ally);
+							tactics[ally] = tk;
 						}
 					}
-				}
-				}finally{
-					if (it2 != null){ it2.Dispose(); }
 				}
 			}
 
