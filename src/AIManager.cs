@@ -103,10 +103,10 @@ public class AIManager : MonoBehaviour
 		if (casterChar.speca.effectType == type &&
 			casterChar.specaCost < specaPowerRemain)
 		{
-			AIStateSpeca aior = AIState.Execute<AIStateSpeca>(this, party);
-			aior.speca = casterChar.speca;
-			aior.casterIndex = party.GetCharIndex(casterChar);
-			aior.target = target;
+			AIStateSpeca specaState = AIState.Execute<AIStateSpeca>(this, party);
+			specaState.speca = casterChar.speca;
+			specaState.casterIndex = party.GetCharIndex(casterChar);
+			specaState.target = target;
 			return true;
 		}
 		return false;
@@ -149,11 +149,11 @@ public class AIManager : MonoBehaviour
 				float delay = EventManager.instance.GetEnemySpecaEventTime(party);
 				if (delay >= 0)
 				{
-					AIStateSpeca aior = AIState.Execute<AIStateSpeca>(this, party);
-					aior.delay = Mathf.Max(0.5f, delay);
-					aior.casterIndex = 0; // leaderChar
-					aior.speca = party.leaderChar.speca;
-					aior.isEventSpeca = true;
+					AIStateSpeca specaState = AIState.Execute<AIStateSpeca>(this, party);
+					specaState.delay = Mathf.Max(0.5f, delay);
+					specaState.casterIndex = 0; // leaderChar
+					specaState.speca = party.leaderChar.speca;
+					specaState.isEventSpeca = true;
 				}
 			}
 		}
