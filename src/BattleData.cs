@@ -147,13 +147,13 @@ public sealed class BattleData
 			}
 			// The index is copied so that each callback writes to its own slot rather than the
 			// loop variable's last value.
-			var isp = i;
+			var memberIndex = i;
 			// font shader のゴミを、コモンfontを共有することで解決.
 			var status = charDB[member[i]];
 			loader.StartCoroutine(AssetBundleLoader.Load(status.assetName, o =>
 				{
 					o.GetComponent<BattleChar>().SetCharStatus(status);
-					prefabs[isp] = o;
+					prefabs[memberIndex] = o;
 				}));
 		}
 	}
