@@ -74,14 +74,14 @@ public sealed class PlayerController : ControllerBase
   /// </summary>
   void CycleSelectedParty()
   {
-    int oldpa = currentPartyIndex;
+    int oldPartyIndex = currentPartyIndex;
 
     // Steps through slots 0, 1, 2 and wraps around, skipping empty ones. If every slot for this
     // team were null, this loop would never end.
     do { currentPartyIndex = (currentPartyIndex + 1) % 3; }
     while (batman.parties[teamID, currentPartyIndex] == null);
 
-    if (currentPartyIndex != oldpa)
+    if (currentPartyIndex != oldPartyIndex)
       UpdateCurrentParty(false);
   }
 
@@ -186,10 +186,10 @@ public sealed class PlayerController : ControllerBase
       batman.UseOnmyoDama(teamID);
 
     // スペルカードからスペシャルパワー（スペカ用の霊力）の使用率を取得
-    var fInput = batman.GetSpecaPower(teamID);
+    var specaPower = batman.GetSpecaPower(teamID);
     // A card is shown as affordable when its cost is at most the team's current special power.
-    bathud.SetSpellCardCooldown(0, currentParty.leaderChar.speca.cooldownRatio, currentParty.leaderChar.specaCost <= fInput);
-    bathud.SetSpellCardCooldown(1, currentParty.fellowChar.speca.cooldownRatio, currentParty.fellowChar.specaCost <= fInput);
+    bathud.SetSpellCardCooldown(0, currentParty.leaderChar.speca.cooldownRatio, currentParty.leaderChar.specaCost <= specaPower);
+    bathud.SetSpellCardCooldown(1, currentParty.fellowChar.speca.cooldownRatio, currentParty.fellowChar.specaCost <= specaPower);
 
 
     // 攻撃範囲や移動目標などUI要素
