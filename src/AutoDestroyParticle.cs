@@ -10,14 +10,14 @@ public class AutoDestroyParticle : MonoBehaviour
         // check.
         var particles = GetComponents<ParticleSystem>().Concat(GetComponentsInChildren<ParticleSystem>());
         for(;;){
-            bool flag = false;
+            bool anyAlive = false;
             foreach (var p in particles) {
                 if (p.IsAlive()) {
-                    flag = true;
+                    anyAlive = true;
                     break;
                 }
             }
-            if (flag) {
+            if (anyAlive) {
                 yield return null;
                 continue;
             }
