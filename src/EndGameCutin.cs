@@ -221,9 +221,9 @@ public class EndGameCutin : MonoBehaviour
 
 				// The event sequence is stepped inline so this coroutine finishes only when the
 				// event does.
-				IEnumerator a = actionSeq.Action();
-				while (a.MoveNext()) {
-					yield return a.Current;
+				IEnumerator action = actionSeq.Action();
+				while (action.MoveNext()) {
+					yield return action.Current;
 				}
 			}
 			StageDB.GotoScene("Scenario");
@@ -280,9 +280,9 @@ public class EndGameCutin : MonoBehaviour
 				this.loseSprite.gameObject.SetActive(false);
 				yield return new WaitForSeconds(0.2f);
 
-				IEnumerator a = actionSeq.Action();
-				while (a.MoveNext()) {
-					yield return a.Current;
+				IEnumerator action = actionSeq.Action();
+				while (action.MoveNext()) {
+					yield return action.Current;
 				}
 			}
 			else {
@@ -331,9 +331,9 @@ public class EndGameCutin : MonoBehaviour
 				this.drawGameSprite.gameObject.SetActive(false);
 				yield return new WaitForSeconds(0.2f);
 
-				IEnumerator a = actionSeq.Action();
-				while (a.MoveNext()) {
-					yield return a.Current;
+				IEnumerator action = actionSeq.Action();
+				while (action.MoveNext()) {
+					yield return action.Current;
 				}
 			}
 			else {
