@@ -738,11 +738,11 @@ public sealed partial class PartyBehaviour : BattleActor {
 	[RPC]
 	void AttackRP(int actorID, int critical) {
 		var target = batman.GetBattleActorByID(actorID) as PartyBehaviour;
-		bool c = critical == 1;
+		bool isCritical = critical == 1;
 		attackState = leaderCharRoot.AddComponent<BattleCharAttack>();
-		attackState.Initialize(target, turrets[0], c, true);
+		attackState.Initialize(target, turrets[0], isCritical, true);
 		if (!dontChangeLeader) {
-			fellowCharRoot.AddComponent<BattleCharAttack>().Initialize(target, turrets[1], c, false);
+			fellowCharRoot.AddComponent<BattleCharAttack>().Initialize(target, turrets[1], isCritical, false);
 		}
 	}
 
