@@ -30,7 +30,7 @@ public class AIStateSpeca : AIState
 		if (party.currentLeaderIndex != casterIndex){
 			party.ChangeLeader();
 		}
-		var bc = party.GetCharByIndex(casterIndex);
+		var casterChar = party.GetCharByIndex(casterIndex);
 
 		var endTime = BattleTime.time + 10f;
 
@@ -43,7 +43,7 @@ public class AIStateSpeca : AIState
 			}
 
 			// Skill power is charged only once a target is found, so a failed check costs nothing.
-			if (party.isAlive && !party.isFreezing && party.isSpecaReady && aiman.specaPowerRemain >= bc.specaCost){
+			if (party.isAlive && !party.isFreezing && party.isSpecaReady && aiman.specaPowerRemain >= casterChar.specaCost){
 				if (CatchSpecaTarget()){
 					break;
 				}
@@ -54,7 +54,7 @@ public class AIStateSpeca : AIState
 			yield return new WaitForSeconds(Random.Range(0.5f, 1.5f));
 		}
 
-		aiman.specaPowerRemain -= bc.specaCost;
+		aiman.specaPowerRemain -= casterChar.specaCost;
 		// Leadership can change during the waits, so the caster is made leader again right before
 		// firing.
 		if (party.currentLeaderIndex != casterIndex){
@@ -271,12 +271,12 @@ public class AIStateSpeca : AIState
 				return true;
 
 			case SpecaBehaviour.EffectType.Music:
-				var mt = MusicTimer.Find(party.teamID);
+				var musicTimer = MusicTimer.Find(party.teamID);
 				// At music level below 2, needs at least two targets.
-				if (mt.level < 2 && targets.Length < 2){
+				if (musicTimer.level < 2 && targets.Length < 2){
 					return false;
 				}
-				else if (mt.level > 0 && mt.timer > Random.Range(2, 5)){
+				else if (musicTimer.level > 0 && musicTimer.timer > Random.Range(2, 5)){
 					return false;
 				}
 
