@@ -39,10 +39,10 @@ public sealed partial class SkillMelee : ActiveSkill
 		// While dashing, the party can hit even if it is not otherwise attackable.
 		if (!isReady || (!party.dashSkill || !party.dashSkill.isDashing) && !party.isAttackable)
 			return;
-		float SqrMeleeRange = isMissingPower ? SqrMissingRange
+		float sqrRange = isMissingPower ? SqrMissingRange
 							: isRampage ? SqrRampageRange
-							: SkillMelee.SqrMeleeRange;
-		foreach (var oparty in party.otherParties.Where(o => o.sqrDistance <= SqrMeleeRange
+							: SqrMeleeRange;
+		foreach (var oparty in party.otherParties.Where(o => o.sqrDistance <= sqrRange
 			&& (o.party.teamID != party.teamID || party.autoAttack.isPanic)
 			&& o.party.IsSelectable(party.teamID))) {
 			DoDamage(oparty.party);
