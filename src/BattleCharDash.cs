@@ -60,18 +60,14 @@ public sealed class BattleCharDash : ExclusiveBattleCharState
 
     private IEnumerator Start()
     {
-        BuffStarDust buffStarDust;
-        BuffGensouFuubi buffGensouFuubi;
-        List<PartyBehaviour> hitted;
+        BuffStarDust buffStarDust = null;
+        BuffGensouFuubi buffGensouFuubi = null;
+        List<PartyBehaviour> hitted = null;
 
         if (currentChar)
         {
             currentChar.mainAnimator.SetBool("moving", true);
         }
-
-        buffStarDust = null;
-        buffGensouFuubi = null;
-        hitted = null;
 
         if (effective)
         {
