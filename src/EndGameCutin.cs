@@ -97,8 +97,8 @@ public class EndGameCutin : MonoBehaviour
 		// Walks all three parties starting at the last attacker, so that party fills slots 2 and
 		// 3. For example, with partyID 1 the order is parties 1, 2, 0 into slot pairs (2,3),
 		// (4,5), (0,1).
-		for (int i = 0; i < 3; ++i) {
-			PartyBehaviour party = bm.parties[teamID, (partyID + i) % 3];
+		for (int i = 0; i < BattleManager.PartySize; ++i) {
+			PartyBehaviour party = bm.parties[teamID, (partyID + i) % BattleManager.PartySize];
 			// Missing parties leave their two portrait slots as they were.
 			if (!party) continue;
 

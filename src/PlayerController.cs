@@ -78,7 +78,7 @@ public sealed class PlayerController : ControllerBase
 
     // Steps through slots 0, 1, 2 and wraps around, skipping empty ones. If every slot for this
     // team were null, this loop would never end.
-    do { currentPartyIndex = (currentPartyIndex + 1) % 3; }
+    do { currentPartyIndex = (currentPartyIndex + 1) % BattleManager.PartySize; }
     while (batman.parties[teamID, currentPartyIndex] == null);
 
     if (currentPartyIndex != oldPartyIndex)
@@ -93,7 +93,7 @@ public sealed class PlayerController : ControllerBase
     // The index must be 0 to 2 and the slot must be filled; anything else, including the current
     // party, is ignored.
     if (index != currentPartyIndex)
-      if (0 <= index && index < 3
+      if (0 <= index && index < BattleManager.PartySize
           && batman.parties[teamID, index] != null) {
         currentPartyIndex = index;
         UpdateCurrentParty(false);
