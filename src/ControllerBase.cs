@@ -31,8 +31,8 @@ public abstract class ControllerBase : MonoBehaviour
   }
 
   /// <summary>
-  /// Presumably delivered by SendMessage or BroadcastMessage, since nothing here calls it; the
-  /// controller removes itself when the battle ends.
+  /// Delivered by BattleManager's BroadcastMessage when the battle ends; the controller removes
+  /// itself.
   /// </summary>
   void OnGameOver()
   {
