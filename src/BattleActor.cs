@@ -493,14 +493,14 @@ public abstract class BattleActor : NetworkActor {
             return;
 
         amount = Mathf.Max(0, amount);
-        var onFire = GetComponent<BuffOyajiJidai>();
-        if (onFire) {
-            amount = onFire.AbsorbDamage(amount);
+        var buffOyajiJidai = GetComponent<BuffOyajiJidai>();
+        if (buffOyajiJidai) {
+            amount = buffOyajiJidai.AbsorbDamage(amount);
             critical &= amount > 0;
         }
-        var superSterizable = GetComponent<BuffSuperByakuren>();
-        if (superSterizable) {
-            amount = superSterizable.AbsorbDamage(amount);
+        var buffSuperByakuren = GetComponent<BuffSuperByakuren>();
+        if (buffSuperByakuren) {
+            amount = buffSuperByakuren.AbsorbDamage(amount);
             critical &= amount > 0;
         }
         NetworkUtility.RPC(this, RPCMode.All, DamageRP,
