@@ -56,7 +56,7 @@ public sealed class PowerSpotBehaviour : MonoBehaviour
 	/// </summary>
 	public const float SqrRange = 27.039997f;
 
-	private int[] team = new int[2];
+	private int[] partyCount = new int[2];
 	private int[] cost = new int[2];
 	private float[] rate = new float[2];
 
@@ -151,7 +151,7 @@ public sealed class PowerSpotBehaviour : MonoBehaviour
 
 		// Counts reset each frame; rate is 1.5 when any party in range has the skill at level 1 or
 		// more.
-		this.team[0] = this.team[1] = 0;
+		this.partyCount[0] = this.partyCount[1] = 0;
 		this.cost[0] = this.cost[1] = 0;
 		this.rate[0] = this.rate[1] = 1f;
 
@@ -172,15 +172,15 @@ public sealed class PowerSpotBehaviour : MonoBehaviour
 				{
 					this.rate[p.teamID] = 1.5f;
 				}
-				this.team[p.teamID]++;
+				this.partyCount[p.teamID]++;
 			}
 		}
 
 		// The larger team pushes balance 0.1 per second (0.15 boosted); on a tie it drifts back at
 		// 0.05 per second unless the leading side holds a COST.
-		if (this.team[0] > this.team[1]) {
+		if (this.partyCount[0] > this.partyCount[1]) {
 			this.UpdateBalance(Mathf.Min(1f, this.balance + this.rate[0] * BattleTime.deltaTime * 0.1f), cost[0]);
-		} else if (this.team[1] > this.team[0]) {
+		} else if (this.partyCount[1] > this.partyCount[0]) {
 			this.UpdateBalance(Mathf.Max(-1f, this.balance - this.rate[1] * BattleTime.deltaTime * 0.1f), cost[1]);
 		} else if (this.balance > 0f && this.cost[0] <= 0) {
 			this.UpdateBalance(Mathf.Max(0f, this.balance - BattleTime.deltaTime * 0.05f), 0);
