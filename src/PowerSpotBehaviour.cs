@@ -115,12 +115,12 @@ public sealed class PowerSpotBehaviour : MonoBehaviour
 		this.boostGauge.material.SetFloat("_Cutoff", CutoffRange - Mathf.Abs(this.balance) * CutoffRange);
 
 		// Fires light in proportion to balance; e.g. 0.6 with 5 fires lights the first 3.
-		var ni = Mathf.FloorToInt(Mathf.Abs(value * fires.Length));
+		var litCount = Mathf.FloorToInt(Mathf.Abs(value * fires.Length));
 
 		for (var n=0; n<fires.Length; n++)
 		{
 			var f = fires[n];
-			if (n < ni) {
+			if (n < litCount) {
 				if (!f.isPlaying) {
 					SoundManager.PlaySE(this.SEFire);
 					var main = f.main;
