@@ -93,14 +93,14 @@ public class SiegeAttackBehaviour : MonoBehaviour
 	[RPC]
 	void AttachSiegeState(int actorID)
 	{
-		var t = BattleManager.instance.GetBattleActorByID(actorID) as OutpostBehaviour;
-		party.leaderCharRoot.transform.LookAt(t.position);
+		var outpost = BattleManager.instance.GetBattleActorByID(actorID) as OutpostBehaviour;
+		party.leaderCharRoot.transform.LookAt(outpost.position);
 		// Existing siege states are exited first so the leader never holds two at once.
 		foreach (var ss in party.leaderCharRoot.GetComponents<BattleCharSiege>()) {
 			ss.ExitState();
 		}
 		siegeState = party.leaderCharRoot.AddComponent<BattleCharSiege>();
-		siegeState.Initialize(t);
+		siegeState.Initialize(outpost);
 	}
 	[RPC]
 	void DetachSiegeState()
