@@ -279,9 +279,9 @@ public sealed class BattleManager : NetworkActor
 						var ichar = TeamSize * PartySize * i + TeamSize * j;
 						if (!bdata.charDB.isValid(bdata.member[ichar]) || !bdata.charDB.isValid(bdata.member[ichar + 1])) continue;
 						var root = battle.spawnPoint[PartySize * i + j];
-						var base0 = NetworkUtility.Instantiate<OutpostBehaviour>(
+						var outpost = NetworkUtility.Instantiate<OutpostBehaviour>(
 							battle.outpostPrefab, root.position, root.rotation, NetworkGroupID);
-						base0.Initialize(i, j);
+						outpost.Initialize(i, j);
 						var party = NetworkUtility.Instantiate<PartyBehaviour>(
 							battle.partyPrefab, Vector3.zero, Quaternion.identity, NetworkGroupID);
 						party.Initialize(i, j);
