@@ -521,9 +521,9 @@ public sealed partial class PartyBehaviour : BattleActor {
 		var vec = new Vector3(x, 0, z);
 		// The fellow's knockback target keeps the same offset as the leader's, so the pair moves
 		// together.
-		var shift = fellowCharRoot.transform.position + (vec - position);
+		var fellowDestination = fellowCharRoot.transform.position + (vec - position);
 		charRoot[0].gameObject.AddComponent<BattleCharKnockBack>().Initialize(vec);
-		if (!dontChangeLeader) charRoot[1].gameObject.AddComponent<BattleCharKnockBack>().Initialize(shift);
+		if (!dontChangeLeader) charRoot[1].gameObject.AddComponent<BattleCharKnockBack>().Initialize(fellowDestination);
 	}
 
 	public int FindNearestOutpostID(Vector3 targetPos, int targetTeamID) {
