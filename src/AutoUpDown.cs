@@ -7,21 +7,21 @@ public class AutoUpDown : MonoBehaviour
     public bool randomStart = false;
 
     private Vector3 iniPos;
-    private float deltaTime; // 相対的な累積時刻
+    private float elapsedTime; // 相対的な累積時刻
 
 	void Awake()
     {
         iniPos = transform.localPosition;
         if (randomStart)
-            deltaTime = Random.Range(0f, 2f * Mathf.PI);	// スタート時刻のズレ
+            elapsedTime = Random.Range(0f, 2f * Mathf.PI);	// スタート時刻のズレ
         else
-            deltaTime = Time.time;			    // オブジェクトの生成時刻の同調
+            elapsedTime = Time.time;			    // オブジェクトの生成時刻の同調
     }
 
     void Update()
     {
         // The offset stays within plus or minus range; one cycle takes 2π/speed seconds.
-        transform.localPosition = iniPos + new Vector3(0f, Mathf.Sin(deltaTime * speed) * range, 0f);
-        deltaTime += Time.deltaTime;			    // Update毎の加算ばらつきはほぼ問題なし
+        transform.localPosition = iniPos + new Vector3(0f, Mathf.Sin(elapsedTime * speed) * range, 0f);
+        elapsedTime += Time.deltaTime;			    // Update毎の加算ばらつきはほぼ問題なし
     }
 }
