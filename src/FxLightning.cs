@@ -47,10 +47,10 @@ public class FxLightning : MonoBehaviour
 		line.SetPosition(0, position[0]);
 		
 		for (var i = 1; i <= count; i++) {
-			var u = new Vector3(Random.Range(-1.0f, 1.0f) * amplitude, Random.Range(-1.0f, 1.0f) * amplitude, Random.Range(-1.0f, 1.0f) * amplitude);
+			var jitter = new Vector3(Random.Range(-1.0f, 1.0f) * amplitude, Random.Range(-1.0f, 1.0f) * amplitude, Random.Range(-1.0f, 1.0f) * amplitude);
 			// Inner points are spaced evenly between the endpoints, and the endpoints themselves
 			// get no jitter.
-			line.SetPosition(i, position[0] + delta * ((float)i / (count + 1)) + u);
+			line.SetPosition(i, position[0] + delta * ((float)i / (count + 1)) + jitter);
 		}
 		
 		line.SetPosition(count + 1, position[1]);
