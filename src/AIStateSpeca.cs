@@ -188,14 +188,14 @@ public class AIStateSpeca : AIState
 					return false;
 				}
 				else{
-					var weekCount = 0;
+					var weakCount = 0;
 					foreach (var target in targets){
 						if (target.currentHP < 200){
-							++weekCount;
+							++weakCount;
 						}
 					}
 					// Held back when more than half the targets are under 200 HP, e.g. 2 of 3.
-					if (weekCount > targets.Length / 2){
+					if (weakCount > targets.Length / 2){
 						return false;
 					}
 
