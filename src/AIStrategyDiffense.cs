@@ -80,7 +80,7 @@ public class AIStrategyDiffense : AIStrategy
 	/// </summary>
 	OutpostBehaviour FindDangerOutpost()
 	{
-		int allyISCount = aiman.allies.Count(p => { return !p.isDead; });
+		int livingAllyCount = aiman.allies.Count(p => { return !p.isDead; });
 
 		foreach (var outpost in batman.AllOutposts(aiman.teamID).Where(o => { return o.isAlive; })){
 			var siegeCount = 0;
@@ -88,7 +88,7 @@ public class AIStrategyDiffense : AIStrategy
 				if (IsMovingToSiege(enemy, outpost)){
 					++siegeCount;
 
-					if (siegeCount > allyISCount){
+					if (siegeCount > livingAllyCount){
 						return null;
 					}
 
