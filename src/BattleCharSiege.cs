@@ -7,19 +7,10 @@ using System.Collections;
 public sealed class BattleCharSiege
 	: ExclusiveBattleCharState
 {
-	[System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
-	bool m_IsDone;
-
 	public bool isDone
 	{
-		get
-		{
-			return m_IsDone;
-		}
-		private set
-		{
-			m_IsDone = value;
-		}
+		get;
+		private set;
 	}
 
 	/// <summary>

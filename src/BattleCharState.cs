@@ -1,5 +1,4 @@
 using UnityEngine;
-using System.Diagnostics;
 
 /// <summary>
 /// BattleChar の行動パターンを表すステートクラス.
@@ -9,19 +8,10 @@ public abstract class BattleCharState
 	: MonoBehaviour
 {
 
-	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-	PartyBehaviour m_Party;
-
 	protected PartyBehaviour party
 	{
-		get
-		{
-			return m_Party;
-		}
-		private set
-		{
-			m_Party = value;
-		}
+		get;
+		private set;
 	}
 
 	protected BattleChar currentChar

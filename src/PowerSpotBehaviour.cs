@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using UnityEngine;
 
 public sealed class PowerSpotBehaviour : MonoBehaviour
@@ -9,32 +8,16 @@ public sealed class PowerSpotBehaviour : MonoBehaviour
 	public ParticleSystem[] fires;
 	public FxLightning[] lightnings;
 
-	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-	bool _isOpen;
 	public bool isOpen
 	{
-		get
-		{
-			return this._isOpen;
-		}
-		private set
-		{
-			this._isOpen = value;
-		}
+		get;
+		private set;
 	}
 
-	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-	float _balance;
 	public float balance
 	{
-		get
-		{
-			return this._balance;
-		}
-		private set
-		{
-			this._balance = value;
-		}
+		get;
+		private set;
 	}
 
 	/// <summary>

@@ -1,21 +1,12 @@
-using System.Diagnostics;
 using UnityEngine;
 using JALDADOR;
 
 public class SiegeAttackBehaviour : MonoBehaviour
 {
-	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-	OutpostBehaviour _target;
 	public OutpostBehaviour target
 	{
-		get
-		{
-			return this._target;
-		}
-		private set
-		{
-			this._target = value;
-		}
+		get;
+		private set;
 	}
 	PartyBehaviour party;
 

@@ -1,12 +1,8 @@
 using System;
-using System.Diagnostics;
 
 [AttributeUsage(AttributeTargets.Class, Inherited = false)]
 public class SkillTypeAttribute : Attribute
 {
-	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-	private SkillType skillType;
-
 	public SkillTypeAttribute(SkillType type)
 	{
 		this.type = type;
@@ -15,5 +11,5 @@ public class SkillTypeAttribute : Attribute
 	/// <summary>
 	/// The setter is private, so the tag cannot change after construction.
 	/// </summary>
-	public SkillType type { get { return skillType; } private set { skillType = value; } }
+	public SkillType type { get; private set; }
 }
