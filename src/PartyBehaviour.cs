@@ -1098,9 +1098,9 @@ public sealed partial class PartyBehaviour : BattleActor {
 	[RPC]
 	void InstantiateCreatureRP(NetworkViewID viewID, int charIndex, int fxID, Vector3 pos, Quaternion rot, float time) {
 		var fxPrefab = GetCharByIndex(charIndex).specaFx[fxID];
-		var obj = JALDADOR.Utils.Instantiate<CreatureBehaviour>(fxPrefab, pos, rot);
-		obj.netview.viewID = viewID;
-		obj.Initialize(this, charIndex, time);
+		var creature = JALDADOR.Utils.Instantiate<CreatureBehaviour>(fxPrefab, pos, rot);
+		creature.netview.viewID = viewID;
+		creature.Initialize(this, charIndex, time);
 	}
 
 	public void InstantiateTrapObjectOverNetwork(int charIndex, int fxID, Vector3 pos, Quaternion rot, float time) {
@@ -1109,9 +1109,9 @@ public sealed partial class PartyBehaviour : BattleActor {
 	[RPC]
 	void InstantiateTrapObjectRP(NetworkViewID viewID, int charIndex, int fxID, Vector3 pos, Quaternion rot, float time) {
 		var fxPrefab = GetCharByIndex(charIndex).specaFx[fxID];
-		var obj = JALDADOR.Utils.Instantiate<TrapObjectBehaviour>(fxPrefab, pos, rot);
-		obj.netview.viewID = viewID;
-		obj.Initialize(this, charIndex, time);
+		var trap = JALDADOR.Utils.Instantiate<TrapObjectBehaviour>(fxPrefab, pos, rot);
+		trap.netview.viewID = viewID;
+		trap.Initialize(this, charIndex, time);
 	}
 
 	public void InstantiateSpecaFxOverNetwork(int charIndex, int fxID, Vector3 pos, Quaternion rot, bool playSE) {
