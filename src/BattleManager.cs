@@ -201,26 +201,26 @@ public sealed class BattleManager : NetworkActor
 
 	public int RegisterBattleActor(BattleActor actor)
 	{
-		var ret = 0;
+		var actorID = 0;
 		if (actor is PartyBehaviour) {
 			parties[actor.teamID, actor.partyID] = actor as PartyBehaviour;
-			ret =
+			actorID =
 				0x00 |
 				actor.teamID << 3 |
 				actor.partyID;
 		}
 		else if (actor is OutpostBehaviour) {
 			outposts[actor.teamID, actor.partyID] = actor as OutpostBehaviour;
-			ret =
+			actorID =
 				0x10 |
 				actor.teamID << 3 |
 				actor.partyID;
 		}
 		else {
-			ret = extraID++;
+			actorID = extraID++;
 		}
-		actorTable.Add(ret, actor);
-		return ret;
+		actorTable.Add(actorID, actor);
+		return actorID;
 	}
 
 	public void UnregisterBattleActor(BattleActor actor)
