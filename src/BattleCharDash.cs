@@ -60,18 +60,14 @@ public sealed class BattleCharDash : ExclusiveBattleCharState
 
     private IEnumerator Start()
     {
-        BuffStarDust buffStarDust;
-        BuffGensouFuubi buffGensouFuubi;
-        List<PartyBehaviour> hitted;
+        BuffStarDust buffStarDust = null;
+        BuffGensouFuubi buffGensouFuubi = null;
+        List<PartyBehaviour> hitted = null;
 
         if (currentChar)
         {
             currentChar.mainAnimator.SetBool("moving", true);
         }
-
-        buffStarDust = null;
-        buffGensouFuubi = null;
-        hitted = null;
 
         if (effective)
         {
@@ -149,7 +145,7 @@ public sealed class BattleCharDash : ExclusiveBattleCharState
             }
 
             transform.position = Vector3.Lerp(source, destination, ratio);
-            transform.rotation = Quaternion.RotateTowards(transform.rotation, Quaternion.LookRotation(offset), BattleTime.deltaTime * 1080f);
+            transform.rotation = Quaternion.RotateTowards(transform.rotation, Quaternion.LookRotation(offset), BattleTime.deltaTime * TurnSpeed);
             yield return null;
 
             if (party.isDead)

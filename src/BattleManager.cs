@@ -194,33 +194,33 @@ public sealed class BattleManager : NetworkActor
 
 	public BattleActor GetBattleActorByID(int actorID)
 	{
-		return actorID == -1 ? null : actorTable[actorID];
+		return actorID == BattleActor.InvalidActorID ? null : actorTable[actorID];
 	}
 
 	private int extraID = 0x20;
 
 	public int RegisterBattleActor(BattleActor actor)
 	{
-		var ret = 0;
+		var actorID = 0;
 		if (actor is PartyBehaviour) {
 			parties[actor.teamID, actor.partyID] = actor as PartyBehaviour;
-			ret =
+			actorID =
 				0x00 |
 				actor.teamID << 3 |
 				actor.partyID;
 		}
 		else if (actor is OutpostBehaviour) {
 			outposts[actor.teamID, actor.partyID] = actor as OutpostBehaviour;
-			ret =
+			actorID =
 				0x10 |
 				actor.teamID << 3 |
 				actor.partyID;
 		}
 		else {
-			ret = extraID++;
+			actorID = extraID++;
 		}
-		actorTable.Add(ret, actor);
-		return ret;
+		actorTable.Add(actorID, actor);
+		return actorID;
 	}
 
 	public void UnregisterBattleActor(BattleActor actor)
@@ -279,9 +279,9 @@ public sealed class BattleManager : NetworkActor
 						var ichar = TeamSize * PartySize * i + TeamSize * j;
 						if (!bdata.charDB.isValid(bdata.member[ichar]) || !bdata.charDB.isValid(bdata.member[ichar + 1])) continue;
 						var root = battle.spawnPoint[PartySize * i + j];
-						var base0 = NetworkUtility.Instantiate<OutpostBehaviour>(
+						var outpost = NetworkUtility.Instantiate<OutpostBehaviour>(
 							battle.outpostPrefab, root.position, root.rotation, NetworkGroupID);
-						base0.Initialize(i, j);
+						outpost.Initialize(i, j);
 						var party = NetworkUtility.Instantiate<PartyBehaviour>(
 							battle.partyPrefab, Vector3.zero, Quaternion.identity, NetworkGroupID);
 						party.Initialize(i, j);

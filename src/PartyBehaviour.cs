@@ -161,10 +161,10 @@ public sealed partial class PartyBehaviour : BattleActor {
 			damage = status.ApplyDamageAbsorb(damage);
 		} else if (attacker is OutpostBehaviour) {
 			// Outpost ATK is a percentage of the target's maximum HP, e.g. ATK 20 on 1000 max HP
-			// deals 200. With the enemy BuffDaikekkai it is multiplied by RevealTime, 1.5, giving
+			// deals 200. With the enemy BuffDaikekkai it is multiplied by 1.5, giving
 			// 300.
 			damage = maxHP * (attacker.status.ATK*0.01f);
-			if (attacker.teamID != teamID && attacker.GetComponent<BuffDaikekkai>()) damage *= RevealTime;
+			if (attacker.teamID != teamID && attacker.GetComponent<BuffDaikekkai>()) damage *= 1.5f;
 		}
 		// Negative results become 0 and fractions round up, so any positive damage deals at least
 		// 1.
@@ -521,9 +521,9 @@ public sealed partial class PartyBehaviour : BattleActor {
 		var vec = new Vector3(x, 0, z);
 		// The fellow's knockback target keeps the same offset as the leader's, so the pair moves
 		// together.
-		var shift = fellowCharRoot.transform.position + (vec - position);
+		var fellowDestination = fellowCharRoot.transform.position + (vec - position);
 		charRoot[0].gameObject.AddComponent<BattleCharKnockBack>().Initialize(vec);
-		if (!dontChangeLeader) charRoot[1].gameObject.AddComponent<BattleCharKnockBack>().Initialize(shift);
+		if (!dontChangeLeader) charRoot[1].gameObject.AddComponent<BattleCharKnockBack>().Initialize(fellowDestination);
 	}
 
 	public int FindNearestOutpostID(Vector3 targetPos, int targetTeamID) {
@@ -738,11 +738,11 @@ public sealed partial class PartyBehaviour : BattleActor {
 	[RPC]
 	void AttackRP(int actorID, int critical) {
 		var target = batman.GetBattleActorByID(actorID) as PartyBehaviour;
-		bool c = critical == 1;
+		bool isCritical = critical == 1;
 		attackState = leaderCharRoot.AddComponent<BattleCharAttack>();
-		attackState.Initialize(target, turrets[0], c, true);
+		attackState.Initialize(target, turrets[0], isCritical, true);
 		if (!dontChangeLeader) {
-			fellowCharRoot.AddComponent<BattleCharAttack>().Initialize(target, turrets[1], c, false);
+			fellowCharRoot.AddComponent<BattleCharAttack>().Initialize(target, turrets[1], isCritical, false);
 		}
 	}
 
@@ -1098,9 +1098,9 @@ public sealed partial class PartyBehaviour : BattleActor {
 	[RPC]
 	void InstantiateCreatureRP(NetworkViewID viewID, int charIndex, int fxID, Vector3 pos, Quaternion rot, float time) {
 		var fxPrefab = GetCharByIndex(charIndex).specaFx[fxID];
-		var obj = JALDADOR.Utils.Instantiate<CreatureBehaviour>(fxPrefab, pos, rot);
-		obj.netview.viewID = viewID;
-		obj.Initialize(this, charIndex, time);
+		var creature = JALDADOR.Utils.Instantiate<CreatureBehaviour>(fxPrefab, pos, rot);
+		creature.netview.viewID = viewID;
+		creature.Initialize(this, charIndex, time);
 	}
 
 	public void InstantiateTrapObjectOverNetwork(int charIndex, int fxID, Vector3 pos, Quaternion rot, float time) {
@@ -1109,9 +1109,9 @@ public sealed partial class PartyBehaviour : BattleActor {
 	[RPC]
 	void InstantiateTrapObjectRP(NetworkViewID viewID, int charIndex, int fxID, Vector3 pos, Quaternion rot, float time) {
 		var fxPrefab = GetCharByIndex(charIndex).specaFx[fxID];
-		var obj = JALDADOR.Utils.Instantiate<TrapObjectBehaviour>(fxPrefab, pos, rot);
-		obj.netview.viewID = viewID;
-		obj.Initialize(this, charIndex, time);
+		var trap = JALDADOR.Utils.Instantiate<TrapObjectBehaviour>(fxPrefab, pos, rot);
+		trap.netview.viewID = viewID;
+		trap.Initialize(this, charIndex, time);
 	}
 
 	public void InstantiateSpecaFxOverNetwork(int charIndex, int fxID, Vector3 pos, Quaternion rot, bool playSE) {

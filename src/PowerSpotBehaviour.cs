@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using UnityEngine;
 
 public sealed class PowerSpotBehaviour : MonoBehaviour
@@ -9,32 +8,16 @@ public sealed class PowerSpotBehaviour : MonoBehaviour
 	public ParticleSystem[] fires;
 	public FxLightning[] lightnings;
 
-	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-	bool _isOpen;
 	public bool isOpen
 	{
-		get
-		{
-			return this._isOpen;
-		}
-		private set
-		{
-			this._isOpen = value;
-		}
+		get;
+		private set;
 	}
 
-	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-	float _balance;
 	public float balance
 	{
-		get
-		{
-			return this._balance;
-		}
-		private set
-		{
-			this._balance = value;
-		}
+		get;
+		private set;
 	}
 
 	/// <summary>
@@ -56,7 +39,7 @@ public sealed class PowerSpotBehaviour : MonoBehaviour
 	/// </summary>
 	public const float SqrRange = 27.039997f;
 
-	private int[] team = new int[2];
+	private int[] partyCount = new int[2];
 	private int[] cost = new int[2];
 	private float[] rate = new float[2];
 
@@ -115,12 +98,12 @@ public sealed class PowerSpotBehaviour : MonoBehaviour
 		this.boostGauge.material.SetFloat("_Cutoff", CutoffRange - Mathf.Abs(this.balance) * CutoffRange);
 
 		// Fires light in proportion to balance; e.g. 0.6 with 5 fires lights the first 3.
-		var ni = Mathf.FloorToInt(Mathf.Abs(value * fires.Length));
+		var litCount = Mathf.FloorToInt(Mathf.Abs(value * fires.Length));
 
 		for (var n=0; n<fires.Length; n++)
 		{
 			var f = fires[n];
-			if (n < ni) {
+			if (n < litCount) {
 				if (!f.isPlaying) {
 					SoundManager.PlaySE(this.SEFire);
 					var main = f.main;
@@ -151,7 +134,7 @@ public sealed class PowerSpotBehaviour : MonoBehaviour
 
 		// Counts reset each frame; rate is 1.5 when any party in range has the skill at level 1 or
 		// more.
-		this.team[0] = this.team[1] = 0;
+		this.partyCount[0] = this.partyCount[1] = 0;
 		this.cost[0] = this.cost[1] = 0;
 		this.rate[0] = this.rate[1] = 1f;
 
@@ -172,15 +155,15 @@ public sealed class PowerSpotBehaviour : MonoBehaviour
 				{
 					this.rate[p.teamID] = 1.5f;
 				}
-				this.team[p.teamID]++;
+				this.partyCount[p.teamID]++;
 			}
 		}
 
 		// The larger team pushes balance 0.1 per second (0.15 boosted); on a tie it drifts back at
 		// 0.05 per second unless the leading side holds a COST.
-		if (this.team[0] > this.team[1]) {
+		if (this.partyCount[0] > this.partyCount[1]) {
 			this.UpdateBalance(Mathf.Min(1f, this.balance + this.rate[0] * BattleTime.deltaTime * 0.1f), cost[0]);
-		} else if (this.team[1] > this.team[0]) {
+		} else if (this.partyCount[1] > this.partyCount[0]) {
 			this.UpdateBalance(Mathf.Max(-1f, this.balance - this.rate[1] * BattleTime.deltaTime * 0.1f), cost[1]);
 		} else if (this.balance > 0f && this.cost[0] <= 0) {
 			this.UpdateBalance(Mathf.Max(0f, this.balance - BattleTime.deltaTime * 0.05f), 0);

@@ -1,21 +1,12 @@
-using System.Diagnostics;
 using UnityEngine;
 using JALDADOR;
 
 public class SiegeAttackBehaviour : MonoBehaviour
 {
-	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-	OutpostBehaviour _target;
 	public OutpostBehaviour target
 	{
-		get
-		{
-			return this._target;
-		}
-		private set
-		{
-			this._target = value;
-		}
+		get;
+		private set;
 	}
 	PartyBehaviour party;
 
@@ -93,14 +84,14 @@ public class SiegeAttackBehaviour : MonoBehaviour
 	[RPC]
 	void AttachSiegeState(int actorID)
 	{
-		var t = BattleManager.instance.GetBattleActorByID(actorID) as OutpostBehaviour;
-		party.leaderCharRoot.transform.LookAt(t.position);
+		var outpost = BattleManager.instance.GetBattleActorByID(actorID) as OutpostBehaviour;
+		party.leaderCharRoot.transform.LookAt(outpost.position);
 		// Existing siege states are exited first so the leader never holds two at once.
 		foreach (var ss in party.leaderCharRoot.GetComponents<BattleCharSiege>()) {
 			ss.ExitState();
 		}
 		siegeState = party.leaderCharRoot.AddComponent<BattleCharSiege>();
-		siegeState.Initialize(t);
+		siegeState.Initialize(outpost);
 	}
 	[RPC]
 	void DetachSiegeState()
