@@ -26,9 +26,9 @@ public class AIStateTest : AIState
 	{
 		if (party.isInBase && party.isControllable && !party.isDead && !party.isExiting){
 			var outpost = BattleManager.instance.outposts[party.teamID, party.partyID];
-			// A dead outpost of this party's own slot is swapped for outpost 1.
+			// A dead outpost of this party's own slot is swapped for the home base.
 			if (party.partyID != 1 && outpost.isDead){
-				outpost = BattleManager.instance.outposts[party.teamID, 1];
+				outpost = BattleManager.instance.outposts[party.teamID, OutpostBehaviour.HomebaseID];
 			}
 			party.MoveTo(outpost.position + outpost.forward * 2f);
 		}

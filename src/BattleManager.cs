@@ -124,7 +124,7 @@ public sealed class BattleManager : NetworkActor
 	public int GetTeamHP(int teamID)
 	{
 		Debug.Assert(0 <= teamID && teamID < TeamSize);
-		return outposts[teamID, 1].currentHP;
+		return outposts[teamID, OutpostBehaviour.HomebaseID].currentHP;
 	}
 
 	public bool IsOnmyoUsed(int teamID)
@@ -940,8 +940,8 @@ public sealed class BattleManager : NetworkActor
 		timeRemain = time - BattleTime.time;
 		hud.SetTime(Mathf.CeilToInt(timeRemain));
 		if (!Network.isClient) {
-			var hp0 = outposts[0,1].currentHP;
-			var hp1 = outposts[1,1].currentHP;
+			var hp0 = outposts[0,OutpostBehaviour.HomebaseID].currentHP;
+			var hp1 = outposts[1,OutpostBehaviour.HomebaseID].currentHP;
 			if (timeRemain <= 0.0f) {
 				if (EventManager.exists && EventManager.instance.scenarioID == 8 && EventManager.instance.chapterID == 5)
 					endGameType = EndGameType.Team1Won;

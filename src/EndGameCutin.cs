@@ -143,8 +143,8 @@ public class EndGameCutin : MonoBehaviour
 
 		//camera
 		BattleCamera camera = bm.battleCamera;
-		// The camera frames the losing team's outpost at index 1, which is then depopulated.
-		OutpostBehaviour outpost = bm.outposts[1 - teamID, 1];
+		// The camera frames the losing team's home base, which is then depopulated.
+		OutpostBehaviour outpost = bm.outposts[1 - teamID, OutpostBehaviour.HomebaseID];
 		camera.BackupState();
 		camera.Birdview(false);
 		camera.SetDistance(30);
@@ -258,7 +258,7 @@ public class EndGameCutin : MonoBehaviour
 		BattleCamera camera = bm.battleCamera;
 		// On defeat the camera frames this team's own outpost, unlike victory, which frames the
 		// opposing one.
-		OutpostBehaviour outpost = bm.outposts[teamID, 1];
+		OutpostBehaviour outpost = bm.outposts[teamID, OutpostBehaviour.HomebaseID];
 		camera.BackupState();
 		camera.Birdview(false);
 		camera.SetDistance(30);

@@ -673,7 +673,7 @@ public sealed partial class PartyBehaviour : BattleActor {
 			}
 
 			if (!batman.outposts[teamID, outpostID].isAlive) {
-				if (outpostID == 1) {
+				if (outpostID == OutpostBehaviour.HomebaseID) {
 					Stop();
 					break;
 				} else {
